@@ -1,0 +1,6 @@
+public class FriendData
+{
+    public string Uid;
+    public string Name;
+    public string Picture;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using ClientSDK.Renrevel;
+
+public class MilestoneGuide
+{
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class QuestScrollTransition : QuestScrollItem
+{
+
+    public override void Load(Quest q)
+    {
+        // no background
+    }
+}

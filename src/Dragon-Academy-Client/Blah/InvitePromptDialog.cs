@@ -1,0 +1,28 @@
+using ClientSDK.Renrevel;
+using ClientSDK.Plugin;
+using Emblem.API;
+using Emblem.Ops;
+
+public class InvitePromptDialog : BaseDialog<bool, bool>
+{
+	#region BaseDialog<bool,bool> Members
+
+	public override void Configure(bool data)
+	{
+	}
+
+	#endregion
+
+	public void OnInvite()
+	{
+		FacebookRequests.Instance.SendInviteRequest(null);
+		_result = true;
+		AnimateOut();
+	}
+
+	public void OnClose()
+	{
+		_result = false;
+		AnimateOut();
+	}
+}

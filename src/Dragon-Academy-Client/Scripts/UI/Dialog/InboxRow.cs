@@ -1,0 +1,192 @@
+using ClientSDK.Renrevel;
+using ClientSDK.Plugin;
+using ClientSDK.Utils;
+using Emblem.API;
+using Emblem.Ops;
+using UnityEngine;
+
+public class InboxRow : RowBase<IMessage>
+{
+	private const float CSR_OFFSET_X = -125f;
+
+	private const float CSR_MAX_WIDTH = 1080f;
+
+	public GameObject Checkbox;
+
+	public GameObject DefaultFBPic;
+
+	public GameObject ProfilePicContainer;
+
+	public GameObject PictureFrame;
+
+	public GameObject SentIcons;
+
+	public UIButton RowButton;
+
+	public GameObject Container;
+
+	public GameObject InviteButton;
+
+	public GameObject RowBg;
+
+	public SpriteText PlayerName;
+
+	public SpriteText Description;
+
+	private bool _isFBConnected;
+
+	private bool _pictureRetrieved;
+
+	private Vector3 _originalToggleScale;
+
+	public override void Awake()
+	{
+		base.Awake();
+	}
+
+	public override void Start()
+	{
+		base.Start();
+		_originalToggleScale = Checkbox.transform.localScale;
+		RowButton.SetInputDelegate(OnRowButtonPressed);
+	}
+
+	public void SetIsFacebookConnected(bool isFBConnected)
+	{
+		_isFBConnected = isFBConnected;
+	}
+
+	public void OnEnable()
+	{
+		RetrievePicture();
+	}
+
+	public void OnDestroy()
+	{
+		RowButton.RemoveInputDelegate(OnRowButtonPressed);
+	}
+
+	public void OnInvite()
+	{
+		if (DragonAcademyController.InternetAvailability != DragonAcademyController.NetworkStatus.OFFLINE)
+		{
+			FacebookRequests.Instance.SendInviteRequest(null);
+		}
+	}
+
+	public override void Load(IMessage message)
+	{
+		Data = message;
+		if (message == null)
+		{
+			InviteButton.SetActive(true);
+			Container.SetActive(false);
+			return;
+		}
+		InviteButton.SetActive(false);
+		Container.SetActive(true);
+		Checkbox.GetComponent<UIStateToggleBtn>().SetToggleState("Unchecked");
+		DefaultFBPic.SetActive(true);
+		ProfilePicContainer.SetActive(false);
+		RetrievePicture();
+		PlayerName.Text = message.Title;
+		Description.Text = message.Message;
+		string icon = message.Icon;
+		if (!string.IsNullOrEmpty(icon))
+		{
+			SentIcons.GetComponent<UIStateToggleBtn>().SetToggleState(message.Icon);
+			SentIcons.GetComponent<UIStateToggleBtn>().EnableToggleState(false);
+		}
+		else
+		{
+			SentIcons.SetActive(false);
+		}
+	}
+
+	private void RetrievePicture()
+	{
+		if (Data == null)
+		{
+			return;
+		}
+		if (Data is FacebookRequest && _isFBConnected && !_pictureRetrieved && base.gameObject.activeSelf)
+		{
+			FacebookRequest facebookRequest = (FacebookRequest)Data;
+			if (ChaosSocial.Instance.Friends != null)
+			{
+				foreach (Account friend in ChaosSocial.Instance.Friends)
+				{
+					if (friend.FriendData.ContainsKey("facebook") && (friend.FriendData["facebook"].Uid == facebookRequest.SenderId || friend.FriendData["facebook"].Uid == facebookRequest.RecipientId))
+					{
+						string text = friend.FriendData["facebook"].Picture;
+						if (text == string.Empty || text == null)
+						{
+							text = "http://graph.facebook.com/DragonAcademy/picture?type=large";
+						}
+						StartCoroutine(WebUtils.GetPicFromUrl(text, SetPic));
+					}
+				}
+			}
+		}
+		else
+		{
+			if (Data is FacebookRequest)
+			{
+				return;
+			}
+			DefaultFBPic.SetActive(false);
+			PictureFrame.SetActive(false);
+			Vector3 localPosition = PlayerName.transform.localPosition;
+			localPosition.x = -125f;
+			PlayerName.transform.localPosition = localPosition;
+			localPosition = Description.transform.localPosition;
+			localPosition.x = -125f;
+			Description.transform.localPosition = localPosition;
+			Description.maxWidth = 1080f;
+		}
+	}
+
+	public void SetPic(Texture2D texture)
+	{
+		if (texture != null)
+		{
+			SimpleSprite component = ProfilePicContainer.GetComponent<SimpleSprite>();
+			component.SetTexture(texture);
+			component.SetPixelDimensions(new Vector2((float)texture.width, (float)texture.height));
+			component.SetLowerLeftPixel(new Vector2(0f, (float)(texture.height - 1)));
+			ColorUtils.SetAlpha(ProfilePicContainer.renderer.material, 0f);
+			ProfilePicContainer.SetActive(true);
+			StartCoroutine(iTween.ValueTo(ProfilePicContainer, iTween.Hash("name", "FadeInPic", "from", 0, "to", 1, "time", 0.45f, "easetype", iTween.EaseType.easeInExpo, "onUpdateTarget", base.gameObject, "onupdate", "FadeInFBPic")));
+			ProfilePicContainer.SetActive(true);
+		}
+		else
+		{
+			DefaultFBPic.SetActive(true);
+		}
+		_pictureRetrieved = true;
+	}
+
+	public void OnRowButtonPressed(ref POINTER_INFO ptr)
+	{
+		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
+		{
+			iTween.StopByName("CheckScaleTween");
+			Checkbox.GetComponent<UIStateToggleBtn>().ToggleState();
+			int stateNum = Checkbox.GetComponent<UIStateToggleBtn>().StateNum;
+			if (stateNum == 0)
+			{
+				Checkbox.transform.localScale = new Vector3(0.1f, 0.1f, 1f);
+				StartCoroutine(iTween.ScaleTo(Checkbox, iTween.Hash("name", "CheckScaleTween", "scale", _originalToggleScale, "time", 0.25f, "easetype", iTween.EaseType.spring)));
+			}
+			else
+			{
+				Checkbox.transform.localScale = new Vector3(1.6f, 1.6f, 1f);
+			}
+		}
+	}
+
+	private void FadeInFBPic(float textureAlpha)
+	{
+		ColorUtils.SetAlpha(ProfilePicContainer.renderer.material, textureAlpha);
+	}
+}

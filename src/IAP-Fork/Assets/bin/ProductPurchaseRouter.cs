@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/// <summary>
+/// Routes in app purchase requests back to an IPurchaser
+/// </summary>
+public class ProductPurchaseRouter
+{
+	public delegate string ProductIdGenerator( string productId );
+	
+	public static ProductIdGenerator GenerateProductId_iPhone = productId =>
+	{
+		string id = "10." + productId;
+		return id;
+	};
+	public static ProductIdGenerator GenerateProductId_Android = productId =>
+	{
+		string id = "10." + productId;
+		return id;
+	};
+	public static ProductIdGenerator GenerateProductId_Amazon = productId =>
+	{
+		string id = "10." + productId;
+		return id;
+	};
+	public static ProductIdGenerator GenerateProductId_Facebook = productId =>
+	{
+		string id = "10." + productId;
+		return id;
+	};
+	
+	public ProductPurchaseRouter( IPurchaser purchaser, string productId )
+	{
+		Purchaser = purchaser;
+		ProductId = productId;
+	}
+	
+	public IPurchaser Purchaser { get; private set; }
+	public string ProductId { get; private set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Asynchronous condition.
+/// </summary>
+public delegate bool AsyncCondition();

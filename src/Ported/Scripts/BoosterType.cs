@@ -1,0 +1,3 @@
+using UnityEngine;
+
+public enum BoosterType { HAMMER, WAND, RAINBOW, EGGS, DRAGON_POWER, NONE };

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Three age points of a dragon.
+/// </summary>
+public enum DragonAge { HATCHLING, JUVENILE, ADULT }

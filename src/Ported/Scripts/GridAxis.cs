@@ -1,0 +1,4 @@
+/// <summary>
+/// Axis along the grid.
+/// </summary>
+public enum GridAxis { HORIZONTAL, VERTICAL }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ISelectableRow 
+{
+	void SetSelected (bool selected);
+}
