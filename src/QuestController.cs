@@ -259,7 +259,7 @@ public class QuestController : UIScript {
 	}
 
 	public void HandleQuestEvent(QuestEvent e) {
-		if (e.Type == QuestEventType.SHOW_MILESTONE) {
+		if (e.Type == QuestEventType.MILESTONE_PRESSED) {
 			if (e.Milestone != null && e.Milestone.Level != null) {				
 				StartCoroutine(HandleQuestEventCo(e));
 			}
@@ -388,7 +388,7 @@ public class QuestController : UIScript {
 						else if (dragonSelectDialogOutput.Response == DragonSelectDialog.Response.CANCEL) {
 							break;
 						}
-						else if (dragonSelectDialogOutput.Response == DragonSelectDialog.Response.BUY) {
+						else if (dragonSelectDialogOutput.Response == DragonSelectDialog.Response.PURCHASE) {
 							yield return StartAndWaitFor(PurchaseDragon(dragonSelectDialogOutput.SelectedDragonId));
 						}
 					}

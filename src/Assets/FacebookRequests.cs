@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ClientSDK.Renrevel;
 using Facebook;
 using ClientSDK.Utils;
-using IMessage = ClientSDK.Utils.IMessage;
 
 public class RequestMetadata
 {    

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using ClientSDK;
-using ClientSDK.Events;
-using ClientSDK.Model;
 
 using Rand = Utils.Random;
 

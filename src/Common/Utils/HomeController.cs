@@ -24,7 +24,7 @@ public class HomeController : MonoBehaviour {
                 ids.Add(level.Id);
             }
             PlaythroughController.StartPlaythrough(ids.ToArray(), DragonAcademyController.ScoreConfig);
-        } else if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.PLAYER) {
+        } else if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.EDITOR) {
             _uiFrame = new Frame();
             ProtoUIManager.AddFrame(_uiFrame);
 

@@ -1,7 +1,4 @@
 using ClientSDK.Renrevel;
-using ClientSDK.Plugin;
-using Emblem.API;
-using Emblem.Ops;
 
 public class InvitePromptDialog : BaseDialog<bool, bool>
 {

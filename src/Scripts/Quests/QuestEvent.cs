@@ -4,7 +4,7 @@ using System.Collections.Generic;
 public class QuestEvent {
 	public static event QuestEventHandler OnQuestEvent;
 
-	public QuestEvent(QuestEventType type, Quest quest, Milestone milestone, Dictionary<string, string> properties) {
+	public QuestEvent(QuestEventType type, Quest quest = null, Milestone milestone = null, Dictionary<string, string> properties = null) {
 		Type = type;
 		Quest = quest;
 		Milestone = milestone;
@@ -16,7 +16,7 @@ public class QuestEvent {
 	public Milestone Milestone { get; private set; }
 	public Dictionary<string, string> Properties { get; private set; }
 
-	public static void FireEvent(QuestEvent e) {
+	public static void FireEvent<T>(T e) where T : QuestEvent {
 		if (OnQuestEvent != null) {
 			OnQuestEvent(e);
 		}

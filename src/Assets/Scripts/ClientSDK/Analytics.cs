@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using ClientSDK.Renrevel;
 using ClientSDK.Utils;
-using DragonAcademy;
 using System.Net;
 
 public partial class Analytics : MonoBehaviour

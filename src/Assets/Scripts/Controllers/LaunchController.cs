@@ -67,7 +67,7 @@ public class LaunchController : BaseScript
 
   IEnumerator Init()
   {
-	  while( DragonAcademyController.InternetAvailability == DragonAcademyController.ConnectionStatus.CHECKING )
+	  while( DragonAcademyController.InternetAvailability == DragonAcademyController.NetworkStatus.UNKNOWN )
 	  {
 		yield return null;
 	  }

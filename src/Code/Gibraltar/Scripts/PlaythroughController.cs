@@ -34,6 +34,6 @@ public class PlaythroughController : MonoBehaviour {
 		LevelConfig levelConfig = DataCache.Find<LevelConfig>( _levelIds[_curLevelIndex++ % _levelIds.Length] );
 		PlayerConfig playerConfig = new PlayerConfig( Account.Instance.PrivateData.CurrentDragon, new BoosterType[]{} );
 		
-		GameController.StartGame( _scoreConfig, levelConfig, playerConfig );
+		GameController.StartGame( _scoreConfig, levelConfig, playerConfig, null );
     }
 }

@@ -1,4 +1,3 @@
-using SmartLocalization.UI;
 using UnityEngine;
 
 public class WebRenderRig : MonoBehaviour

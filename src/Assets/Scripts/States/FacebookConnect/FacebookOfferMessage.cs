@@ -1,6 +1,5 @@
 using System;
 using ClientSDK.Renrevel;
-using ClientSDK.Renrevel.DataHandlers;
 using UnityEngine;
 
 public class FacebookOfferMessage : MonoBehaviour

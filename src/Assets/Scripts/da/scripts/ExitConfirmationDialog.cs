@@ -34,7 +34,7 @@ public class ExitConfirmationDialog : BaseDialog<ExitConfirmationInputData, bool
 
     public void OnExit()
     {
-        if (DragonAcademyController.Mode == DragonAcademyController.DialogMode.DEFAULT)
+        if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.EDITOR)
         {
             SceneTransition.LoadLevel("Home");
         }

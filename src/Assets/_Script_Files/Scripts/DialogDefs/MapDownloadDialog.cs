@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using ClientSDK.Utils;
-using ClientSDK.Platform;
 
 public class MapDownloadDialogData
 {

@@ -5,7 +5,6 @@ using System.Reflection;
 using UnityEngine;
 
 using ClientSDK.Renrevel;
-using ClientSDK.Renrevel.VanitySocial.Domain;
 using ClientSDK.Utils;
 
 public class QuestScrollMap : QuestScrollItem

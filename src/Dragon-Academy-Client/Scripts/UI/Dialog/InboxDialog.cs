@@ -1,12 +1,8 @@
 using ClientSDK.Renrevel;
-using ClientSDK.Meta;
-using ClientSDK.Plugin;
 using ClientSDK.Utils;
-using Emblem.API;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UISystem.Config;
 using UnityEngine;
 
 public class InboxDialog : BaseDialog<InboxDialogInputData, int>

@@ -1,7 +1,5 @@
 using ClientSDK.Renrevel;
 using ClientSDK.Utils;
-using Emblem.API;
-using Emblem.Ops;
 using UnityEngine;
 
 public class InboxDialogInputData

@@ -1,8 +1,5 @@
 using ClientSDK.Renrevel;
-using ClientSDK.Plugin;
 using ClientSDK.Utils;
-using Emblem.API;
-using Emblem.Ops;
 using UnityEngine;
 
 public class InboxRow : RowBase<IMessage>

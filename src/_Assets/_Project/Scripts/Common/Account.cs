@@ -39,7 +39,7 @@ public class Account : BaseAccount<PrivatePlayerState, PublicPlayerState, Friend
 	{
 		get
 		{
-			ProviderEntry<FriendData>[] providers = Providers;
+			ProviderEntry<FriendData>[] providers = Providers.ToArray();
 
 			foreach( ProviderEntry<FriendData> pe in providers )
 			{

@@ -796,7 +796,7 @@ public class GameController : UIScript
       {
          EndGame(false);
       }
-      else if (oomDialog.Value == OutOfMovesDialog.Response.RETRY)
+      else if (oomDialog.Value == OutOfMovesDialog.Response.PLAY_ON)
       {
          ProductId product = ProductId.NONE;
          string title = string.Empty;
@@ -1644,7 +1644,7 @@ public class GameController : UIScript
 
          PlaythroughController.ContinuePlaythrough();
       }
-      else if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.STANDALONE)
+      else if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.EDITOR)
       {
          SceneTransition.LoadLevel("Home", false, false);
       }
@@ -1866,7 +1866,7 @@ public class GameController : UIScript
          yield return new WaitForSeconds(0.2f);
          StartCoroutine(ShowOutOfLivesDialog());
       }
-      else if (dialog.Value == OutOfLivesDialog.Response.BACK)
+      else if (dialog.Value == OutOfLivesDialog.Response.CLOSE)
       {
          GoToScene("Quests");
       }
@@ -1889,7 +1889,7 @@ public class GameController : UIScript
          data.StartBoosters = dialog.Value.StartBoosters;
          LevelInfoOutputData dialogData = dialog.Value;
          
-         if (dialogData.Response == LevelInfoDialog.Response.BACK)
+         if (dialogData.Response == LevelInfoDialog.Response.CANCEL)
          {
             GoToScene("Quests");
             break;
@@ -1923,7 +1923,7 @@ public class GameController : UIScript
                {
                   break;
                }
-               else if (dragonSelectDialogOutput.Response == DragonSelectDialog.Response.BUY)
+               else if (dragonSelectDialogOutput.Response == DragonSelectDialog.Response.PURCHASE)
                {
                   yield return new WaitForSeconds(0.2f);
                   yield return StartAndWaitFor(PurchaseDragon(dragonSelectDialogOutput.SelectedDragonId));

@@ -1,0 +1,95 @@
+// The start: does Unity's part and no more. It builds the first level, runs the frames, builds each level the code
+// loads (Levels.cs), feeds the input lines of standard input to the engine and prints the log.
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int frames = int.MaxValue;
+            bool debug = false, autoPlay = false;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i], CultureInfo.InvariantCulture);
+                else if (args[i] == "--debug") debug = true;
+                else if (args[i] == "--autoplay") autoPlay = true;
+                else { Console.Error.WriteLine("usage: Player [--frames N] [--debug] [--autoplay]"); return 2; }
+            }
+            Start(Path.Combine(AppContext.BaseDirectory, "PersistentData"), debug, autoPlay);
+            int run = Run(Console.In, Console.IsInputRedirected, frames);
+            Console.WriteLine("player: " + run + " frames, level " + Application.loadedLevelName);
+            return Host.MissingLevel == null ? 0 : 1;
+        }
+
+        // Builds the first level, as Unity loads the first scene.
+        public static void Start(string persistentDataPath, bool debug, bool autoPlay)
+        {
+            Host.Reset(persistentDataPath);
+            Debug.SetDebugBuild(debug);
+            Levels.AutoPlay = autoPlay;
+            Levels.Register();
+            Host.LevelBuilder = Levels.Build;
+            Host.LoadFirstLevel(Levels.First);
+        }
+
+        // Runs frames, one input line a frame, until the code is idle with no input left, a level has no entry, or
+        // the frames run out. Returns the frames run.
+        public static int Run(TextReader input, bool readEachFrame, int maxFrames)
+        {
+            int frame = 0, wait = 0;
+            bool inputEnded = input == null;
+            while (frame < maxFrames)
+            {
+                Input.NextFrame();
+                if (wait > 0) wait--;
+                else if (!inputEnded && (readEachFrame || Host.Idle))
+                {
+                    string line = input.ReadLine();
+                    if (line == null) inputEnded = true;
+                    else wait = Apply(line.Trim());
+                }
+                Host.Frame();
+                frame++;
+                if (Host.MissingLevel != null)
+                {
+                    Console.WriteLine("player: level \"" + Host.MissingLevel + "\" has no entry yet");
+                    break;
+                }
+                if (inputEnded && wait == 0 && Host.Idle) break;
+            }
+            return frame;
+        }
+
+        // One input line: press X Y, move X Y, release, choose LABEL, wait N. Returns the frames to wait.
+        static int Apply(string line)
+        {
+            string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return 0;
+            switch (words[0])
+            {
+                case "press":
+                case "move":
+                    Input.SetPointer(true, new Vector3(Number(words[1]), Number(words[2]), 0f));
+                    return 0;
+                case "release":
+                    Input.SetPointer(false, Input.mousePosition);
+                    return 0;
+                case "wait":
+                    return Math.Max(0, (int)Number(words[1]) - 1);
+                case "choose":
+                    Levels.Choose(line.Substring(line.IndexOf(' ') + 1).Trim());
+                    return 0;
+                default:
+                    Console.WriteLine("player: unknown input \"" + line + "\"");
+                    return 0;
+            }
+        }
+
+        static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+    }
+}

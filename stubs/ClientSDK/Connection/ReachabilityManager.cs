@@ -1,0 +1,26 @@
+// Stand-in for the maker's ClientSDK.Connection.Api.ReachabilityManager (outside library, not to be had): tells the game when
+// the server becomes reachable or unreachable, as the SDK's web calls find it.
+using System;
+
+namespace ClientSDK.Connection.Api
+{
+    public static class ReachabilityManager
+    {
+        public class NetworkStatus
+        {
+            public bool InternetActive { get; internal set; }
+        }
+
+        static bool? s_active;
+
+        public static event Action<NetworkStatus> NetworkStatusUpdated;
+
+        // Called on the main thread with each finished web call.
+        internal static void Report(bool reached)
+        {
+            if (s_active == reached) return;
+            s_active = reached;
+            NetworkStatusUpdated?.Invoke(new NetworkStatus { InternetActive = reached });
+        }
+    }
+}

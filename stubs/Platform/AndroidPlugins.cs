@@ -1,0 +1,97 @@
+// Stand-ins for the Java side of the game's Android plugins (com.fentario.unity.plugins.push): the local notification
+// manager keeps what it is asked to show and schedule; the GCM and ADM push managers keep what init gives them and,
+// with no push service on this machine, report themselves unsupported and unregistered.
+using System;
+using System.Collections.Generic;
+
+namespace AndroidPlugins
+{
+    public sealed class LocalNotification
+    {
+        public int Id;
+        public string Title;
+        public string Message;
+        public DateTime FireAtUtc;
+
+        public override string ToString() { return Id + " " + FireAtUtc.ToString("u") + " " + Title + ": " + Message; }
+    }
+
+    public static class LocalNotificationManager
+    {
+        public const string ClassName = "com.fentario.unity.plugins.push.LocalNotificationManager";
+        static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        public static readonly List<LocalNotification> Scheduled = new List<LocalNotification>();
+        public static readonly List<LocalNotification> Shown = new List<LocalNotification>();
+
+        internal static object Call(string method, object[] a)
+        {
+            switch (method)
+            {
+                case "show":
+                    Shown.Add(new LocalNotification { Id = (int)a[1], Title = (string)a[2], Message = (string)a[3], FireAtUtc = DateTime.UtcNow });
+                    break;
+                case "schedule":
+                    Scheduled.RemoveAll(n => n.Id == (int)a[1]);
+                    Scheduled.Add(new LocalNotification { Id = (int)a[1], Title = (string)a[2], Message = (string)a[3], FireAtUtc = Epoch.AddMilliseconds((long)a[4]) });
+                    break;
+                case "cancel":
+                    Scheduled.RemoveAll(n => n.Id == (int)a[1]);
+                    break;
+                case "clearNotifications":
+                    Shown.Clear();
+                    break;
+            }
+            return null;
+        }
+    }
+
+    public sealed class PushManager
+    {
+        public static readonly PushManager Gcm = new PushManager();
+        public static readonly PushManager Adm = new PushManager();
+
+        // What init was given: the receiving game object's name, then (GCM) the sender id and API key.
+        public string GameObjectName;
+        public string SenderId;
+        public string ApiKey;
+        public readonly List<string> SentMessages = new List<string>();
+
+        internal object Call(string method, object[] a)
+        {
+            switch (method)
+            {
+                case "init":
+                    GameObjectName = (string)a[0];
+                    if (a.Length > 2)
+                    {
+                        SenderId = (string)a[1];
+                        ApiKey = (string)a[2];
+                    }
+                    return null;
+                case "sendMessage":
+                    SentMessages.Add((string)a[1]);
+                    return null;
+                case "isSupported":
+                case "isRegistered":
+                    return false;
+                default:
+                    return null;
+            }
+        }
+    }
+
+    internal static class Plugins
+    {
+        internal static object Call(string className, string member, object[] args)
+        {
+            switch (className)
+            {
+                case LocalNotificationManager.ClassName: return LocalNotificationManager.Call(member, args);
+                case "com.fentario.unity.plugins.push.gcm.GCMManager": return PushManager.Gcm.Call(member, args);
+                case "com.fentario.unity.plugins.push.adm.ADMManager": return PushManager.Adm.Call(member, args);
+                default: return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, as Unity's is: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    // Starts the game as the player does, in a fresh data folder, and records the levels that the code asks for.
+    public sealed class TestGame : IDisposable
+    {
+        public readonly string DataPath = Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
+        public readonly List<string> LevelsAsked = new List<string>();
+
+        public TestGame(bool buildLevels = false)
+        {
+            Player.Program.Start(DataPath, false, false);
+            Host.LevelBuilder = level =>
+            {
+                LevelsAsked.Add(level);
+                return !buildLevels || Player.Levels.Build(level);
+            };
+        }
+
+        public int Run(int maxFrames = 2000) { return Host.RunUntilIdle(maxFrames); }
+
+        public void Dispose()
+        {
+            Host.Reset(DataPath);
+            if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+        }
+    }
+}
