@@ -8,8 +8,6 @@ public class Milestone {
     [JsonIgnore()]
     protected LevelConfig _level;
 
-    public Milestone() { }
-
     /// <summary>
     /// Places the milestone in its quest (zero based index).
     /// </summary>

@@ -13,6 +13,9 @@ public class UIManager
     public static readonly UIManager instance = new UIManager();
     IKeyFocusable m_focus;
 
+    // The layers whose controls take input.
+    public int rayMask = -1;
+
     public IKeyFocusable FocusObject
     {
         get { return m_focus; }

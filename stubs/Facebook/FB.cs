@@ -60,7 +60,7 @@ namespace Facebook
 
         public static void PublishInstall(FacebookDelegate callback)
         {
-            callback(new FBResult(new JObject { ["success"] = true }.ToString(), null));
+            callback(new FBResult(new JObject { ["success"] = true }.ToString(Newtonsoft.Json.Formatting.None), null));
         }
 
         public static void Login(string scope, FacebookDelegate callback)
@@ -68,7 +68,7 @@ namespace Facebook
             IsLoggedIn = true;
             UserId = s_me.Id;
             AccessToken = "local-fb-token-" + Guid.NewGuid().ToString("N");
-            callback(new FBResult(new JObject { ["is_logged_in"] = true, ["user_id"] = UserId, ["access_token"] = AccessToken }.ToString(), null));
+            callback(new FBResult(new JObject { ["is_logged_in"] = true, ["user_id"] = UserId, ["access_token"] = AccessToken }.ToString(Newtonsoft.Json.Formatting.None), null));
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate callback, Dictionary<string, string> formData = null)
@@ -103,7 +103,7 @@ namespace Facebook
                 int removed = s_incoming.RemoveAll(r => (string)r["id"] == id || (string)r["id"] == path);
                 answer = removed > 0 ? new JObject { ["success"] = true } : null;
             }
-            callback(answer != null ? new FBResult(answer.ToString(), null) : new FBResult(null, "Unsupported Graph call: " + method + " " + query));
+            callback(answer != null ? new FBResult(answer.ToString(Newtonsoft.Json.Formatting.None), null) : new FBResult(null, "Unsupported Graph call: " + method + " " + query));
         }
 
         public static void AppRequest(string message, string[] to, string filters, string[] excludeIds, int? maxRecipients,
@@ -117,7 +117,7 @@ namespace Facebook
             string requestId = (s_nextId++).ToString();
             var recipients = new JArray(to ?? new string[0]);
             s_sent.Add(new JObject { ["id"] = requestId, ["message"] = message, ["title"] = title, ["data"] = data, ["to"] = recipients });
-            callback(new FBResult(new JObject { ["request"] = requestId, ["to"] = recipients }.ToString(), null));
+            callback(new FBResult(new JObject { ["request"] = requestId, ["to"] = recipients }.ToString(Newtonsoft.Json.Formatting.None), null));
         }
 
         static JObject Profile()

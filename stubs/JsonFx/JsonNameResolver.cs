@@ -1,9 +1,9 @@
 // Stand-in for JsonFx.Json's data conventions (outside library), done as a Newtonsoft.Json contract resolver.
 // Members: instance fields of any access (not compiler-made, not delegates) and properties that have a setter of any
-// access or carry [JsonName]; [JsonIgnore] leaves a member out. A member's key is its [JsonName] or its name in
-// snake_case ("HumanId" -> "human_id", "_questIds" -> "_quest_ids"); reading also accepts the member's own name.
+// access or carry [JsonName]; [JsonIgnore] leaves a member out. A member's key is its [JsonName] or its own name;
+// reading also accepts the name in snake_case ("HumanId" <- "human_id", as the server writes) and any letter case.
 // [JsonName(name, Read)] reads the member from that name and never writes it; [JsonName(name, Write)] writes it under
-// that name and reads it from its snake_case or own name.
+// that name and reads it from its own or snake_case name.
 // Enums are written by name; values read into `object` become Dictionary<string, object>, object[], int/long,
 // double, string, bool or null, as JsonFx gives them.
 using System;
@@ -118,7 +118,7 @@ namespace JsonFx.Json.Resolvers
         {
             JsonProperty p = base.CreateProperty(member, memberSerialization);
             var name = member.GetCustomAttribute<JsonNameAttribute>(true);
-            p.PropertyName = name != null ? name.Name : Snake(member.Name);
+            p.PropertyName = name != null ? name.Name : member.Name;
             p.Readable = true;
             var field = member as FieldInfo;
             p.Writable = field != null ? !field.IsInitOnly : ((PropertyInfo)member).GetSetMethod(true) != null;
@@ -133,11 +133,11 @@ namespace JsonFx.Json.Resolvers
         {
             var name = m.GetCustomAttribute<JsonNameAttribute>(true);
             if (name == null)
-                yield return m.Name;
+                yield return Snake(m.Name);
             else if (name.Mode == JsonNameAttribute.ReadWriteMode.Write)
             {
-                yield return Snake(m.Name);
                 yield return m.Name;
+                yield return Snake(m.Name);
             }
         }
 

@@ -104,6 +104,8 @@ namespace UnityEngine
             return position + local;
         }
 
+        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 d = Quaternion.Inverse(rotation) * (p - position);
@@ -141,6 +143,8 @@ namespace UnityEngine
         }
 
         public void LookAt(Transform target) { LookAt(target.position); }
+
+        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position); }
 
         public void LookAt(Vector3 worldPosition)
         {

@@ -251,6 +251,12 @@ public class iTween : MonoBehaviour
 
     #region Stopping
 
+    public static void Stop()
+    {
+        foreach (iTween t in s_tweens.ToList())
+            t.Finish();
+    }
+
     public static void Stop(GameObject target)
     {
         foreach (iTween t in target.GetComponents<iTween>())

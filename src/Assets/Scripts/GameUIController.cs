@@ -676,7 +676,7 @@ public class GameUIController : UIScript
         }
     }
 
-    public IEnumerator ShowExtraCreditBanner(float pause)
+    public IEnumerator ShowExtraCreditBanner(float pause = 1.0f)
     {
 
         //Wait till any current bonus messages are done show before showing extra credit

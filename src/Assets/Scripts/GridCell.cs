@@ -1012,7 +1012,7 @@ public class GridCell : BaseScript, Poolable
     }
   }
 
-  public IEnumerator ProcessPop(GameFaction popFaction, PopType popType, int depth)
+  public IEnumerator ProcessPop(GameFaction popFaction, PopType popType, int depth = 0)
   {
     Dictionary<string, int> properties = new Dictionary<string, int>();
     properties["depth"] = depth;

@@ -5,16 +5,14 @@ using System;
 /// </summary>
 public class GridPosition : IComparable<GridPosition>
 {
-  public GridPosition() { }
-
   public GridPosition(int x, int y)
   {
     X = x;
     Y = y;
   }
 
-  public int X { get; set; }
-  public int Y { get; set; }
+  public int X { get; private set; }
+  public int Y { get; private set; }
 
   /// <summary>
   /// The next position in a direction (up is +Y, right is +X), on the board or not.

@@ -239,7 +239,7 @@ public abstract class Tile : BaseScript, Poolable
         yield break;
     }
 
-    public int ComputeScore(int depth)
+    public int ComputeScore(int depth = 0)
     {
         int realDepth = Type == TileType.CHARM ? 1 : depth + 1; // Charm tiles always count as depth one... since they're relatively weak
 
@@ -288,7 +288,7 @@ public abstract class Tile : BaseScript, Poolable
         }
     }
 
-    public virtual IEnumerator ProcessPop(GameFaction popFaction, PopType popType, int depth)
+    public virtual IEnumerator ProcessPop(GameFaction popFaction, PopType popType, int depth = 0)
     {
         FirePopEvent(popType, depth);
 

@@ -22,9 +22,4 @@ public class TileConfig
   {
     return ((int)Type * 31) ^ (int)Faction;
   }
-
-  public override string ToString()
-  {
-    return Type + ":" + Faction;
-  }
 }

@@ -1,4 +1,4 @@
 /// <summary>
 /// Pop types available for tiles.
 /// </summary>
-public enum PopType { MATCH, SWAP, SPECIAL, NEIGHBOR, BOOSTER }
+public enum PopType { MATCH, SWAP, SPECIAL, NEIGHBOR, BOOSTER, NONE, USER_PATH }

@@ -72,7 +72,7 @@ public class BasicTile : Tile
 
 	protected override void PlayPopAudio(PopType popType)
 	{
-		if (popType != PopType.MATCH3)
+		if (popType != PopType.MATCH)
 		{
 			base.PlayPopAudio(popType);
 		}

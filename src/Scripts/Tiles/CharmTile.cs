@@ -23,7 +23,7 @@ public class CharmTile : Tile
 
 	public override bool IsPoppable(PopType popType)
 	{
-		return popType == PopType.MATCH3 || popType == PopType.BOOSTER;
+		return popType == PopType.MATCH || popType == PopType.BOOSTER;
 	}
 	
 	
@@ -49,7 +49,7 @@ public class CharmTile : Tile
 
 	protected override void PlayPopAudio(PopType popType)
 	{
-		if (Faction == GameFaction.PURPLE)
+		if (Faction == GameFaction.VIOLET)
 		{
 			GlobalAudio.Play("Potion_Destroy");
 		}
@@ -63,7 +63,7 @@ public class CharmTile : Tile
 	{
 		if (_isNew)
         {
-			if (Faction == GameFaction.PURPLE)
+			if (Faction == GameFaction.VIOLET)
 			{
 				GlobalAudio.Play("Potion_Appear");
 			}

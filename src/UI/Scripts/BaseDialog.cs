@@ -13,7 +13,7 @@ public abstract class BaseDialog : BaseScript
 	/// </summary>
 	public static bool IsActive
 	{
-		get { return DialogManager.OpenDialogs.Count > 0; }
+		get { return DialogManager.TopDialog != null; }
 	}
 
 	protected float _scale = 1f;

@@ -16,13 +16,13 @@ public class DialogManager : UIScript
 	/// <summary>
 	/// Open dialogs, the top one last.
 	/// </summary>
-	public static readonly List<BaseDialog> OpenDialogs = new List<BaseDialog>();
+	private static readonly List<BaseDialog> OpenDialogs = new List<BaseDialog>();
 
 	private static DialogManager s_instance;
 	private static bool s_locked;
 	private static bool s_anywhereClosesEnabled = true;
 	private static bool s_maskSaved;
-	private static LayerMask s_savedMask;
+	private static int s_savedMask;
 
 	private Camera _dialogCamera;
 	private UIButton _anywhereClosesBtn;
@@ -59,7 +59,15 @@ public class DialogManager : UIScript
 
 	public static BaseDialog TopDialog
 	{
-		get { return OpenDialogs.Count > 0 ? OpenDialogs[OpenDialogs.Count - 1] : null; }
+		get
+		{
+			// A dialog destroyed with its scene leaves the stack here.
+			if (OpenDialogs.RemoveAll(d => d == null) > 0 && !OpenDialogs.Exists(d => d.LimitsInput))
+			{
+				ResetUIInputLayerMask();
+			}
+			return OpenDialogs.Count > 0 ? OpenDialogs[OpenDialogs.Count - 1] : null;
+		}
 	}
 
 	public void Awake()
@@ -74,6 +82,7 @@ public class DialogManager : UIScript
 		cameraObject.layer = layer;
 		_dialogCamera = cameraObject.AddComponent<Camera>();
 		_dialogCamera.cullingMask = 1 << layer;
+		_dialogCamera.depth = 10f;
 
 		GameObject buttonObject = new GameObject("AnywhereClosesBtn");
 		buttonObject.transform.parent = transform;
@@ -101,11 +110,13 @@ public class DialogManager : UIScript
 	public static void EnableAnywhereCloses()
 	{
 		s_anywhereClosesEnabled = true;
+		Instance.UpdateBackdrop();
 	}
 
 	public static void DisableAnywhereCloses()
 	{
 		s_anywhereClosesEnabled = false;
+		Instance.UpdateBackdrop();
 	}
 
 	/// <summary>
@@ -154,15 +165,18 @@ public class DialogManager : UIScript
 		}
 	}
 
+	/// <summary>
+	/// The button backs the top dialog when it is modal (dimmed by its background alpha), or, clear, when a tap anywhere may close it.
+	/// </summary>
 	private void UpdateBackdrop()
 	{
 		BaseDialog top = TopDialog;
-		bool show = top != null && top.IsModal;
+		bool show = top != null && (top.IsModal || (top.AnywhereCloses && s_anywhereClosesEnabled));
 		_anywhereClosesBtn.gameObject.SetActive(show);
 		if (show)
 		{
 			_anywhereClosesBtn.transform.position = new Vector3(0f, 0f, top.transform.position.z + 50f);
-			_anywhereClosesBtn.SetColor(new Color(0f, 0f, 0f, top.BackgroundAlpha));
+			_anywhereClosesBtn.SetColor(new Color(0f, 0f, 0f, top.IsModal ? top.BackgroundAlpha : 0f));
 		}
 	}
 
@@ -226,8 +240,8 @@ public class DialogManager : UIScript
 	/// </summary>
 	public void ShowAchievementNotification(AchievementSpec spec)
 	{
-		GuideBasicDialogInputData data = new GuideBasicDialogInputData("[#000000]Achievement Unlocked!\n[#FF0000]" + spec.Name, string.Empty, 0f, true, false);
-		StartCoroutine(Show<GuideBasicDialogInputData, int>("GuideBasicDialog", data, true, 3f, false, false, 0f));
+		GuideBasicDialogInputData data = new GuideBasicDialogInputData("[#000000]Achievement Unlocked!\n[#FF0000]" + spec.Name, string.Empty, 0f, false, false);
+		StartCoroutine(Show<GuideBasicDialogInputData, int>("GuideBasicDialog", data, false, 3f, false, false, 0f));
 	}
 
 	public IEnumerator ShowErrorMessage(string sceneToLoad)

@@ -72,7 +72,8 @@ namespace ClientSDK.Renrevel
             if (result.Status >= 200 && result.Status < 300)
             {
                 Response = string.IsNullOrEmpty(result.Body) ? null : Json.GetObjectFromJson<TResponse>(result.Body);
-                if (Response == null) Response = (TResponse)Activator.CreateInstance(typeof(TResponse), true);
+                if (Response == null && typeof(TResponse).GetConstructor(Type.EmptyTypes) != null)
+                    Response = (TResponse)Activator.CreateInstance(typeof(TResponse));   // an empty answer: a blank response
                 _success?.Invoke(Response);
                 return true;
             }

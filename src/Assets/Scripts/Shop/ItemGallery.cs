@@ -100,7 +100,7 @@ public abstract class ItemGallery<T> : MonoBehaviour where T : MonoBehaviour {
         {
         	return;
         }
-        if(direction == SwipeDetector.SwipeDirection.RIGHT_TO_LEFT) {
+        if(direction == SwipeDetector.SwipeDirection.Left) {
             MoveNext();
         } else {
             MovePrevious();

@@ -314,7 +314,7 @@ public class ProductPurchaser : BaseScript {
 			}
 			else
 			{
-                HttpStatusCode statusCode = HttpStatusCode.AmbiguousRedirection;
+                HttpStatusCode statusCode = HttpStatusCode.Ambiguous;
                 if (call.HasError)
                 {
                     statusCode = call.Error.StatusCode;

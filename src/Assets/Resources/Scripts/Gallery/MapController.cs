@@ -309,10 +309,10 @@ public class MapController : ItemGallery<QuestScrollItem>
         Quest quest = map.Quest;
         QuestHistory questHistory = QuestUtils.GetQuestHistory(quest);
         POI advanceTo = null;
-        if (questHistory.GateState == QuestGateState.CLOSED)
+        if (questHistory.GateState == QuestGateState.LOCKED)
         {
             QuestGateState newGateState = QuestUtils.CheckQuestGateRequirements(quest);
-            if (newGateState != QuestGateState.CLOSED)
+            if (newGateState != QuestGateState.LOCKED)
             {
                 QuestUtils.UnlockQuestGate(quest, newGateState);
 

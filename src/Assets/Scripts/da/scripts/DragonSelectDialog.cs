@@ -186,7 +186,7 @@ public class DragonSelectDialog : BaseDialog<string, DragonSelectOutputData>
     
     void OnSwipe(SwipeDetector.SwipeDirection direction)
     {
-        if (direction == SwipeDetector.SwipeDirection.LEFT) { OnNextPressed(); }
+        if (direction == SwipeDetector.SwipeDirection.Left) { OnNextPressed(); }
         else { OnPreviousPressed(); }
     }
 

@@ -175,7 +175,7 @@ public class MOTDManager : UIScript {
             yield return StartAndWaitFor(dragonSelectDialog);
 
             DragonSelectOutputData dragonSelectDialogOutput = dragonSelectDialog.Value;
-            if (dragonSelectDialogOutput.Response == DragonSelectionResponse.BUY) {
+            if (dragonSelectDialogOutput.Response == DragonSelectDialog.Response.PURCHASE) {
                 yield return StartAndWaitFor(PurchaseDragon(dragonSelectDialogOutput.SelectedDragonId));
                 yield return new WaitForSeconds(0.2f);
             } else {

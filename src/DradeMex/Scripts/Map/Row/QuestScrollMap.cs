@@ -119,7 +119,7 @@ public class QuestScrollMap : QuestScrollItem
             QuestEnd.transform.localPosition = GetPOIPosition(quest.EndMarkerPosition);
             QuestEnd.SetQuest(Quest);
 
-            if (questHistory != null && questHistory.GateState == GateState.UNLOCKED)
+            if (questHistory != null && questHistory.IsGateUnlocked)
             {
                 QuestEnd.SetLocked(!questHistory.AreAllMilestonesCompleted);
                 QuestEnd.ShowDiploma(questHistory.AreAllMilestonesCompleted);

@@ -99,7 +99,7 @@ public class InboxDialog : BaseDialog<InboxDialogInputData, int>
 		}
 		for (int j = 0; j < requests.Length; j++)
 		{
-			if (requests[j].Type == FacebookRequestType.GIFT || requests[j].Type == FacebookRequestType.INVITE)
+			if (requests[j].Type == FacebookRequestType.GIFTBOX || requests[j].Type == FacebookRequestType.INVITE)
 			{
 				FacebookRequests.Instance.DeleteRequest(requests[j]);
 				continue;

@@ -75,7 +75,7 @@ public static class ScriptUtils
 		return script.CreateObject(prefabs[(int)faction], cell, layer);
 	}
 
-	public static GameObject CreateObject(this MonoBehaviour script, GameObject prefab, GameObject parent, Vector3 localPos)
+	public static GameObject CreateObject(this MonoBehaviour script, GameObject prefab, GameObject parent, Vector3 localPos = default(Vector3))
 	{
 		GameObject obj = script.CreateObject(prefab);
 		if (obj != null)
@@ -130,7 +130,7 @@ public static class ScriptUtils
 		return (obj != null ? obj.GetComponent<T>() : null);
 	}
 
-	public static T CreateObject<T>(this MonoBehaviour script, GameObject prefab, GameObject parent, Vector3 localPos) where T : UnityEngine.Component
+	public static T CreateObject<T>(this MonoBehaviour script, GameObject prefab, GameObject parent, Vector3 localPos = default(Vector3)) where T : UnityEngine.Component
 	{
 		GameObject obj = script.CreateObject(prefab, parent, localPos);
 		return (obj != null ? obj.GetComponent<T>() : null);

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ClientSDK;
+using ClientSDK.Renrevel;
 
 
 public class MilestonePOI : POI

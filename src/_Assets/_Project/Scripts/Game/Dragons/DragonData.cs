@@ -6,14 +6,10 @@ using UnityEngine;
 /// </summary>
 public class DragonData
 {
-	public DragonData()
-	{
-		Level = 1;
-	}
-
-	public DragonData( string dragonId ) : this()
+	public DragonData( string dragonId )
 	{
 		DragonId = dragonId;
+		Level = 1;
 	}
 
 	public string DragonId { get; private set; }

@@ -757,7 +757,7 @@ public class GameController : UIScript
    
    private IEnumerator PromptPlayerToContinue(LossCondition lossCondition)
    {
-      if (lossCondition == LossCondition.NONE)
+      if (lossCondition == LossCondition.none)
       {
          yield break;
       }
