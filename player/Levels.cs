@@ -15,7 +15,23 @@ namespace Player
 
         static readonly Dictionary<string, Action> s_levels = new Dictionary<string, Action>
         {
-            { "Splash", () => Root("SplashController").AddComponent<SplashController>() },
+            { "Splash", () =>
+                {
+                    Scene("DragonAcademy", app =>
+                    {
+                        app.AddComponent<DAConnection>();
+                        app.AddComponent<AudioClipRegistry>();
+                        app.AddComponent<GlobalAudio>();
+                        app.AddComponent<DragonAcademyController>().AutoPlay = AutoPlay;
+                    });
+                    Root("SplashController").AddComponent<SplashController>();
+                } },
+            { "Launch", () => Scene("LaunchController", launch =>
+                {
+                    launch.AddComponent<LaunchController>();
+                    Child(launch, "Message").AddComponent<SpriteText>();
+                }) },
+            { "Transition", () => { } },
         };
 
         public static void Register()
@@ -25,6 +41,15 @@ namespace Player
                 GameObject background = new GameObject("Background");
                 background.AddComponent<OpeningBackground>().Egg = Child(background, "Egg").AddComponent<PackedSprite>();
                 return background;
+            };
+            Host.Prefabs["Prefabs/SceneTransition"] = () =>
+            {
+                GameObject transition = new GameObject("SceneTransition");
+                Child(transition, "Camera").AddComponent<Camera>();
+                SceneTransition script = transition.AddComponent<SceneTransition>();
+                script.EggFrames = new[] { Child(transition, "Egg0"), Child(transition, "Egg1") };
+                script.Background = Child(transition, "Background").AddComponent<Sprite>();
+                return transition;
             };
         }
 
@@ -43,6 +68,16 @@ namespace Player
         }
 
         static GameObject Root(string name) { return new GameObject(name); }
+
+        // A root object as a scene holds it: its components and fields are set before it wakes.
+        static GameObject Scene(string name, Action<GameObject> build)
+        {
+            var root = new GameObject(name);
+            root.SetActive(false);
+            build(root);
+            root.SetActive(true);
+            return root;
+        }
 
         static GameObject Child(GameObject parent, string name)
         {

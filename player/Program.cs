@@ -3,6 +3,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using Server;
 using UnityEngine;
 
 namespace Player
@@ -20,17 +21,28 @@ namespace Player
                 else if (args[i] == "--autoplay") autoPlay = true;
                 else { Console.Error.WriteLine("usage: Player [--frames N] [--debug] [--autoplay]"); return 2; }
             }
-            Start(Path.Combine(AppContext.BaseDirectory, "PersistentData"), debug, autoPlay);
+            Start(Path.Combine(AppContext.BaseDirectory, "PersistentData"), debug, autoPlay, -1);
             int run = Run(Console.In, Console.IsInputRedirected, frames);
             Console.WriteLine("player: " + run + " frames, level " + Application.loadedLevelName);
             return Host.MissingLevel == null ? 0 : 1;
         }
 
-        // Builds the first level, as Unity loads the first scene.
-        public static void Start(string persistentDataPath, bool debug, bool autoPlay)
+        public static GameServer Server { get; private set; }
+
+        // Starts the server stand-in on the build config's port (-1) or the given one (0: any free port) and points
+        // the build config's servers at it, then builds the first level, as Unity loads the first scene.
+        public static void Start(string persistentDataPath, bool debug, bool autoPlay, int serverPort)
         {
             Host.Reset(persistentDataPath);
             Debug.SetDebugBuild(debug);
+            BuildConfig.ConfigEntry config = BuildConfig.ActiveConfig;
+            Server?.Stop();
+            Server = new GameServer(serverPort < 0 ? new Uri(config.ApiServer).Port : serverPort, Host.ResourcesPath);
+            Server.Start();
+            string local = Server.Url.TrimEnd('/');
+            config.ApiServer = local;
+            config.AssetServer = local + "/assets";
+            config.MetricsUrl = local + "/metrics";
             Levels.AutoPlay = autoPlay;
             Levels.Register();
             Host.LevelBuilder = Levels.Build;

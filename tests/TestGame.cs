@@ -17,7 +17,7 @@ namespace Tests
 
         public TestGame(bool buildLevels = false)
         {
-            Player.Program.Start(DataPath, false, false);
+            Player.Program.Start(DataPath, false, false, 0);
             Host.LevelBuilder = level =>
             {
                 LevelsAsked.Add(level);
@@ -30,6 +30,7 @@ namespace Tests
         public void Dispose()
         {
             Host.Reset(DataPath);
+            Player.Program.Server.Stop();
             if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
         }
     }

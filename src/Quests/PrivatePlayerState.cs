@@ -13,6 +13,7 @@ public class PrivatePlayerState {
     /// </summary>
     public const int LIFE_RECHARGE_INTERVAL = 30 * 60;
 
+    [JsonIgnore]
     private int _lives = MAX_LIVES;
 
     public PrivatePlayerState() {

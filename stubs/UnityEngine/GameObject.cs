@@ -72,6 +72,7 @@ namespace UnityEngine
         internal Component AttachComponent(Type type, bool awake)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            Host.SerializedDefaults(c);
             c.gameObject0 = this;
             components.Add(c);
             if (awake && activeInHierarchy) Host.Wake(c);

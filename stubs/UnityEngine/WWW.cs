@@ -17,6 +17,7 @@ namespace UnityEngine
     {
         static readonly HttpClient s_http = new HttpClient();
         readonly Task _load;
+        readonly string _url;
         byte[] _bytes;
         string _error;
         AssetBundle _bundle;
@@ -26,7 +27,7 @@ namespace UnityEngine
 
         WWW(string url, int? version)
         {
-            this.url = url;
+            _url = url;
             _load = Task.Run(async () =>
             {
                 if (version != null && (_bytes = Caching.Find(url, version.Value)) != null) return;
@@ -35,7 +36,6 @@ namespace UnityEngine
             });
         }
 
-        public string url { get; }
         public bool isDone { get { return _load.IsCompleted; } }
 
         public string error { get { Wait(); return _error; } }
@@ -50,7 +50,7 @@ namespace UnityEngine
                 if (_texture == null)
                 {
                     _texture = Texture2D.FromImage(bytes);
-                    _texture.name = Path.GetFileNameWithoutExtension(url.Split('?')[0]);
+                    _texture.name = Path.GetFileNameWithoutExtension(_url.Split('?')[0]);
                 }
                 return _texture;
             }
@@ -73,7 +73,13 @@ namespace UnityEngine
 
         public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
 
-        public void Dispose() { }
+        // Frees the downloaded data, once the download is over.
+        public void Dispose()
+        {
+            Wait();
+            _bytes = null;
+            _texture = null;
+        }
 
         void Wait() { _load.Wait(); }
 

@@ -2,6 +2,7 @@
 // that sends the web API calls to the server its ServicesConfig names, and completes them each frame (Update).
 using System;
 using System.Collections.Generic;
+using ClientSDK.Connection.Api;
 using ClientSDK.Utils;
 using UnityEngine;
 
@@ -21,7 +22,19 @@ namespace ClientSDK.Renrevel
         // Sees every failed call first; when it answers true the call's own error callback is not run.
         public void SetGlobalErrorCallback(Func<APIError, bool> callback) { _globalError = callback; }
 
-        void Update() { PendingCalls.Pump(); }
+        // Like the device's reachability check: on the first frame with a config, a request to the server tells
+        // ReachabilityManager whether it is reachable.
+        bool _probed;
+
+        void Update()
+        {
+            if (!_probed && Config != null)
+            {
+                _probed = true;
+                ReachabilityManager.Report(Http.Send("GET", Config.Url(""), null, Config.Headers()).Result.Status != 0);
+            }
+            PendingCalls.Pump();
+        }
 
         internal APICall<T> Send<T>(string method, string path, object body, string authToken, Action<T> success, Action<APIError> error) where T : class
         {
