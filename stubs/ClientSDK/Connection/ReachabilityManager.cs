@@ -15,10 +15,11 @@ namespace ClientSDK.Connection.Api
 
         public static event Action<NetworkStatus> NetworkStatusUpdated;
 
-        // Called on the main thread with each finished web call.
-        internal static void Report(bool reached)
+        // Called on the main thread with each finished web call, and with a connection's first check (initial), which
+        // is always told.
+        internal static void Report(bool reached, bool initial = false)
         {
-            if (s_active == reached) return;
+            if (s_active == reached && !initial) return;
             s_active = reached;
             NetworkStatusUpdated?.Invoke(new NetworkStatus { InternetActive = reached });
         }

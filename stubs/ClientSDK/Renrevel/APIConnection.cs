@@ -31,7 +31,7 @@ namespace ClientSDK.Renrevel
             if (!_probed && Config != null)
             {
                 _probed = true;
-                ReachabilityManager.Report(Http.Send("GET", Config.Url(""), null, Config.Headers()).Result.Status != 0);
+                ReachabilityManager.Report(Http.Send("GET", Config.Url(""), null, Config.Headers()).Result.Status != 0, true);
             }
             PendingCalls.Pump();
         }
