@@ -64,7 +64,7 @@ namespace Player
         // The player's "choose LABEL" line: presses the debug menu's button of that label.
         public static void Choose(string label)
         {
-            Console.WriteLine("player: no debug menu button \"" + label + "\"");
+            if (!ChaosUnity.ProtoUI.ProtoUIManager.Press(label)) Console.WriteLine("player: no debug menu button \"" + label + "\"");
         }
 
         static GameObject Root(string name) { return new GameObject(name); }

@@ -85,11 +85,15 @@ namespace Player
             switch (words[0])
             {
                 case "press":
+                    Input.SetPointer(true, new Vector3(Number(words[1]), Number(words[2]), 0f));
+                    UIManager.instance.PointerDown(Input.mousePosition);
+                    return 0;
                 case "move":
                     Input.SetPointer(true, new Vector3(Number(words[1]), Number(words[2]), 0f));
                     return 0;
                 case "release":
                     Input.SetPointer(false, Input.mousePosition);
+                    UIManager.instance.PointerUp(Input.mousePosition);
                     return 0;
                 case "wait":
                     return Math.Max(0, (int)Number(words[1]) - 1);

@@ -1,4 +1,5 @@
-// Stand-in for Anbsoft EZ GUI's UITextField, IKeyFocusable and UIManager's keyboard focus (outside library; Unity is not run here).
+// Stand-in for Anbsoft EZ GUI's UITextField, IKeyFocusable and UIManager's keyboard focus and pointer (outside library;
+// Unity is not run here).
 using UnityEngine;
 
 public interface IKeyFocusable
@@ -7,11 +8,50 @@ public interface IKeyFocusable
     void Commit();
 }
 
-// Holds which control has the keyboard.
+// Holds which control has the keyboard, and takes the host's pointer: a press goes to the nearest control under it
+// (on a layer of rayMask, within its width and height seen through the main camera), a release over that control taps it.
 public class UIManager
 {
     public static readonly UIManager instance = new UIManager();
     IKeyFocusable m_focus;
+    AutoSpriteControlBase m_pressed;
+
+    public void PointerDown(Vector3 screenPosition)
+    {
+        m_pressed = ControlAt(screenPosition);
+        if (m_pressed == null) return;
+        var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
+        m_pressed.OnInput(ref ptr);
+    }
+
+    public void PointerUp(Vector3 screenPosition)
+    {
+        AutoSpriteControlBase pressed = m_pressed;
+        m_pressed = null;
+        if (pressed == null) return;
+        var ptr = new POINTER_INFO { evt = ControlAt(screenPosition) == pressed ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE };
+        pressed.OnInput(ref ptr);
+    }
+
+    public AutoSpriteControlBase ControlAt(Vector3 screenPosition)
+    {
+        Camera cam = Camera.main;
+        if (cam == null) return null;
+        AutoSpriteControlBase hit = null;
+        float nearest = float.MaxValue;
+        foreach (AutoSpriteControlBase c in Object.FindObjectsOfType<AutoSpriteControlBase>())
+        {
+            if (!c.controlIsEnabled || c.IsHidden() || !c.enabled || (rayMask & (1 << c.gameObject.layer)) == 0) continue;
+            Vector3 half = new Vector3(c.width / 2f, c.height / 2f, 0f);
+            Vector3 min = cam.WorldToScreenPoint(c.transform.TransformPoint(-half));
+            Vector3 max = cam.WorldToScreenPoint(c.transform.TransformPoint(half));
+            if (screenPosition.x < Mathf.Min(min.x, max.x) || screenPosition.x > Mathf.Max(min.x, max.x)
+                || screenPosition.y < Mathf.Min(min.y, max.y) || screenPosition.y > Mathf.Max(min.y, max.y)) continue;
+            float depth = c.transform.position.z;
+            if (depth < nearest) { nearest = depth; hit = c; }
+        }
+        return hit;
+    }
 
     // The layers whose controls take input.
     public int rayMask = -1;
