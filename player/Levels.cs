@@ -2,6 +2,7 @@
 // components and children that the scripts look up, no art. The prefabs that the scripts load are in the same table.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Player
@@ -22,6 +23,11 @@ namespace Player
                         app.AddComponent<DAConnection>();
                         app.AddComponent<AudioClipRegistry>();
                         app.AddComponent<GlobalAudio>();
+                        app.AddComponent<ChaosSocial>();
+                        app.AddComponent<AccountManager>();
+                        app.AddComponent<AndroidLocalNotificationManager>();
+                        app.AddComponent<FacebookRequests>();
+                        app.AddComponent<Analytics>();
                         app.AddComponent<DragonAcademyController>().AutoPlay = AutoPlay;
                     });
                     Root("SplashController").AddComponent<SplashController>();
@@ -32,10 +38,66 @@ namespace Player
                     Child(launch, "Message").AddComponent<SpriteText>();
                 }) },
             { "Transition", () => { } },
+            { "Playthrough", () => Root("PlaythroughController").AddComponent<PlaythroughController>() },
+            { "Game", () => Scene("GameController", Game) },
+            { "Login", () => Scene("LoginController", login =>
+                {
+                    LoginController script = login.AddComponent<LoginController>();
+                    MainCamera(login);
+                    script.Options = Child(login, "Options");
+                    script.ConnectButton = Child(script.Options, "ConnectButton");
+                    script.SettingsButton = Child(login, "SettingsButton");
+                    Button(script.Options, "PlayButton", script, "Play", 0f, 0f);
+                }) },
+            { "Home", () => Root("HomeController").AddComponent<HomeController>() },
+            { "Quests", () =>
+                {
+                    GameObject camera = null;
+                    Scene("QuestController", quests =>
+                    {
+                        QuestController script = quests.AddComponent<QuestController>();
+                        camera = MainCamera(quests);
+                        camera.AddComponent<SwipeDetector>();
+                        Pool(quests, "Quests", "QuestPOI");
+                        script.LevelInfoDialogPrefab = P("LevelInfoDialog");
+                        script.LeftParentAnchor = Child(quests, "LeftParentAnchor");
+                        script.LeaderboardAnchor = Child(script.LeftParentAnchor, "LeaderboardAnchor");
+                        script.InviteFriendAnchor = Child(script.LeftParentAnchor, "InviteFriendAnchor");
+                        script.SendAllAnchor = Child(script.LeftParentAnchor, "SendAllAnchor");
+                        script.LivesButton = Child(script.LeftParentAnchor, "LivesButton").AddComponent<UIButton>();
+                        script.LivesText = Text(script.LivesButton.gameObject, "LivesText");
+                        script.LivesCountdownBg = Child(script.LivesButton.gameObject, "LivesCountdownBg");
+                        script.LivesCountdownText = Text(script.LivesCountdownBg, "LivesCountdownText");
+                        script.InboxButton = Child(script.LeftParentAnchor, "InboxButton").AddComponent<UIButton>();
+                        script.InboxCountContainer = Child(script.InboxButton.gameObject, "InboxCountContainer");
+                        script.InboxCount = Text(script.InboxCountContainer, "InboxCount");
+                        script.EmptyInbox = Child(script.LeftParentAnchor, "EmptyInbox").AddComponent<UIButton>();
+                        script.EmptyInboxPlus = Child(script.EmptyInbox.gameObject, "Plus");
+                        script.CampaignButton = Child(quests, "CampaignButton").AddComponent<UIStateToggleBtn>();
+                        script.CampaignCountIcon = Child(script.CampaignButton.gameObject, "CountIcon");
+                        script.CampaignCountText = Text(script.CampaignCountIcon, "CountText");
+                        script.CampaignLockIcon = Child(script.CampaignButton.gameObject, "LockIcon");
+                        script.CampaignBookGlow = Child(script.CampaignButton.gameObject, "BookGlow");
+                        script.CampaignKey = Child(script.CampaignButton.gameObject, "Key");
+                    });
+                    Scene("MapController", map =>
+                    {
+                        MapController script = map.AddComponent<MapController>();
+                        script.CameraToMove = camera.GetComponent<Camera>();
+                        script.Container = Child(map, "Container");
+                        script.MapTitlePrefab = P("MapTitle");
+                        script.PlayerMarkerPrefab = P("PlayerMarker");
+                        script.LeftAnchor = Child(map, "LeftAnchor").transform;
+                        script.RightAnchor = Child(map, "RightAnchor").transform;
+                    });
+                } },
         };
 
         public static void Register()
         {
+            RegisterQuests();
+            RegisterBoard();
+            RegisterServices();
             Host.Prefabs["Prefabs/Background"] = () =>
             {
                 GameObject background = new GameObject("Background");
@@ -50,6 +112,113 @@ namespace Player
                 script.EggFrames = new[] { Child(transition, "Egg0"), Child(transition, "Egg1") };
                 script.Background = Child(transition, "Background").AddComponent<Sprite>();
                 return transition;
+            };
+        }
+
+        // The quest map's prefabs: a map per quest's MapPrefab, its milestones' POIs, the map title, the player's marker,
+        // and the guide dialog (the map's greeting).
+        static void RegisterQuests()
+        {
+            foreach (string name in new[] { "FOREST1", "MOUNTAIN1" })
+                Prefab<QuestScrollMap>("Quests/Maps/" + name, m => { m.name = name; m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>(); });
+            Prefab<MilestonePOI>("QuestPOI", poi =>
+            {
+                poi.POIMarker = Child(poi.gameObject, "POIMarker").AddComponent<UIStateToggleBtn>();
+                poi.POIMarker.SetSize(80f, 80f);
+                poi.POIMarker.scriptWithMethodToInvoke = poi;
+                poi.POIMarker.methodToInvoke = "OnTap";
+                poi.LevelNumText = Text(poi.gameObject, "LevelNumText");
+                poi.StarContainer = Child(poi.gameObject, "Stars");
+                poi.Stars = Sprites(poi.StarContainer, "Star");
+            });
+            Prefab<MapTitle>("MapTitle", t =>
+            {
+                t.MapName = Text(t.gameObject, "MapName");
+                t.CongratsText = Text(t.gameObject, "CongratsText");
+                t.Flourish = Child(t.gameObject, "Flourish");
+            });
+            Prefab<QuestPlayerMarker>("PlayerMarker", m =>
+            {
+                m.Rotator = Child(m.gameObject, "Rotator").transform;
+                m.MarkerContainer = Child(m.Rotator.gameObject, "MarkerContainer");
+                m.DragonIcon = Child(m.MarkerContainer, "DragonIcon").AddComponent<UIStateToggleBtn>();
+            });
+            Prefab<ObjectiveModule>("ObjectiveModule", m => { m.DialogText = Text(m.gameObject, "DialogText"); m.ImageHolder = Child(m.gameObject, "ImageHolder"); });
+            Prefab<UIProgressBar>("ProgressBar");
+            Prefab<PackedSprite>("Products/RUNIC_HAMMER");
+            Prefab<FacebookOfferMessage>("Offers/FacebookOfferMessage", m =>
+            {
+                m.MessageText = Text(m.gameObject, "MessageText");
+                m.OfferImage = Child(m.gameObject, "OfferImage");
+                m.MessageButton = Child(m.gameObject, "MessageButton").AddComponent<UIButton>();
+            });
+            Prefab<LevelLeaderboards>("LevelLeaderboards", l =>
+            {
+                l.FacebookButton = Child(l.gameObject, "FacebookButton");
+                l.FacebookButton.AddComponent<UIButton>();
+                l.ConnectDescription = Child(l.gameObject, "ConnectDescription");
+            });
+            // The milestone's level before it is played: its Play button (at the screen's centre) starts the game.
+            Prefab<LevelInfoDialog>("LevelInfoDialog", d =>
+            {
+                d.Frame = Child(d.gameObject, "Frame");
+                d.LevelId = Text(d.Frame, "LevelId");
+                d.LevelTitle = Text(d.Frame, "LevelTitle");
+                d.ClockIcon = Child(d.Frame, "ClockIcon");
+                d.AchievedStars = Sprites(d.Frame, "Star");
+                d.OptionsHolder = Child(d.Frame, "Options");
+                d.DragonContainer = Child(d.Frame, "DragonContainer");
+                d.ProgressBarHolder = Child(d.Frame, "ProgressBarHolder");
+                d.ProgressBarPrefabs = Enumerable.Repeat(P("ProgressBar"), 7).ToArray();
+                d.DragonName = Text(d.Frame, "DragonName");
+                d.DragonLevel = Text(d.Frame, "DragonLevel");
+                d.DragonButton = Child(d.Frame, "DragonButton");
+                d.SwapDragonButton = Child(d.Frame, "SwapDragonButton");
+                d.PlayButton = Button(d.gameObject, "PlayButton", d, "OnContinue", 0f, 0f).gameObject;
+                d.LeaderboardsPrefab = P("LevelLeaderboards");
+            });
+            Host.Prefabs["Dialogs/GuideBasicDialog"] = () =>
+            {
+                GuideBasicDialog d = new GameObject("GuideBasicDialog").AddComponent<GuideBasicDialog>();
+                d.Frame = Child(d.gameObject, "Frame");
+                d.Background = Child(d.gameObject, "Background");
+                d.ObjectiveModulePrefab = P("ObjectiveModule");
+                d.AnywhereClosesText = Text(d.gameObject, "AnywhereClosesText");
+                d.SkipButton = Child(d.gameObject, "SkipButton").AddComponent<UIButton>();
+                d.ClickBlocker = Child(d.gameObject, "ClickBlocker").AddComponent<UIButton>();
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                return d.gameObject;
+            };
+        }
+
+        // The services' dialogs: settings (the puns toggle) and the message of the day.
+        static void RegisterServices()
+        {
+            Host.Prefabs["Dialogs/SettingsDialog"] = () =>
+            {
+                GameObject dialog = new GameObject("SettingsDialog");
+                SettingsDialog script = dialog.AddComponent<SettingsDialog>();
+                script.PlayerName = Text(dialog, "PlayerName");
+                script.FacebookPic = Child(dialog, "FacebookPic").AddComponent<POIFacebookPic>();
+                script.LoggedInText = Text(dialog, "LoggedInText").gameObject;
+                script.CloseButton = Button(dialog, "CloseButton", script, "AnimateOut", 250f, 400f);
+                script.PunCheckbox = Child(dialog, "PunCheckbox").AddComponent<UIStateToggleBtn>();
+                script.PunCheckbox.SetSize(200f, 80f);
+                script.PunCheckbox.scriptWithMethodToInvoke = script;
+                script.PunCheckbox.methodToInvoke = "OnPunsPressed";
+                script.PunText = Text(dialog, "PunText");
+                script.Version = Text(dialog, "Version");
+                return dialog;
+            };
+            Host.Prefabs["Prefabs/Dialogs/MOTDDialog"] = () =>
+            {
+                GameObject dialog = new GameObject("MOTDDialog");
+                MOTDDialog script = dialog.AddComponent<MOTDDialog>();
+                script.Image = Child(dialog, "Image").AddComponent<SimpleSprite>();
+                script.MaxSize = new Vector2(560f, 700f);
+                script.ButtonText = Text(Button(dialog, "CTAButton", script, "OnCTA", 0f, -380f).gameObject, "Text");
+                Button(dialog, "CloseButton", script, "OnClose", 250f, 400f);
+                return dialog;
             };
         }
 
@@ -79,11 +248,298 @@ namespace Player
             return root;
         }
 
+        // A camera tagged MainCamera that shows one world unit a screen pixel, the screen's centre at the origin.
+        static GameObject MainCamera(GameObject parent)
+        {
+            GameObject camera = Child(parent, "Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>().orthographicSize = Screen.height / 2f;
+            return camera;
+        }
+
+        static SpriteText Text(GameObject parent, string name) { return Child(parent, name).AddComponent<SpriteText>(); }
+
+        // A 200x80 button at (x, y) in world units that invokes method on script when tapped.
+        static UIButton Button(GameObject parent, string name, MonoBehaviour script, string method, float x, float y)
+        {
+            UIButton button = Child(parent, name).AddComponent<UIButton>();
+            button.SetSize(200f, 80f);
+            button.transform.localPosition = new Vector3(x, y, 0f);
+            button.scriptWithMethodToInvoke = script;
+            button.methodToInvoke = method;
+            return button;
+        }
+
         static GameObject Child(GameObject parent, string name)
         {
             var child = new GameObject(name);
             child.transform.parent = parent.transform;
             return child;
+        }
+
+        // The board (Game level): GameController with its grid, UI and the objects their fields name; a camera that
+        // shows two world units a screen pixel, the board's centre at the screen's centre (a 7x7 board's cell (x, y)
+        // is at screen (320 + 70(x-3), 480 + 70(y-3))).
+        static void Game(GameObject root)
+        {
+            GameController game = root.AddComponent<GameController>();
+            game.GameEventManager = root.AddComponent<GameEventManager>();
+            GameObject camera = Child(root, "Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>().orthographicSize = Screen.height;
+            Pool(root, "BoardObjects", "Grid/GridCell", "Grid/CellBackground", "Grid/DisabledCell", "Grid/GooSprite", "Grid/GooSpriteDesaturated");
+            Pool(root, "BoardEffects", "Effects/effect_egg_splosion");
+            GameObject familiars = Child(root, "AnimatedFamiliarManager");
+            familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
+            familiars.AddComponent<AnimatedFamiliarManager>().VirtualAnimatedFamiliarPrefab = P("Dragons/VirtualAnimatedFamiliar");
+
+            Grid grid = game.Grid = Child(root, "Grid").AddComponent<Grid>();
+            grid.Game = game;
+            grid.GridCellPrefab = P("Grid/GridCell");
+            grid.BasicTilePrefab = P("Tiles/BasicTile");
+            grid.BlockTilePrefab = P("Tiles/BlockTile");
+            grid.FactionBombTilePrefab = P("Tiles/FactionBombTile");
+            grid.AreaBombTilePrefab = P("Tiles/AreaBombTile");
+            grid.HorizontalBombTilePrefab = P("Tiles/HorizontalBombTile");
+            grid.VerticalBombTilePrefab = P("Tiles/VerticalBombTile");
+            grid.CharmTilePrefab = P("Tiles/CharmTile");
+            grid.GiftTilePrefab = P("Tiles/GiftTile");
+            grid.TimeBombTilePrefab = P("Tiles/TimeBombTile");
+            grid.LockTilePrefab = P("Tiles/LockTile");
+            grid.KeyTilePrefab = P("Tiles/KeyTile");
+
+            game.Frame = Child(root, "Frame").transform;
+            game.DragonContainer = Child(root, "DragonContainer");
+            game.DragonGlow = Child(root, "DragonGlow").AddComponent<DragonGlowEffect>();
+            game.DragonGlow.glow = Child(game.DragonGlow.gameObject, "Glow").AddComponent<ParticleSystem>();
+            game.DragonGlow.glowChild = Child(game.DragonGlow.glow.gameObject, "GlowChild").AddComponent<ParticleSystem>();
+            game.DragonGuideArrow = Child(root, "DragonGuideArrow");
+            game.BottomUIDimmer = Child(root, "BottomUIDimmer");
+            game.DragonExitEffectPosition = Child(root, "DragonExitEffectPosition").transform;
+            game.SwapArrowsPrefab = game.GameWinEffect = game.GameLoseEffect = game.TimeBombExplosionPrefab = P("Effects/Effect");
+
+            GameUIController ui = game.UI = Child(root, "UI").AddComponent<GameUIController>();
+            GameObject uiRoot = ui.gameObject;
+            ui.Game = game;
+            ui.Score = Text(uiRoot, "Score");
+            ui.Target = Text(uiRoot, "Target");
+            ui.TargetHeader = Text(uiRoot, "TargetHeader");
+            ui.CounterLabel = Text(uiRoot, "CounterLabel");
+            ui.CounterValue = Text(uiRoot, "CounterValue");
+            ui.DragonName = Text(uiRoot, "DragonName");
+            ui.DragonRune = Child(uiRoot, "DragonRune").AddComponent<PackedSprite>();
+            ui.ScoreboardCheckmark = Child(uiRoot, "ScoreboardCheckmark");
+            ui.TargetScoreCheckmark = Child(uiRoot, "TargetScoreCheckmark");
+            ui.ScoreBar = Child(uiRoot, "ScoreBar").AddComponent<UIProgressBar>();
+            ui.TargetStars = Sprites(uiRoot, "TargetStar");
+            ui.TargetMarkers = Sprites(uiRoot, "TargetMarker");
+            ui.MarkerStars = Sprites(uiRoot, "MarkerStar");
+            ui.CounterBackground = Child(uiRoot, "CounterBackground").AddComponent<UIStateToggleBtn>();
+            ui.HammerBoosterButton = BoosterButton(uiRoot, "HammerBooster");
+            ui.WandBoosterButton = BoosterButton(uiRoot, "WandBooster");
+            ui.ObjectiveProgressPanels = new[] { ObjectiveProgressPanel(uiRoot, "Objective1"), ObjectiveProgressPanel(uiRoot, "Objective2") };
+            MovesCounterController moves = ui.MovesCounter = Child(uiRoot, "MovesCounter").AddComponent<MovesCounterController>();
+            moves.CounterContainer = Child(moves.gameObject, "CounterContainer");
+            moves.CounterLabel = Child(moves.CounterContainer, "Label");
+            moves.CounterValue = Child(moves.CounterContainer, "Value");
+            moves.MovesOpenDoors = Child(moves.gameObject, "MovesOpenDoors");
+            moves.WobblinSpringHolder = Child(moves.gameObject, "WobblinSpringHolder");
+            moves.WobblinOnSpring = Child(moves.WobblinSpringHolder, "WobblinOnSpring");
+            moves.BatPrefab = moves.EelPrefab = P("Effects/Effect");
+            ui.GameResultDialogPrefab = P("Dialogs/GameResultDialog");
+            ui.ObjectiveGuideDialogPrefab = ui.ObjectivesGuideDialogPrefab = P("Dialogs/ObjectiveGuideDialog");
+            ui.BonusMessagePrefab = P("FloatingText");
+            ui.ExtraCreditBannerPrefab = ui.EggstraCreditBannerPrefab = ui.BonusMessageFlairPrefab = ui.ExtraCreditFlairPrefab = P("Effects/Banner");
+
+            BoardGuideManager guide = Child(root, "BoardGuideManager").AddComponent<BoardGuideManager>();
+            guide.Game = game;
+            guide.UI = ui;
+        }
+
+        // The familiars the dragon prefabs name (DragonController.FamiliarName), as AnimatedFamiliarManager makes them.
+        static readonly string[] s_familiars = { "purple_baby", "purple_teen", "purple_adult" };
+
+        // The prefabs Grid, GridCell, GameController and GameUIController instantiate, under "Prefabs/".
+        static void RegisterBoard()
+        {
+            Prefab<PackedSprite>("Sprite");
+            Prefab<PackedSprite>("Effects/Effect");
+            Prefab<PackedSprite>("Effects/Banner");
+            Prefab<PackedSprite>("Grid/DisabledCell");
+            Prefab<Sprite>("Grid/Glow");
+            Prefab<PackedSprite>("Grid/GooSprite");
+            Prefab<PackedSprite>("Grid/GooSpriteDesaturated");
+            Prefab<GridCellBackground>("Grid/CellBackground", b => b.Quadrants = Sprites(b.gameObject, "Quadrant", 4));
+            Prefab<GridCell>("Grid/GridCell", c =>
+            {
+                c.BackgroundSpritePrefab = P("Grid/CellBackground");
+                c.DisabledBackgroundSpritePrefab = P("Grid/DisabledCell");
+                c.GlowPrefab = P("Grid/Glow");
+                c.InactiveBackgroundSpritePrefab = c.CageSpritePrefab = c.CreepSpritePrefab = c.WallSpritePrefab = P("Sprite");
+                c.PortalEntrySpritePrefab = c.PortalExitSpritePrefab = c.PortalEntryPopPrefab = c.PortalExitPopPrefab = P("Sprite");
+                c.GooTopSpritePrefab = P("Grid/GooSpriteDesaturated");
+                c.GooBottomSpritePrefab = P("Grid/GooSprite");
+                c.WallDeathPrefabs = c.GooDeathPrefabs = new[] { P("Effects/Effect"), P("Effects/Effect"), P("Effects/Effect") };
+            });
+            Prefab<Treat>("Tiles/Treat", t => t.Sprite = t.gameObject.AddComponent<PackedSprite>());
+            Tile<BasicTile>("BasicTile", TileType.BASIC, t => t.ConstraintBonusLabel = Text(t.gameObject, "ConstraintBonus"));
+            Tile<BlockTile>("BlockTile", TileType.BLOCK);
+            Tile<FactionBombTile>("FactionBombTile", TileType.FBOMB);
+            Tile<AreaBombTile>("AreaBombTile", TileType.ABOMB);
+            Tile<HorizontalBombTile>("HorizontalBombTile", TileType.HBOMB);
+            Tile<VerticalBombTile>("VerticalBombTile", TileType.VBOMB);
+            Tile<CharmTile>("CharmTile", TileType.CHARM);
+            Tile<GiftTile>("GiftTile", TileType.GIFT);
+            Tile<TimeBombTile>("TimeBombTile", TileType.TIMEBOMB, t => t.CounterText = Text(t.gameObject, "Counter"));
+            Tile<LockTile>("LockTile", TileType.LOCK);
+            Tile<KeyTile>("KeyTile", TileType.KEY);
+            Prefab<EggsplosionEffect>("Effects/effect_egg_splosion", e =>
+            {
+                e.gameObject.AddComponent<ParticleSystem>();
+                e.glow = Child(e.gameObject, "Glow").AddComponent<ParticleSystem>();
+                e.glitter = Child(e.gameObject, "Glitter").AddComponent<ParticleSystem>();
+                e.trail = Child(e.gameObject, "Trail").AddComponent<TrailRenderer>();
+            });
+            Prefab<FloatingText>("FloatingText", f => f.Text = Text(f.gameObject, "Text"));
+            Prefab<FloatingText_NoShadow>("FloatingText_NoShadow", f => f.Text = Text(f.gameObject, "Text"));
+            Prefab<PurpleDragonController>("Dragons/DragonControllers/purple_baby_dragon", d => { d.FamiliarName = "purple_baby"; d.MouthOffset = Child(d.gameObject, "Mouth").transform; });
+            Prefab<VirtualAnimatedFamiliar>("Dragons/VirtualAnimatedFamiliar", v => v.FamiliarRenderer = v.gameObject.AddComponent<MeshRenderer>());
+            foreach (string name in s_familiars)
+                Prefab<AnimatedFamiliar>("Dragons/Familiars/" + name, f =>
+                {
+                    f.RenderCamera = Child(f.gameObject, "RenderCamera").AddComponent<Camera>();
+                    f.GroundAnchor = Child(f.gameObject, "GroundAnchor").transform;
+                    f.OutlineSettings = new AnimatedFamiliar.SpriteOutlineSettings();
+                    f.gameObject.AddComponent<Animation>();
+                });
+            Prefab<ObjectiveSpriteController>("ObjectiveSprite", o =>
+            {
+                o.ScorePrefab = P("Sprite");
+                o.TilePrefabs = Enumerable.Repeat(P("Sprite"), 15).ToArray();
+                o.CellFeaturePrefabs = Enumerable.Repeat(P("Sprite"), 5).ToArray();
+            });
+            Prefab<ObjectivePanelController>("ObjectivePanel", o =>
+            {
+                o.ObjectiveSprite = Instantiate("ObjectiveSprite", o.gameObject).GetComponent<ObjectiveSpriteController>();
+                o.Background = Child(o.gameObject, "Background").AddComponent<PackedSprite>();
+                o.ObjectiveText = Text(o.gameObject, "ObjectiveText");
+                o.ProgressText = Text(o.gameObject, "ProgressText");
+            });
+            Prefab<ObjectiveGuideDialog>("Dialogs/ObjectiveGuideDialog", d =>
+            {
+                d.Frame = Child(d.gameObject, "Frame");
+                d.Objectives = Child(d.gameObject, "Objectives");
+                d.ObjectivePanelPrefab = P("ObjectivePanel");
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                d.AnywhereClosesText = Text(d.gameObject, "AnywhereClosesText");
+            });
+            Prefab<UIProgressBar>("ProgressBar");
+            Prefab<GameResultDialog>("Dialogs/GameResultDialog", d =>
+            {
+                GameObject go = d.gameObject;
+                d.Frame = Child(go, "Frame");
+                d.Background = Child(d.Frame, "Background");
+                d.Perch = Child(d.Frame, "Perch");
+                d.StarsHolder = Child(d.Frame, "StarsHolder");
+                d.AchievedStars = Sprites(d.StarsHolder, "Star");
+                d.ResultContainer = Child(d.Frame, "ResultContainer");
+                d.ResultLabel = Text(d.ResultContainer, "ResultLabel");
+                d.Score = Text(d.ResultContainer, "Score");
+                d.WinBanner = Child(d.Frame, "WinBanner").AddComponent<PackedSprite>();
+                d.WinLetters = Sprites(d.WinBanner.gameObject, "Letter").Select(l => l.gameObject).ToArray();
+                d.LossBanner = Child(d.Frame, "LossBanner").AddComponent<PackedSprite>();
+                d.DragonContainer = Child(d.Frame, "DragonContainer");
+                d.DragonName = Text(d.DragonContainer, "DragonName");
+                d.DragonLevel = Text(d.DragonContainer, "DragonLevel");
+                d.ProgressBarHolder = Child(d.DragonContainer, "ProgressBarHolder");
+                d.ProgressBarPrefabs = Enumerable.Repeat(P("ProgressBar"), 6).ToArray();
+                d.ButtonContainer = Child(d.Frame, "ButtonContainer");
+                d.ContinueButton = Child(d.ButtonContainer, "ContinueButton").AddComponent<UIStateToggleBtn>();
+                d.ContinueButton.SetSize(200f, 80f);
+                d.ContinueButton.scriptWithMethodToInvoke = d;
+                d.ContinueButton.methodToInvoke = "OnContinueClick";
+                d.ContinueText = Text(d.ContinueButton.gameObject, "ContinueText");
+                d.EndButton = Button(d.ButtonContainer, "EndButton", d, "OnEndClick", 0f, -200f);
+                d.WinRetry = Button(d.ButtonContainer, "WinRetry", d, "OnWinRetryClick", 0f, -200f);
+                d.ReplayText = Text(d.WinRetry.gameObject, "ReplayText");
+                d.ObjectivePanelPrefab = P("ObjectivePanel");
+                d.LevelEffectPrefab = d.EvolveEffectPrefab = P("Effects/Effect");
+            });
+            Prefab<LeaderboardModule>("LeaderboardModule", l =>
+            {
+                l.TitlePlaque = Child(l.gameObject, "TitlePlaque");
+                l.TitleText = Text(l.gameObject, "Title");
+                l.SendAllLives = Child(l.gameObject, "SendAllLives");
+                l.InviteButton = Child(l.gameObject, "InviteButton");
+            });
+        }
+
+        static void Tile<T>(string name, TileType type, Action<T> set = null) where T : Tile
+        {
+            Prefab<T>("Tiles/" + name, t =>
+            {
+                t.Type = type;
+                t.gameObject.AddComponent<MeshRenderer>();
+                t.Sprite = t.gameObject.AddComponent<PackedSprite>();
+                t.TreatPrefab = P("Tiles/Treat");
+                set?.Invoke(t);
+            });
+        }
+
+        // A prefab at "Prefabs/" + path: an object with the component T, set up by set.
+        static void Prefab<T>(string path, Action<T> set = null) where T : Component
+        {
+            Host.Prefabs["Prefabs/" + path] = () =>
+            {
+                T component = new GameObject(path).AddComponent<T>();
+                set?.Invoke(component);
+                return component.gameObject;
+            };
+        }
+
+        static GameObject P(string path) { return Host.LoadPrefab("Prefabs/" + path); }
+
+        static GameObject Instantiate(string path, GameObject parent)
+        {
+            GameObject go = (GameObject)UnityEngine.Object.Instantiate(P(path));
+            go.transform.parent = parent.transform;
+            return go;
+        }
+
+        // A named pool of the prefabs at the paths, as ObjectPool.GetInstance(name) finds it.
+        static void Pool(GameObject parent, string name, params string[] paths)
+        {
+            ObjectPool pool = Child(parent, name).AddComponent<ObjectPool>();
+            pool.Name = name;
+            pool.Prefabs = paths.Select(P).ToArray();
+        }
+
+        static PackedSprite[] Sprites(GameObject parent, string name, int count = 3)
+        {
+            return Enumerable.Range(0, count).Select(i => Child(parent, name + i).AddComponent<PackedSprite>()).ToArray();
+        }
+
+        static BoosterButtonController BoosterButton(GameObject parent, string name)
+        {
+            GameObject go = Child(parent, name);
+            go.AddComponent<UIActionBtn>();
+            BoosterButtonController button = go.AddComponent<BoosterButtonController>();
+            button.CountIcon = Child(go, "CountIcon").AddComponent<PackedSprite>();
+            button.CountLabel = Text(go, "Count");
+            button.StatusIcon = Child(go, "StatusIcon").AddComponent<PackedSprite>();
+            button.GlowObject = Child(go, "Glow");
+            button.GlowObject.AddComponent<PulseAnimator>();
+            return button;
+        }
+
+        static ObjectiveProgressPanelController ObjectiveProgressPanel(GameObject parent, string name)
+        {
+            ObjectiveProgressPanelController panel = Child(parent, name).AddComponent<ObjectiveProgressPanelController>();
+            panel.ObjectiveSprite = Instantiate("ObjectiveSprite", panel.gameObject).GetComponent<ObjectiveSpriteController>();
+            panel.ObjectiveText = Text(panel.gameObject, "Progress");
+            panel.CheckMark = Child(panel.gameObject, "CheckMark");
+            panel.gameObject.SetActive(false);
+            return panel;
         }
     }
 }

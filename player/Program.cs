@@ -21,7 +21,8 @@ namespace Player
                 else if (args[i] == "--autoplay") autoPlay = true;
                 else { Console.Error.WriteLine("usage: Player [--frames N] [--debug] [--autoplay]"); return 2; }
             }
-            Start(Path.Combine(AppContext.BaseDirectory, "PersistentData"), debug, autoPlay, -1);
+            string data = Path.Combine(AppContext.BaseDirectory, "PersistentData");
+            Start(data, debug, autoPlay, -1, Path.Combine(data, "server.json"));
             int run = Run(Console.In, Console.IsInputRedirected, frames);
             Console.WriteLine("player: " + run + " frames, level " + Application.loadedLevelName);
             return Host.MissingLevel == null ? 0 : 1;
@@ -29,15 +30,16 @@ namespace Player
 
         public static GameServer Server { get; private set; }
 
-        // Starts the server stand-in on the build config's port (-1) or the given one (0: any free port) and points
-        // the build config's servers at it, then builds the first level, as Unity loads the first scene.
-        public static void Start(string persistentDataPath, bool debug, bool autoPlay, int serverPort)
+        // Starts the server stand-in on the build config's port (-1) or the given one (0: any free port), keeping its
+        // state in serverState if given, and points the build config's servers at it, then builds the first level, as
+        // Unity loads the first scene.
+        public static void Start(string persistentDataPath, bool debug, bool autoPlay, int serverPort, string serverState = null)
         {
             Host.Reset(persistentDataPath);
             Debug.SetDebugBuild(debug);
             BuildConfig.ConfigEntry config = BuildConfig.ActiveConfig;
             Server?.Stop();
-            Server = new GameServer(serverPort < 0 ? new Uri(config.ApiServer).Port : serverPort, Host.ResourcesPath);
+            Server = new GameServer(serverPort < 0 ? new Uri(config.ApiServer).Port : serverPort, Host.ResourcesPath, serverState);
             Server.Start();
             string local = Server.Url.TrimEnd('/');
             config.ApiServer = local;

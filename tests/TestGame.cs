@@ -9,14 +9,16 @@ using Xunit;
 
 namespace Tests
 {
-    // Starts the game as the player does, in a fresh data folder, and records the levels that the code asks for.
+    // Starts the game as the player does, in a fresh data folder (or the given one: a second start), and records the
+    // levels that the code asks for.
     public sealed class TestGame : IDisposable
     {
-        public readonly string DataPath = Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
+        public readonly string DataPath;
         public readonly List<string> LevelsAsked = new List<string>();
 
-        public TestGame(bool buildLevels = false)
+        public TestGame(bool buildLevels = false, string dataPath = null)
         {
+            DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
             Player.Program.Start(DataPath, false, false, 0);
             Host.LevelBuilder = level =>
             {

@@ -18,7 +18,7 @@ public class UIManager
 
     public void PointerDown(Vector3 screenPosition)
     {
-        m_pressed = ControlAt(screenPosition);
+        m_pressed = ControlAt(screenPosition); System.Console.WriteLine("DBG press " + (m_pressed == null ? "none" : m_pressed.name + " " + m_pressed.transform.position) + " cam " + Camera.main.transform.position + " " + string.Join(";", System.Linq.Enumerable.Select(Object.FindObjectsOfType<AutoSpriteControlBase>(), c => c.name + c.transform.position + c.width + "/" + c.controlIsEnabled + "/" + c.gameObject.layer)));
         if (m_pressed == null) return;
         var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
         m_pressed.OnInput(ref ptr);

@@ -1,5 +1,5 @@
 // Stand-ins for the Java side of the game's Android plugins (com.fentario.unity.plugins.push): the local notification
-// manager keeps what it is asked to show and schedule; the GCM and ADM push managers keep what init gives them and,
+// manager keeps what it is asked to show and schedule (and logs each scheduled one); the GCM and ADM push managers keep what init gives them and,
 // with no push service on this machine, report themselves unsupported and unregistered.
 using System;
 using System.Collections.Generic;
@@ -34,6 +34,7 @@ namespace AndroidPlugins
                 case "schedule":
                     Scheduled.RemoveAll(n => n.Id == (int)a[1]);
                     Scheduled.Add(new LocalNotification { Id = (int)a[1], Title = (string)a[2], Message = (string)a[3], FireAtUtc = Epoch.AddMilliseconds((long)a[4]) });
+                    Console.WriteLine("notification scheduled: " + Scheduled[Scheduled.Count - 1]);
                     break;
                 case "cancel":
                     Scheduled.RemoveAll(n => n.Id == (int)a[1]);

@@ -1,5 +1,6 @@
 // Stand-in for the game's server (not to be had): a plain HTTP server on 127.0.0.1 that keeps accounts, player state,
-// friends, messages, scores and analytics events in memory, serves configs from data files, and verifies no purchase.
+// friends, messages, scores and analytics events in memory (all but the events also in a state file when given one),
+// serves configs from data files, and verifies no purchase.
 // Protocol: JSON bodies, answers {"Error": "..."} on failure; X-Auth-Token names the logged-in account. A path may carry
 // any prefix (the client's API path) before its first known part.
 //   POST accounts/authenticate  {Upsert, Providers:[{Provider,Uid,...}]} -> {Account}; finds the account by a provider,
@@ -14,7 +15,7 @@
 //   GET  leaderboards/{board}?filter=ALL|FRIENDS -> {Leaderboards:[{Name,Scores:[{AccountId,Name,Score}]}]}, best first
 //   POST purchases/verify       -> 400: no purchase is verified
 //   GET  configs/{path}         the data file {folder}/{path}(.json|.txt), or a folder's files as one array; 404 if none
-//   POST metrics                [event, ...] -> {}; kept in Events
+//   POST metrics                [event, ...] -> {}; kept in Events, their names logged
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,11 +43,18 @@ namespace Server
         readonly Dictionary<string, Dictionary<string, JObject>> _scores = new Dictionary<string, Dictionary<string, JObject>>();
         HttpListener _listener;
 
-        public GameServer(int port, string configFolder)
+        readonly string _stateFile;
+
+        // With a state file, the accounts, friends, messages and scores outlive the server: read here, written after each call.
+        public GameServer(int port, string configFolder, string stateFile = null)
         {
             Port = port;
             _configFolder = configFolder;
+            _stateFile = stateFile;
+            if (stateFile != null && File.Exists(stateFile)) JsonConvert.PopulateObject(File.ReadAllText(stateFile), State());
         }
+
+        object State() { return new { Accounts = _accounts, Friends = _friends, Messages = _messages, Scores = _scores }; }
 
         public int Port { get; private set; }
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
@@ -122,7 +130,10 @@ namespace Server
                 List<string> path = context.Request.Url.AbsolutePath.Split('/').Where(s => s.Length > 0).Select(Uri.UnescapeDataString).ToList();
                 int root = path.FindIndex(s => Roots.Contains(s));
                 lock (_lock)
+                {
                     (status, answer) = root < 0 ? Fail(404, "no such call") : Route(context.Request, path.Skip(root).ToList(), json);
+                    if (_stateFile != null) File.WriteAllText(_stateFile, JsonConvert.SerializeObject(State()));
+                }
             }
             catch (JsonException e) { (status, answer) = Fail(400, "bad JSON: " + e.Message); }
             catch (Exception e) { (status, answer) = Fail(500, e.Message); }
@@ -162,6 +173,7 @@ namespace Server
                 case "POST purchases/verify": return Fail(400, "purchase not verified: this server verifies no purchase");
                 case "POST metrics":
                     foreach (JToken e in body is JArray a ? a : new JArray(body)) if (e is JObject o) _events.Add(o);
+                    Console.WriteLine("server: events " + string.Join(", ", (body is JArray l ? l : new JArray(body)).Select(e => (string)e["Event"])));
                     return Ok(new JObject());
             }
 

@@ -84,7 +84,10 @@ namespace UnityEngine
                 foreach (Component c in go.components)
                     if (type.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
             }
-            return found.ToArray();
+            // As Unity's, the array is of the type asked for, so callers may cast it.
+            Array typed = Array.CreateInstance(type, found.Count);
+            Array.Copy(found.ToArray(), typed, found.Count);
+            return (Object[])typed;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }

@@ -55,13 +55,14 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
+        // Everything in the folder and its subfolders.
         public static Object[] LoadAll(string path, Type type)
         {
             if (type == typeof(GameObject))
                 return Host.Prefabs.Keys.Where(k => k.StartsWith(path + "/")).Select(k => (Object)Host.LoadPrefab(k)).ToArray();
             string dir = Path.Combine(Host.ResourcesPath, path.Replace('/', Path.DirectorySeparatorChar));
             if (!Directory.Exists(dir)) return new Object[0];
-            return Directory.GetFiles(dir).Where(f => !f.EndsWith(".cs")).OrderBy(f => f).Select(f => (Object)ReadText(f)).ToArray();
+            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cs")).OrderBy(f => f).Select(f => (Object)ReadText(f)).ToArray();
         }
 
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(TextAsset)); }

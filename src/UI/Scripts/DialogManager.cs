@@ -88,6 +88,7 @@ public class DialogManager : UIScript
 		buttonObject.transform.parent = transform;
 		buttonObject.layer = layer;
 		_anywhereClosesBtn = buttonObject.AddComponent<UIButton>();
+		_anywhereClosesBtn.SetSize(10000f, 10000f);
 		_anywhereClosesBtn.SetInputDelegate(OnAnywherePressed);
 		buttonObject.SetActive(false);
 	}

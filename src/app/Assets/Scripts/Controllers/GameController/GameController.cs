@@ -294,6 +294,10 @@ public class GameController : UIScript
       StartCoroutine(HintHighlighter());      
       StartCoroutine(GridInputHandler());
       StartCoroutine(TimeMonitor());
+      if (DragonAcademyController.IsAutoPlayEnabled)
+      {
+         StartCoroutine(AutoPlayer());
+      }
       _initialized = true;
       _isPaused = false;
       yield return StartAndWaitFor(CheckGrid());

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AndroidPlugins;
+using ClientSDK.Renrevel;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ServicesTests
+    {
+        // Launches, and a new user logs in as a guest from the Login screen.
+        static TestGame LoggedIn()
+        {
+            Account.Reset();
+            var game = new TestGame(buildLevels: true);
+            game.Run();
+            UnityEngine.Object.FindObjectOfType<LoginController>().Play();
+            game.Run();
+            return game;
+        }
+
+        [Fact]
+        public void GameEventsUnlockAnAchievementAtItsThreshold()
+        {
+            using (LoggedIn())
+            {
+                // As GameController joins them: the achievement tracker and the stat counter system hear the game's events.
+                GameEventManager events = new GameObject("Game").AddComponent<GameEventManager>();
+                events.AddGameEventHandler(DragonAcademyController.AchievementTracker.HandleGameEvent);
+                events.AddGameEventHandler(new GameEventStatCounterProxy().HandleGameEvent);
+                events.FireEvent(new GameEvent(GameEventType.GAMESTART));
+                AchievementRecord record = Account.Instance.PublicData.AchievementLog.GetRecord("bomb_maker");
+                for (int i = 1; i <= 3; i++)
+                {
+                    Assert.False(record.Unlocked);
+                    events.FireEvent(new GameEvent(GameEventType.TILEMATCH, new Dictionary<string, int> { { "ABOMB", 1 } }));
+                }
+                Assert.True(record.Unlocked);
+                Assert.Equal(3, Account.Instance.PrivateData.StatCounter.LifeStats.Get(GameEventType.TILEMATCH, "ABOMB"));
+            }
+        }
+
+        // Login puts the account in a group of each experiment; a non-dynamic experiment keeps the account's saved group
+        // while the data still has it, and gives a new one of the data's groups when not.
+        [Fact]
+        public void AnExperimentKeepsAnAccountInItsGroup()
+        {
+            using (LoggedIn())
+            {
+                var groups = Account.Instance.PrivateData.ExperimentGroups;
+                string other = groups["iAd"] == "control" ? "ad_tip" : "control";
+                groups["iAd"] = other;
+                Assert.Equal(other, ExperimentManager.GetExperimentGroup("iAd", IAPInterface.AppStore.APPLE, Account.Instance).Id);
+                groups["iAd"] = "removed";
+                string group = ExperimentManager.GetExperimentGroup("iAd", IAPInterface.AppStore.APPLE, Account.Instance).Id;
+                Assert.Contains(group, new[] { "control", "ad_tip" });
+                Assert.Equal(group, groups["iAd"]);
+            }
+        }
+
+        [Fact]
+        public void ANewUserGetsTheDailyNotificationsScheduled()
+        {
+            LocalNotificationManager.Scheduled.Clear();
+            using (LoggedIn())
+            {
+                Assert.Equal(Enumerable.Range(1, 7), LocalNotificationManager.Scheduled.Select(n => n.Id).OrderBy(id => id));
+                Assert.InRange((LocalNotificationManager.Scheduled.First(n => n.Id == 7).FireAtUtc - DateTime.UtcNow).TotalDays, 6.9, 7.1);
+            }
+        }
+
+        [Fact]
+        public void TheMessageOfTheDayShowsOnce()
+        {
+            using (var game = new TestGame(buildLevels: true))
+            {
+                game.Run();
+                string image = Path.Combine(game.DataPath, "motd.png");
+                File.WriteAllBytes(image, new byte[0]);
+                DataCache.Find<MOTD>("motd_0001").Image = image;
+                MOTDManager motd = MOTDManager.Instance;
+                game.Run();
+                int shown = 0;
+                for (int i = 0; i < 3; i++)
+                {
+                    motd.StartCoroutine(motd.DisplayMOTD());
+                    game.Run(50);
+                    MOTDDialog dialog = UnityEngine.Object.FindObjectOfType<MOTDDialog>();
+                    if (dialog != null) { shown++; dialog.OnClose(); }
+                    game.Run();
+                }
+                Assert.Equal(1, shown);
+            }
+        }
+
+        // The settings dialog's puns choice, and the sound turned off as the menu's sound button does, outlive a restart.
+        [Fact]
+        public void SettingsAreKeptAcrossARestart()
+        {
+            using (var game = new TestGame(buildLevels: true))
+            {
+                game.Run();
+                SettingsDialog dialog = OpenSettings(game);
+                Assert.Equal("Puns: Eggnabled", dialog.PunText.Text);
+                dialog.PunCheckbox.Tap();
+                dialog.CloseButton.Tap();
+                GlobalAudio.Instance.SoundFxVolume = 0;
+                game.Run();
+                Player.Program.Start(game.DataPath, false, false, 0);
+                game.Run();
+                Assert.Equal("Puns: Disabled", OpenSettings(game).PunText.Text);
+                Assert.Equal(0f, GlobalAudio.Instance.SoundFxVolume);
+                Assert.Equal(1f, GlobalAudio.Instance.MusicVolume);
+            }
+        }
+
+        static SettingsDialog OpenSettings(TestGame game)
+        {
+            UnityEngine.Object.FindObjectOfType<LoginController>().OnSettingsPressed();
+            game.Run(100);
+            return UnityEngine.Object.FindObjectOfType<SettingsDialog>();
+        }
+    }
+}
