@@ -60,6 +60,9 @@ namespace Player
                         camera.AddComponent<SwipeDetector>();
                         Pool(quests, "Quests", "QuestPOI");
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
+                        GameObject familiars = Child(quests, "AnimatedFamiliarManager");   // the level info's dragon
+                        familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
+                        familiars.AddComponent<AnimatedFamiliarManager>().VirtualAnimatedFamiliarPrefab = P("Dragons/VirtualAnimatedFamiliar");
                         script.LeftParentAnchor = Child(quests, "LeftParentAnchor");
                         script.LeaderboardAnchor = Child(script.LeftParentAnchor, "LeaderboardAnchor");
                         script.InviteFriendAnchor = Child(script.LeftParentAnchor, "InviteFriendAnchor");
@@ -120,7 +123,12 @@ namespace Player
         static void RegisterQuests()
         {
             foreach (string name in new[] { "FOREST1", "MOUNTAIN1" })
-                Prefab<QuestScrollMap>("Quests/Maps/" + name, m => { m.name = name; m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>(); });
+                Prefab<QuestScrollMap>("Quests/Maps/" + name, m =>
+                {
+                    m.name = name;
+                    m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>();
+                    m.Background.gameObject.AddComponent<MeshRenderer>();   // what the map gallery sees of a map
+                });
             Prefab<MilestonePOI>("QuestPOI", poi =>
             {
                 poi.POIMarker = Child(poi.gameObject, "POIMarker").AddComponent<UIStateToggleBtn>();
@@ -135,6 +143,8 @@ namespace Player
             {
                 t.MapName = Text(t.gameObject, "MapName");
                 t.CongratsText = Text(t.gameObject, "CongratsText");
+                t.MapName.gameObject.AddComponent<MeshRenderer>();
+                t.CongratsText.gameObject.AddComponent<MeshRenderer>();
                 t.Flourish = Child(t.gameObject, "Flourish");
             });
             Prefab<QuestPlayerMarker>("PlayerMarker", m =>
@@ -248,11 +258,13 @@ namespace Player
             return root;
         }
 
-        // A camera tagged MainCamera that shows one world unit a screen pixel, the screen's centre at the origin.
+        // A camera tagged MainCamera that shows one world unit a screen pixel, the screen's centre at the origin, from
+        // in front of the level's objects.
         static GameObject MainCamera(GameObject parent)
         {
             GameObject camera = Child(parent, "Camera");
             camera.tag = "MainCamera";
+            camera.transform.localPosition = new Vector3(0f, 0f, -1000f);
             camera.AddComponent<Camera>().orthographicSize = Screen.height / 2f;
             return camera;
         }
@@ -433,7 +445,22 @@ namespace Player
                 d.Headmaster = Child(d.gameObject, "Headmaster");
                 d.AnywhereClosesText = Text(d.gameObject, "AnywhereClosesText");
             });
-            Prefab<UIProgressBar>("ProgressBar");
+            Host.Prefabs["Dialogs/OutOfMovesDialog"] = () =>
+            {
+                OutOfMovesDialog d = new GameObject("OutOfMovesDialog").AddComponent<OutOfMovesDialog>();
+                d.Frame = Child(d.gameObject, "Frame");
+                d.Headmaster = Child(d.Frame, "Headmaster");
+                d.Title = Text(d.Frame, "Title");
+                d.PlayOnButton = Button(d.Frame, "PlayOnButton", null, null, 0f, -150f);
+                d.EndGameButton = Button(d.Frame, "EndGameButton", null, null, 0f, -300f);
+                d.NoBonusContainer = Child(d.Frame, "NoBonusContainer");
+                d.BonusContainer = Child(d.Frame, "BonusContainer");
+                d.ProductIconContainer = Child(d.BonusContainer, "ProductIconContainer");
+                d.BonusText = Text(d.BonusContainer, "BonusText");
+                d.ProductIconPrefab = P("Sprite");
+                d.IconToggle = Child(d.Frame, "IconToggle").AddComponent<UIStateToggleBtn>();
+                return d.gameObject;
+            };
             Prefab<GameResultDialog>("Dialogs/GameResultDialog", d =>
             {
                 GameObject go = d.gameObject;

@@ -1,8 +1,10 @@
 // The start: does Unity's part and no more. It builds the first level, runs the frames, builds each level the code
 // loads (Levels.cs), feeds the input lines of standard input to the engine and prints the log.
 using System;
+using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using Server;
 using UnityEngine;
 
@@ -57,15 +59,22 @@ namespace Player
         {
             int frame = 0, wait = 0;
             bool inputEnded = input == null;
+            var typed = new BlockingCollection<string>();
+            if (!readEachFrame && input != null)
+                new Thread(() => { string l; while ((l = input.ReadLine()) != null) typed.Add(l); typed.CompleteAdding(); }) { IsBackground = true }.Start();
             while (frame < maxFrames)
             {
                 Input.NextFrame();
                 if (wait > 0) wait--;
-                else if (!inputEnded && (readEachFrame || Host.Idle))
+                else if (!inputEnded)
                 {
-                    string line = input.ReadLine();
-                    if (line == null) inputEnded = true;
-                    else wait = Apply(line.Trim());
+                    // Redirected input: a line a frame. A terminal: frames in real time, a line as it is typed, and
+                    // when the game is idle it waits for the next one.
+                    string line = null;
+                    if (readEachFrame) inputEnded = (line = input.ReadLine()) == null;
+                    else if (Host.Idle) inputEnded = !typed.TryTake(out line, Timeout.Infinite);
+                    else if (!typed.TryTake(out line, (int)(Time.Step * 1000))) inputEnded = typed.IsCompleted;
+                    if (line != null) wait = Apply(line.Trim());
                 }
                 Host.Frame();
                 frame++;
