@@ -300,7 +300,7 @@ namespace Player
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>().orthographicSize = Screen.height;
             Pool(root, "BoardObjects", "Grid/GridCell", "Grid/CellBackground", "Grid/DisabledCell", "Grid/GooSprite", "Grid/GooSpriteDesaturated");
-            Pool(root, "BoardEffects", "Effects/effect_egg_splosion");
+            Pool(root, "BoardEffects", "Effects/effect_egg_splosion", "Effects/Effect");
             GameObject familiars = Child(root, "AnimatedFamiliarManager");
             familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
             familiars.AddComponent<AnimatedFamiliarManager>().VirtualAnimatedFamiliarPrefab = P("Dragons/VirtualAnimatedFamiliar");
@@ -319,6 +319,10 @@ namespace Player
             grid.TimeBombTilePrefab = P("Tiles/TimeBombTile");
             grid.LockTilePrefab = P("Tiles/LockTile");
             grid.KeyTilePrefab = P("Tiles/KeyTile");
+            grid.Match4EffectPrefabs = grid.Match5EffectPrefabs = grid.MatchTEffectPrefabs = Effects();
+            grid.LineEffectPrefab = grid.SwapFBombFBombComboPrefab = grid.SwapFBombSpecialComboPrefab = grid.SwapFBombBasicComboPrefab = P("Effects/Effect");
+            grid.SwapABombABombComboPrefab = grid.SwapABombHBombComboPrefab = grid.SwapABombVBombComboPrefab = P("Effects/Effect");
+            grid.SwapHBombHBombComboPrefab = grid.SwapVBombVBombComboPrefab = grid.SwapVBombHBombComboPrefab = grid.SwapLockKeyComboPrefab = P("Effects/Effect");
 
             game.Frame = Child(root, "Frame").transform;
             game.DragonContainer = Child(root, "DragonContainer");
@@ -375,7 +379,7 @@ namespace Player
         static void RegisterBoard()
         {
             Prefab<PackedSprite>("Sprite");
-            Prefab<PackedSprite>("Effects/Effect");
+            Prefab<ParticleSystemAutoDestroy>("Effects/Effect", e => e.gameObject.AddComponent<ParticleSystem>());
             Prefab<PackedSprite>("Effects/Banner");
             Prefab<PackedSprite>("Grid/DisabledCell");
             Prefab<Sprite>("Grid/Glow");
@@ -393,7 +397,7 @@ namespace Player
                 c.GooBottomSpritePrefab = P("Grid/GooSprite");
                 c.WallDeathPrefabs = c.GooDeathPrefabs = new[] { P("Effects/Effect"), P("Effects/Effect"), P("Effects/Effect") };
             });
-            Prefab<Treat>("Tiles/Treat", t => t.Sprite = t.gameObject.AddComponent<PackedSprite>());
+            Prefab<Treat>("Tiles/Treat", t => { t.Sprite = t.gameObject.AddComponent<PackedSprite>(); t.PopPrefabs = Effects(); });
             Tile<BasicTile>("BasicTile", TileType.BASIC, t => t.ConstraintBonusLabel = Text(t.gameObject, "ConstraintBonus"));
             Tile<BlockTile>("BlockTile", TileType.BLOCK);
             Tile<FactionBombTile>("FactionBombTile", TileType.FBOMB);
@@ -414,7 +418,13 @@ namespace Player
             });
             Prefab<FloatingText>("FloatingText", f => f.Text = Text(f.gameObject, "Text"));
             Prefab<FloatingText_NoShadow>("FloatingText_NoShadow", f => f.Text = Text(f.gameObject, "Text"));
-            Prefab<PurpleDragonController>("Dragons/DragonControllers/purple_baby_dragon", d => { d.FamiliarName = "purple_baby"; d.MouthOffset = Child(d.gameObject, "Mouth").transform; });
+            Prefab<PurpleDragonController>("Dragons/DragonControllers/purple_baby_dragon", d =>
+            {
+                d.FamiliarName = "purple_baby";
+                d.MouthOffset = Child(d.gameObject, "Mouth").transform;
+                d.PowerEffects = Effects();
+                d.PowerTileEffectPrefab = P("Effects/Effect");
+            });
             Prefab<VirtualAnimatedFamiliar>("Dragons/VirtualAnimatedFamiliar", v => v.FamiliarRenderer = v.gameObject.AddComponent<MeshRenderer>());
             foreach (string name in s_familiars)
                 Prefab<AnimatedFamiliar>("Dragons/Familiars/" + name, f =>
@@ -509,6 +519,9 @@ namespace Player
                 t.gameObject.AddComponent<MeshRenderer>();
                 t.Sprite = t.gameObject.AddComponent<PackedSprite>();
                 t.TreatPrefab = P("Tiles/Treat");
+                t.DefaultPopPrefab = P("Effects/Effect");
+                t.PopPrefabs = Effects();
+                t.DragonPowerEffectPrefabs = Enumerable.Repeat(P("Sprite"), 6).ToArray();
                 set?.Invoke(t);
             });
         }
@@ -525,6 +538,9 @@ namespace Player
         }
 
         static GameObject P(string path) { return Host.LoadPrefab("Prefabs/" + path); }
+
+        // An effect by faction (GameFaction's six).
+        static GameObject[] Effects() { return Enumerable.Repeat(P("Effects/Effect"), 6).ToArray(); }
 
         static GameObject Instantiate(string path, GameObject parent)
         {

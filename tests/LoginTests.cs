@@ -10,10 +10,11 @@ namespace Tests
 {
     public class LoginTests
     {
-        // Launches to the Login screen with no account in memory, as a fresh process has.
+        // Launches to the Login screen with no account in memory and dialogs that a tap anywhere closes, as a fresh process has.
         static TestGame AtLogin(string dataPath = null)
         {
             Account.Reset();
+            DialogManager.EnableAnywhereCloses();
             var game = new TestGame(buildLevels: true, dataPath: dataPath);
             game.Run();
             return game;
@@ -45,7 +46,7 @@ namespace Tests
                 }
             }
         }
-    
+
         // Connecting Facebook whose login belongs to another account: the server refuses (409), the conflict dialog tells
         // the player, and closing it signs that other account in.
         [Fact]

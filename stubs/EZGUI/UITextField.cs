@@ -18,7 +18,7 @@ public class UIManager
 
     public void PointerDown(Vector3 screenPosition)
     {
-        m_pressed = ControlAt(screenPosition); System.Console.WriteLine("DBG press " + (m_pressed == null ? "none" : m_pressed.name + " " + m_pressed.transform.position) + " cam " + Camera.main.transform.position + " " + string.Join(";", System.Linq.Enumerable.Select(Object.FindObjectsOfType<AutoSpriteControlBase>(), c => c.name + c.transform.position + c.width + "/" + c.controlIsEnabled + "/" + c.gameObject.layer)));
+        m_pressed = ControlAt(screenPosition);
         if (m_pressed == null) return;
         var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
         m_pressed.OnInput(ref ptr);
@@ -41,7 +41,7 @@ public class UIManager
         float nearest = float.MaxValue;
         foreach (AutoSpriteControlBase c in Object.FindObjectsOfType<AutoSpriteControlBase>())
         {
-            if (!c.controlIsEnabled || c.IsHidden() || !c.enabled || (rayMask & (1 << c.gameObject.layer)) == 0) continue;
+            if (!c.controlIsEnabled || c.IsHidden() || !c.enabled || (rayMask & (1 << c.gameObject.layer)) == 0 || c.width <= 0f || c.height <= 0f) continue;
             Vector3 half = new Vector3(c.width / 2f, c.height / 2f, 0f);
             Vector3 min = cam.WorldToScreenPoint(c.transform.TransformPoint(-half));
             Vector3 max = cam.WorldToScreenPoint(c.transform.TransformPoint(half));

@@ -181,7 +181,7 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 bool live = go.activeInHierarchy;
-                foreach (GameObject g in Tree(go).Reverse())
+                foreach (GameObject g in Tree(go))   // parent before child, as Unity sends OnDestroy
                 {
                     foreach (Component c in g.components.ToList()) Retire(c, live);
                     g.destroyed = true;
@@ -209,7 +209,8 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        // As a scene or prefab gives them: serialized strings, arrays and lists are empty, not null.
+        // As a scene or prefab gives them: serialized strings, arrays and lists are empty, not null. An array or list
+        // of a class that is neither an Object nor [Serializable] is not serialized: it stays null.
         internal static void SerializedDefaults(Component c)
         {
             for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
@@ -217,9 +218,11 @@ namespace UnityEngine
                 {
                     if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
+                    Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                    if (et != null && et.IsClass && et != typeof(string) && !typeof(Object).IsAssignableFrom(et) && !et.IsDefined(typeof(SerializableAttribute), false)) continue;
                     if (ft == typeof(string)) f.SetValue(c, "");
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                    else if (et != null) f.SetValue(c, Activator.CreateInstance(ft));
                 }
         }
 
