@@ -372,8 +372,14 @@ namespace Player
             guide.UI = ui;
         }
 
-        // The familiars the dragon prefabs name (DragonController.FamiliarName), as AnimatedFamiliarManager makes them.
-        static readonly string[] s_familiars = { "purple_baby", "purple_teen", "purple_adult" };
+        // The dragons of DragonConfig's prefab paths by colour, and the familiars they name (DragonController.FamiliarName)
+        // by age, as AnimatedFamiliarManager makes them.
+        static readonly Dictionary<string, Type> s_dragons = new Dictionary<string, Type>
+        {
+            { "red", typeof(RedDragonController) }, { "gold", typeof(GoldDragonController) }, { "green", typeof(GreenDragonController) },
+            { "blue", typeof(BlueDragonController) }, { "purple", typeof(PurpleDragonController) }, { "bone", typeof(BoneDragonController) },
+        };
+        static readonly string[] s_familiars = s_dragons.Keys.SelectMany(c => new[] { c + "_baby", c + "_teen", c + "_adult" }).ToArray();
 
         // The prefabs Grid, GridCell, GameController and GameUIController instantiate, under "Prefabs/".
         static void RegisterBoard()
@@ -383,6 +389,7 @@ namespace Player
             Prefab<PackedSprite>("Effects/Banner");
             Prefab<PackedSprite>("Grid/DisabledCell");
             Prefab<Sprite>("Grid/Glow");
+            Prefab<IngredientArrow>("Grid/CharmArrow", a => a.gameObject.AddComponent<PackedSprite>());
             Prefab<PackedSprite>("Grid/GooSprite");
             Prefab<PackedSprite>("Grid/GooSpriteDesaturated");
             Prefab<GridCellBackground>("Grid/CellBackground", b => b.Quadrants = Sprites(b.gameObject, "Quadrant", 4));
@@ -393,6 +400,7 @@ namespace Player
                 c.GlowPrefab = P("Grid/Glow");
                 c.InactiveBackgroundSpritePrefab = c.CageSpritePrefab = c.CreepSpritePrefab = c.WallSpritePrefab = P("Sprite");
                 c.PortalEntrySpritePrefab = c.PortalExitSpritePrefab = c.PortalEntryPopPrefab = c.PortalExitPopPrefab = P("Sprite");
+                c.CharmArrowSpritePrefab = P("Grid/CharmArrow");
                 c.GooTopSpritePrefab = P("Grid/GooSpriteDesaturated");
                 c.GooBottomSpritePrefab = P("Grid/GooSprite");
                 c.WallDeathPrefabs = c.GooDeathPrefabs = new[] { P("Effects/Effect"), P("Effects/Effect"), P("Effects/Effect") };
@@ -418,13 +426,18 @@ namespace Player
             });
             Prefab<FloatingText>("FloatingText", f => f.Text = Text(f.gameObject, "Text"));
             Prefab<FloatingText_NoShadow>("FloatingText_NoShadow", f => f.Text = Text(f.gameObject, "Text"));
-            Prefab<PurpleDragonController>("Dragons/DragonControllers/purple_baby_dragon", d =>
+            foreach (string name in s_familiars)
             {
-                d.FamiliarName = "purple_baby";
-                d.MouthOffset = Child(d.gameObject, "Mouth").transform;
-                d.PowerEffects = Effects();
-                d.PowerTileEffectPrefab = P("Effects/Effect");
-            });
+                Type type = s_dragons[name.Substring(0, name.IndexOf('_'))];
+                Host.Prefabs["Prefabs/Dragons/DragonControllers/" + name + "_dragon"] = () =>
+                {
+                    var dragon = (DragonController)new GameObject(name + "_dragon").AddComponent(type);
+                    dragon.FamiliarName = name;
+                    dragon.MouthOffset = Child(dragon.gameObject, "Mouth").transform;
+                    dragon.PowerEffects = Effects();
+                    return dragon.gameObject;
+                };
+            }
             Prefab<VirtualAnimatedFamiliar>("Dragons/VirtualAnimatedFamiliar", v => v.FamiliarRenderer = v.gameObject.AddComponent<MeshRenderer>());
             foreach (string name in s_familiars)
                 Prefab<AnimatedFamiliar>("Dragons/Familiars/" + name, f =>
