@@ -26,8 +26,11 @@ namespace Player
                         app.AddComponent<ChaosSocial>();
                         app.AddComponent<AccountManager>();
                         app.AddComponent<AndroidLocalNotificationManager>();
-                        app.AddComponent<FacebookRequests>();
+                        app.AddComponent<FacebookRequests>().MFSDialogPrefab = P("Dialogs/MFSDialog");
                         app.AddComponent<Analytics>();
+                        app.AddComponent<IAPInterface>();
+                        app.AddComponent<ProductPurchaser>();
+                        app.AddComponent<AssetBundles>();
                         app.AddComponent<DragonAcademyController>().AutoPlay = AutoPlay;
                     });
                     Root("SplashController").AddComponent<SplashController>();
@@ -50,6 +53,15 @@ namespace Player
                     Button(script.Options, "PlayButton", script, "Play", 0f, 0f);
                 }) },
             { "Home", () => Root("HomeController").AddComponent<HomeController>() },
+            // The story: its pages play in turn (each page's frames in order), then the map.
+            { "Story", () => Scene("StoryBoard", story =>
+                {
+                    StoryBoard script = story.AddComponent<StoryBoard>();
+                    MainCamera(story);
+                    script.PagePrefabs = new[] { P("Story/Page1"), P("Story/Page2") };
+                    script.SkipButton = Button(story, "SkipButton", script, "OnSkip", 220f, -420f);
+                    script.SkipButton.gameObject.SetActive(false);
+                }) },
             { "Quests", () =>
                 {
                     GameObject camera = null;
@@ -58,7 +70,7 @@ namespace Player
                         QuestController script = quests.AddComponent<QuestController>();
                         camera = MainCamera(quests);
                         camera.AddComponent<SwipeDetector>();
-                        Pool(quests, "Quests", "QuestPOI");
+                        Pool(quests, "Quests", "QuestPOI", "POIFacebookPic");
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
                         GameObject familiars = Child(quests, "AnimatedFamiliarManager");   // the level info's dragon
                         familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
@@ -71,17 +83,20 @@ namespace Player
                         script.LivesText = Text(script.LivesButton.gameObject, "LivesText");
                         script.LivesCountdownBg = Child(script.LivesButton.gameObject, "LivesCountdownBg");
                         script.LivesCountdownText = Text(script.LivesCountdownBg, "LivesCountdownText");
-                        script.InboxButton = Child(script.LeftParentAnchor, "InboxButton").AddComponent<UIButton>();
+                        script.InboxButton = Button(script.LeftParentAnchor, "InboxButton", null, null, -250f, -400f);   // screen (70, 80)
                         script.InboxCountContainer = Child(script.InboxButton.gameObject, "InboxCountContainer");
                         script.InboxCount = Text(script.InboxCountContainer, "InboxCount");
-                        script.EmptyInbox = Child(script.LeftParentAnchor, "EmptyInbox").AddComponent<UIButton>();
+                        script.EmptyInbox = Button(script.LeftParentAnchor, "EmptyInbox", null, null, -250f, -400f);
                         script.EmptyInboxPlus = Child(script.EmptyInbox.gameObject, "Plus");
                         script.CampaignButton = Child(quests, "CampaignButton").AddComponent<UIStateToggleBtn>();
+                        script.CampaignButton.SetSize(100f, 100f);   // the Book of Chapters, at the screen's top right
+                        script.CampaignButton.transform.localPosition = new Vector3(250f, 400f, 0f);
                         script.CampaignCountIcon = Child(script.CampaignButton.gameObject, "CountIcon");
                         script.CampaignCountText = Text(script.CampaignCountIcon, "CountText");
                         script.CampaignLockIcon = Child(script.CampaignButton.gameObject, "LockIcon");
                         script.CampaignBookGlow = Child(script.CampaignButton.gameObject, "BookGlow");
                         script.CampaignKey = Child(script.CampaignButton.gameObject, "Key");
+                        foreach (GameObject hidden in new[] { script.CampaignLockIcon, script.CampaignBookGlow, script.CampaignKey }) hidden.SetActive(false);
                     });
                     Scene("MapController", map =>
                     {
@@ -101,6 +116,20 @@ namespace Player
             RegisterQuests();
             RegisterBoard();
             RegisterServices();
+            RegisterStore();
+            RegisterFriends();
+            foreach (string page in new[] { "Page1", "Page2" })
+                Prefab<StoryPage>("Story/" + page, p =>
+                {
+                    StoryFrameGroup group = Child(p.gameObject, "Group").AddComponent<StoryFrameGroup>();
+                    p.Groups = new[] { group };
+                    group.Frames = new[] { "Frame1", "Frame2" }.Select(name =>
+                    {
+                        GameObject frame = Child(group.gameObject, page + name);
+                        frame.AddComponent<PackedSprite>();
+                        return frame.AddComponent<StoryFrame>();
+                    }).ToArray();
+                });
             Host.Prefabs["Prefabs/Background"] = () =>
             {
                 GameObject background = new GameObject("Background");
@@ -138,6 +167,8 @@ namespace Player
                 poi.LevelNumText = Text(poi.gameObject, "LevelNumText");
                 poi.StarContainer = Child(poi.gameObject, "Stars");
                 poi.Stars = Sprites(poi.StarContainer, "Star");
+                foreach (PackedSprite star in poi.Stars) star.gameObject.AddComponent<MeshRenderer>();   // EarnStar fades it in
+                poi.FacebookPicsPrefab = P("POIFacebookPics");
             });
             Prefab<MapTitle>("MapTitle", t =>
             {
@@ -166,7 +197,10 @@ namespace Player
             {
                 l.FacebookButton = Child(l.gameObject, "FacebookButton");
                 l.FacebookButton.AddComponent<UIButton>();
-                l.ConnectDescription = Child(l.gameObject, "ConnectDescription");
+                l.FacebookButtonText = Text(l.FacebookButton, "Text");
+                l.ConnectDescription = Text(l.gameObject, "ConnectDescription").gameObject;
+                l.LoadingEgg = Child(l.gameObject, "LoadingEgg");
+                l.LeaderboardSlotPrefab = P("LeaderboardSlot");
             });
             // The milestone's level before it is played: its Play button (at the screen's centre) starts the game.
             Prefab<LevelInfoDialog>("LevelInfoDialog", d =>
@@ -187,6 +221,23 @@ namespace Player
                 d.PlayButton = Button(d.gameObject, "PlayButton", d, "OnContinue", 0f, 0f).gameObject;
                 d.LeaderboardsPrefab = P("LevelLeaderboards");
             });
+            // The Book of Chapters: a row a campaign, its buttons' Data the campaign.
+            Prefab<CampaignRow>("CampaignRow", r =>
+            {
+                r.Title = Text(r.gameObject, "Title");
+                r.Description = Text(r.gameObject, "Description");
+                r.RowButton = Child(r.gameObject, "RowButton").AddComponent<UIButton>();
+                r.PlayButton = Child(r.gameObject, "PlayButton").AddComponent<UIButton>();
+                r.UnlockIcon = Child(r.gameObject, "UnlockIcon");
+            });
+            Host.Prefabs["Dialogs/QuestCampaignsDialog"] = () =>
+            {
+                QuestCampaignsDialog d = new GameObject("QuestCampaignsDialog").AddComponent<QuestCampaignsDialog>();
+                d.List = Child(d.gameObject, "List").AddComponent<UIScrollList>();
+                d.CampaignRow = P("CampaignRow");
+                d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 400f);
+                return d.gameObject;
+            };
             Host.Prefabs["Dialogs/GuideBasicDialog"] = () =>
             {
                 GuideBasicDialog d = new GameObject("GuideBasicDialog").AddComponent<GuideBasicDialog>();
@@ -198,6 +249,70 @@ namespace Player
                 d.ClickBlocker = Child(d.gameObject, "ClickBlocker").AddComponent<UIButton>();
                 d.Headmaster = Child(d.gameObject, "Headmaster");
                 return d.gameObject;
+            };
+        }
+
+        // The store's dialogs: a product's purchase (its price on the green button, which buys and then closes it),
+        // out of lives (buy, ask, close) and a dragon unlocked.
+        static void RegisterStore()
+        {
+            Host.Prefabs["Dialogs/ItemUnlockDialog"] = () =>
+            {
+                ItemUnlockDialog d = new GameObject("ItemUnlockDialog").AddComponent<ItemUnlockDialog>();
+                GameObject go = d.gameObject;
+                d.Frame = Child(go, "Frame");
+                d.Headmaster = Child(go, "Headmaster");
+                d.Title = Text(go, "Title");
+                d.Subtitle = Text(go, "Subtitle");
+                d.AdTipText = Text(go, "AdTipText");
+                d.ImageContainer = Child(go, "ImageContainer");
+                d.ImageHolder = Child(d.ImageContainer, "ImageHolder");
+                d.ItemCountContainer = Child(d.ImageContainer, "ItemCountContainer");
+                d.ItemCount = Text(d.ItemCountContainer, "ItemCount");
+                d.IconButton = Child(d.ImageContainer, "IconButton").AddComponent<UIButton>();
+                d.BonusMainItemPosition = Child(go, "BonusMainItemPosition").transform;
+                d.BonusImageContainer = Child(go, "BonusImageContainer");
+                d.BonusImageHolder = Child(d.BonusImageContainer, "BonusImageHolder");
+                d.BonusCountContainer = Child(d.BonusImageContainer, "BonusCountContainer");
+                d.BonusCount = Text(d.BonusCountContainer, "BonusCount");
+                d.PlusIcon = Child(go, "PlusIcon");
+                d.GreenButton = Button(go, "GreenButton", null, null, 0f, -200f);
+                d.GreenButtonText = Text(d.GreenButton.gameObject, "GreenButtonText");
+                d.PriceText = Text(d.GreenButton.gameObject, "PriceText");
+                d.LoadingEgg = Child(go, "LoadingEgg");
+                d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
+                return go;
+            };
+            Host.Prefabs["Dialogs/OutOfLivesDialog"] = () =>
+            {
+                OutOfLivesDialog d = new GameObject("OutOfLivesDialog").AddComponent<OutOfLivesDialog>();
+                GameObject go = d.gameObject;
+                d.Facebook = Child(go, "Facebook");
+                d.Purchase = Child(go, "Purchase");
+                Button(d.Purchase, "BuyButton", d, "Buy", 0f, 0f);
+                d.AskButton = Button(d.Facebook, "AskButton", d, "Ask", 0f, -100f);
+                Text(d.AskButton.gameObject, "Text");
+                Button(go, "CloseButton", d, "Close", 250f, 400f);
+                d.TimeText = Text(go, "TimeText");
+                d.HeaderText = Text(go, "HeaderText");
+                d.Heart = Child(go, "Heart").AddComponent<PackedSprite>();
+                d.LoadingEgg = Child(go, "LoadingEgg");
+                return go;
+            };
+            Host.Prefabs["Dialogs/UnlockDragonDialog"] = () =>
+            {
+                UnlockDragonDialog d = new GameObject("UnlockDragonDialog").AddComponent<UnlockDragonDialog>();
+                GameObject go = d.gameObject;
+                d.Headmaster = Child(go, "Headmaster");
+                d.Title = Text(go, "Title");
+                d.Subtitle = Text(go, "Subtitle");
+                d.DragonLocation = Child(go, "DragonLocation").transform;
+                d.DragonHeadshot = Child(go, "DragonHeadshot").AddComponent<PackedSprite>();
+                d.ConfettiPrefab = P("Effects/Effect");
+                d.GreenButton = Button(go, "GreenButton", null, null, 0f, -200f);
+                d.GreenButtonText = Text(d.GreenButton.gameObject, "GreenButtonText");
+                d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
+                return go;
             };
         }
 
@@ -218,6 +333,7 @@ namespace Player
                 script.PunCheckbox.methodToInvoke = "OnPunsPressed";
                 script.PunText = Text(dialog, "PunText");
                 script.Version = Text(dialog, "Version");
+                Button(dialog, "StoryButton", script, "OnStory", -250f, 400f);
                 return dialog;
             };
             Host.Prefabs["Prefabs/Dialogs/MOTDDialog"] = () =>
@@ -230,6 +346,173 @@ namespace Player
                 Button(dialog, "CloseButton", script, "OnClose", 250f, 400f);
                 return dialog;
             };
+        }
+
+        // Friends: the inbox, giving lives, the invite prompt, the Facebook offer and the friend selector (dialogs with their
+        // rows), the friends' pictures on the map, and the leaderboards' slots and rows. Pictures are blank placeholders.
+        static void RegisterFriends()
+        {
+            Prefab<InboxRow>("InboxRow", r =>
+            {
+                r.Container = Child(r.gameObject, "Container");
+                r.InviteButton = Button(r.gameObject, "InviteButton", r, "OnInvite", 0f, 0f).gameObject;
+                FriendRow(r.gameObject, r.Container, out r.Checkbox, out r.DefaultFBPic, out r.ProfilePicContainer, out r.PictureFrame, out r.RowButton, out r.RowBg, out r.PlayerName);
+                r.SentIcons = Child(r.Container, "SentIcons");
+                r.SentIcons.AddComponent<UIStateToggleBtn>();
+                r.Description = Text(r.Container, "Description");
+            });
+            Prefab<GiveLifeRow>("GiveLifeRow", r =>
+            {
+                r.Container = Child(r.gameObject, "Container");
+                FriendRow(r.gameObject, r.Container, out r.Checkbox, out r.DefaultFBPic, out r.ProfilePicContainer, out r.PictureFrame, out r.RowButton, out r.RowBg, out r.PlayerName);
+                r.Description = Text(r.Container, "Description");
+            });
+            Prefab<MFSRow>("MFSRow", r =>
+            {
+                r.Container = Child(r.gameObject, "Container");
+                FriendRow(r.gameObject, r.Container, out r.Checkbox, out r.DefaultFBPic, out r.ProfilePicContainer, out r.PictureFrame, out r.RowButton, out r.RowBg, out r.PlayerName);
+            });
+            // The inbox: Select All (top left), Accept (bottom), Close (top right); with no message, Connect or Invite.
+            Dialog<InboxDialog>(d =>
+            {
+                GameObject go = d.gameObject;
+                d.List = Child(go, "List").AddComponent<UIScrollList>();
+                d.InboxRow = P("InboxRow");
+                d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
+                d.ConfirmButton = Button(go, "ConfirmButton", null, null, 0f, -380f).gameObject;
+                d.LoadingEgg = Child(go, "LoadingEgg");
+                d.SelectAllButton = Button(go, "SelectAllButton", null, null, -200f, 300f);
+                d.SelectAllToggle = Checkbox(go, "SelectAllToggle");
+                d.SelectAllText = Child(go, "SelectAllText");
+                d.EmptyInboxText = Child(go, "EmptyInboxText");
+                d.AskButton = Button(go, "AskButton", d, "OnAsk", 0f, -85f);
+                d.AskButton.spriteText = Text(d.AskButton.gameObject, "Text");
+                d.AskPrompt = Text(go, "AskPrompt");
+                d.EmptyRule = Child(go, "EmptyRule");
+            });
+            Dialog<GiveLivesDialog>(d =>
+            {
+                GameObject go = d.gameObject;
+                d.List = Child(go, "List").AddComponent<UIScrollList>();
+                d.RowPrefab = P("GiveLifeRow");
+                d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
+                d.ConfirmButton = Button(go, "ConfirmButton", null, null, 0f, -380f).gameObject;
+                d.SelectAllButton = Button(go, "SelectAllButton", null, null, -200f, 300f);
+                d.SelectAllToggle = Checkbox(go, "SelectAllToggle");
+                d.SelectAllText = Child(go, "SelectAllText");
+            });
+            Dialog<InvitePromptDialog>(d =>
+            {
+                Button(d.gameObject, "InviteButton", d, "OnInvite", 0f, -200f);
+                Button(d.gameObject, "CloseButton", d, "OnClose", 250f, 400f);
+            });
+            Dialog<FacebookOfferDialog>(d =>
+            {
+                GameObject go = d.gameObject;
+                d.Frame = Child(go, "Frame");
+                d.Title = Text(d.Frame, "Title");
+                d.HammerIconCount = Text(d.Frame, "HammerIconCount");
+                d.GreenBannerText = Text(d.Frame, "GreenBannerText");
+                d.Bullet1Text = Text(d.Frame, "Bullet1Text");
+                d.Bullet2Text = Text(d.Frame, "Bullet2Text");
+                d.Bullet3Text = Text(d.Frame, "Bullet3Text");
+                d.ConnectButton = Button(go, "ConnectButton", null, null, 0f, -200f);
+                d.ButtonText = Text(d.ConnectButton.gameObject, "ButtonText");
+                d.LoadingEgg = Child(go, "LoadingEgg");
+            });
+            // The friend selector of invites and requests: Send (bottom), Close (top right).
+            Prefab<MFSDialog>("Dialogs/MFSDialog", d =>
+            {
+                GameObject go = d.gameObject;
+                d.List = Child(go, "List").AddComponent<UIScrollList>();
+                d.InputField = Child(go, "InputField").AddComponent<UITextField>();
+                Text(d.InputField.gameObject, "Text");
+                d.TallRowPrefab = d.ShortRowPrefab = P("MFSRow");
+                d.TitleText = Text(go, "TitleText");
+                d.ButtonText = Text(Button(go, "SendButton", d, "OnSend", 0f, -380f).gameObject, "ButtonText");
+                Button(go, "CloseButton", d, "OnClose", 250f, 400f);
+                d.SearchClearButton = Child(go, "SearchClearButton");
+                d.ThrottleMessage = Text(go, "ThrottleMessage");
+                d.AllFriends = Child(go, "AllFriends").AddComponent<UIStateToggleBtn>();
+                d.GameFriends = Child(go, "GameFriends").AddComponent<UIStateToggleBtn>();
+                d.LastSent = Child(go, "LastSent").AddComponent<UIStateToggleBtn>();
+                d.GameFriendsDisabled = Child(go, "GameFriendsDisabled");
+                d.LastSentDisabled = Child(go, "LastSentDisabled");
+            });
+            Prefab<POIFacebookPic>("POIFacebookPic", p =>
+            {
+                p.ProfilePicContainer = Child(p.gameObject, "ProfilePic");
+                p.ProfilePicContainer.AddComponent<SimpleSprite>();
+                p.PlayerFrame = Child(p.gameObject, "PlayerFrame");
+                p.DefaultFBPic = Child(p.gameObject, "DefaultFBPic");
+                p.PlayerName = Text(p.gameObject, "PlayerName").gameObject;
+            });
+            Prefab<POIFacebookPics>("POIFacebookPics", p =>
+            {
+                p.POIFBPicPrefab = P("POIFacebookPic");
+                p.PicFrameTrail = Child(p.gameObject, "PicFrameTrail");
+                p.FacebookIcon = Child(p.gameObject, "FacebookIcon");
+                p.ExpandButton = Child(p.gameObject, "ExpandButton").AddComponent<UIButton>();
+            });
+            Prefab<LeaderboardSlot>("LeaderboardSlot", s =>
+            {
+                s.ProfilePicContainer = Child(s.gameObject, "ProfilePic");
+                s.ProfilePicContainer.AddComponent<SimpleSprite>();
+                s.DefaultFBPic = Child(s.gameObject, "DefaultFBPic");
+                s.LeaderboardPosition = Text(s.gameObject, "Position").gameObject;
+                s.PlayerName = Text(s.gameObject, "PlayerName").gameObject;
+                s.PlayerScoreText = Text(s.gameObject, "Score").gameObject;
+                s.SendLifeButton = Child(s.gameObject, "SendLifeButton").AddComponent<UIButton>();
+            });
+            Prefab<LeaderboardRow>("LeaderboardRow", r =>
+            {
+                r.ProfilePicContainer = Child(r.gameObject, "ProfilePic");
+                r.ProfilePicContainer.AddComponent<SimpleSprite>();
+                r.DefaultFBPic = Child(r.gameObject, "DefaultFBPic");
+                r.PictureFrame = Child(r.gameObject, "PictureFrame");
+                r.LeaderboardPosition = Text(r.gameObject, "Position").gameObject;
+                r.PlayerName = Text(r.gameObject, "PlayerName").gameObject;
+                r.PlayerScoreText = Text(r.gameObject, "Score").gameObject;
+                r.SendLifeButton = Child(r.gameObject, "SendLifeButton").AddComponent<UIButton>();
+                r.RowButton = Child(r.gameObject, "RowButton").AddComponent<UIButton>();
+                r.StarTotalSymbol = Child(r.gameObject, "StarTotalSymbol");
+                r.RowBg = Child(r.gameObject, "RowBg").AddComponent<UIStateToggleBtn>();
+            });
+            Prefab<PackedSprite>("Quests/GlobalLeaderboardTray");
+        }
+
+        // A friend's row: its checkbox (Checked, Unchecked), picture, name and the button that checks it.
+        static void FriendRow(GameObject row, GameObject container, out GameObject checkbox, out GameObject defaultPic, out GameObject pic,
+            out GameObject frame, out UIButton button, out GameObject bg, out SpriteText name)
+        {
+            checkbox = Checkbox(container, "Checkbox").gameObject;
+            defaultPic = Child(container, "DefaultFBPic");
+            pic = Child(container, "ProfilePic");
+            pic.AddComponent<SimpleSprite>();
+            frame = Child(container, "PictureFrame");
+            button = Child(container, "RowButton").AddComponent<UIButton>();
+            button.SetSize(500f, 100f);
+            bg = Child(row, "RowBg");
+            bg.AddComponent<PackedSprite>();
+            name = Text(container, "PlayerName");
+        }
+
+        // A dialog that DialogManager opens: the prefab at "Dialogs/" + its class name.
+        static void Dialog<T>(Action<T> set) where T : Component
+        {
+            Host.Prefabs["Dialogs/" + typeof(T).Name] = () =>
+            {
+                T dialog = new GameObject(typeof(T).Name).AddComponent<T>();
+                set(dialog);
+                return dialog.gameObject;
+            };
+        }
+
+        static UIStateToggleBtn Checkbox(GameObject parent, string name)
+        {
+            UIStateToggleBtn box = Child(parent, name).AddComponent<UIStateToggleBtn>();
+            box.states = new[] { "Checked", "Unchecked" };
+            return box;
         }
 
         public static bool Build(string level)
@@ -370,6 +653,8 @@ namespace Player
             BoardGuideManager guide = Child(root, "BoardGuideManager").AddComponent<BoardGuideManager>();
             guide.Game = game;
             guide.UI = ui;
+            guide.GuideBasicDialogPrefab = Host.LoadPrefab("Dialogs/GuideBasicDialog");
+            guide.GuideComboDialogPrefab = P("Dialogs/ObjectiveComboDialog");
         }
 
         // The dragons of DragonConfig's prefab paths by colour, and the familiars they name (DragonController.FamiliarName)
@@ -437,9 +722,6 @@ namespace Player
                     dragon.PowerEffects = Effects();
                     return dragon.gameObject;
                 };
-            }
-            Prefab<VirtualAnimatedFamiliar>("Dragons/VirtualAnimatedFamiliar", v => v.FamiliarRenderer = v.gameObject.AddComponent<MeshRenderer>());
-            foreach (string name in s_familiars)
                 Prefab<AnimatedFamiliar>("Dragons/Familiars/" + name, f =>
                 {
                     f.RenderCamera = Child(f.gameObject, "RenderCamera").AddComponent<Camera>();
@@ -447,6 +729,8 @@ namespace Player
                     f.OutlineSettings = new AnimatedFamiliar.SpriteOutlineSettings();
                     f.gameObject.AddComponent<Animation>();
                 });
+            }
+            Prefab<VirtualAnimatedFamiliar>("Dragons/VirtualAnimatedFamiliar", v => v.FamiliarRenderer = v.gameObject.AddComponent<MeshRenderer>());
             Prefab<ObjectiveSpriteController>("ObjectiveSprite", o =>
             {
                 o.ScorePrefab = P("Sprite");
@@ -459,6 +743,13 @@ namespace Player
                 o.Background = Child(o.gameObject, "Background").AddComponent<PackedSprite>();
                 o.ObjectiveText = Text(o.gameObject, "ObjectiveText");
                 o.ProgressText = Text(o.gameObject, "ProgressText");
+            });
+            Prefab<ObjectiveComboDialog>("Dialogs/ObjectiveComboDialog", d =>
+            {
+                d.Frame = Child(d.gameObject, "Frame");
+                d.ObjectiveModulePrefab = P("ObjectiveModule");
+                d.AnywhereClosesText = Text(d.gameObject, "AnywhereClosesText");
+                d.Headmaster = Child(d.gameObject, "Headmaster");
             });
             Prefab<ObjectiveGuideDialog>("Dialogs/ObjectiveGuideDialog", d =>
             {
@@ -521,6 +812,22 @@ namespace Player
                 l.TitleText = Text(l.gameObject, "Title");
                 l.SendAllLives = Child(l.gameObject, "SendAllLives");
                 l.InviteButton = Child(l.gameObject, "InviteButton");
+                l.List = Child(l.gameObject, "List").AddComponent<UIScrollList>();
+                l.LeaderboardRow = P("LeaderboardRow");
+                l.ScrollArrowTop = Child(l.gameObject, "ScrollArrowTop");
+                l.ScrollArrowTop.AddComponent<UIButton>();
+                l.ScrollArrowBottom = Child(l.gameObject, "ScrollArrowBottom");
+                l.ScrollArrowBottom.AddComponent<UIButton>();
+                l.CampaignName = Text(l.gameObject, "CampaignName");
+                l.SendAllUIContainer = Child(l.SendAllLives, "SendAllUIContainer");
+                l.SendAllButton = Child(l.SendAllUIContainer, "SendAllButton").AddComponent<UIButton>();
+                InviteFBFriendController invite = l.InviteButton.AddComponent<InviteFBFriendController>();   // an app-less friend to invite
+                invite.DefaultFBPic = Child(l.InviteButton, "DefaultFBPic");
+                invite.ProfilePicContainer = Child(l.InviteButton, "ProfilePic");
+                invite.ProfilePicContainer.AddComponent<SimpleSprite>();
+                invite.PictureFrame = Child(l.InviteButton, "PictureFrame");
+                invite.FriendName = Text(l.InviteButton, "FriendName");
+                invite.InviteButton = Child(l.InviteButton, "Button").AddComponent<UIButton>();
             });
         }
 

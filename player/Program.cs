@@ -33,8 +33,8 @@ namespace Player
         public static GameServer Server { get; private set; }
 
         // Starts the server stand-in on the build config's port (-1) or the given one (0: any free port), keeping its
-        // state in serverState if given, and points the build config's servers at it, then builds the first level, as
-        // Unity loads the first scene.
+        // state in serverState if given, and points the build config's servers and Facebook's app requests at it, then
+        // builds the first level, as Unity loads the first scene.
         public static void Start(string persistentDataPath, bool debug, bool autoPlay, int serverPort, string serverState = null)
         {
             Host.Reset(persistentDataPath);
@@ -47,6 +47,7 @@ namespace Player
             config.ApiServer = local;
             config.AssetServer = local + "/assets";
             config.MetricsUrl = local + "/metrics";
+            Facebook.FB.RequestsServer = Server.Url;
             Levels.AutoPlay = autoPlay;
             Levels.Register();
             Host.LevelBuilder = Levels.Build;

@@ -112,7 +112,9 @@ namespace Tests
             {
                 GameController controller = PlayFirstBoard(game);
                 Grid grid = controller.Grid;
-                PlayerMove move = grid.GetAvailableMoves().OrderBy(m => m.Cell1.GridPosition.Y).First();
+                List<GridPosition> guided = controller._restrictedMovePositions;
+                PlayerMove move = grid.GetAvailableMoves().OrderBy(m => m.Cell1.GridPosition.Y)
+                    .First(m => guided == null || guided.Contains(m.Cell1.GridPosition) && guided.Contains(m.Cell2.GridPosition));
                 Tile[] swapped = { move.Cell1.Tile, move.Cell2.Tile };
                 Dictionary<Tile, GridPosition> before = grid.GetCells().ToDictionary(c => c.Tile, c => c.GridPosition);
 

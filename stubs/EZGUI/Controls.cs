@@ -41,7 +41,7 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 
     public object Data { get { return data; } set { data = value; } }
     public bool controlIsEnabled { get { return m_controlIsEnabled; } set { m_controlIsEnabled = value; } }
-    public SpriteText spriteText { get { return m_spriteText != null ? m_spriteText : (m_spriteText = GetComponentInChildren<SpriteText>()); } }
+    public SpriteText spriteText { get { return m_spriteText != null ? m_spriteText : (m_spriteText = GetComponentInChildren<SpriteText>()); } set { m_spriteText = value; } }
 
     public void SetInputDelegate(EZInputDelegate del) { m_input = del; }
     public void AddInputDelegate(EZInputDelegate del) { m_input += del; }

@@ -1,8 +1,12 @@
-// Stand-in for the Facebook Unity SDK (outside library; no network): a local test user logs in, with a local friends
-// list; Graph calls are answered from that local state through their callbacks, at once.
+// Stand-in for the Facebook Unity SDK (outside library; Facebook is not reached): a local test user logs in, the other
+// local users are its friends; Graph calls are answered from that local state through their callbacks, at once. App
+// requests go to the server that RequestsServer names (the game server's stand-in keeps them as messages to each
+// recipient) and come back from it as the recipient's apprequests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 
 namespace Facebook
@@ -36,18 +40,24 @@ namespace Facebook
             public string Name { get { return FirstName + " " + LastName; } }
         }
 
-        static readonly Person s_me = new Person { Id = TestUserId, FirstName = "Test", LastName = "User", Installed = true };
-        static readonly List<Person> s_friends = new List<Person>
+        static readonly List<Person> s_users = new List<Person>
         {
+            new Person { Id = TestUserId, FirstName = "Test", LastName = "User", Installed = true },
             new Person { Id = "100000000000002", FirstName = "Ada", LastName = "Friend", Installed = true },
             new Person { Id = "100000000000003", FirstName = "Ben", LastName = "Friend", Installed = true },
             new Person { Id = "100000000000004", FirstName = "Cleo", LastName = "Friend", Installed = false },
         };
-        // Requests other players sent the test user (none unless a friend sends one), those it sent, its scores, its achievements.
-        static readonly List<JObject> s_incoming = new List<JObject>();
-        static readonly List<JObject> s_sent = new List<JObject>();
+        static Person s_me = s_users[0];
+        // The logged-in user's achievements and score.
         static readonly List<string> s_achievements = new List<string>();
-        static int s_score, s_nextId = 1;
+        static int s_score;
+        static readonly HttpClient s_http = new HttpClient(new HttpClientHandler { UseProxy = false });
+
+        // Where app requests go (the game server's stand-in, http://127.0.0.1:port/); the player and tests set it.
+        public static string RequestsServer { get; set; }
+
+        // The local user that the next Login signs in: the test user unless a test names one of its friends.
+        public static string LocalUserId { get; set; } = TestUserId;
 
         public static bool IsLoggedIn { get; private set; }
         public static string UserId { get; private set; }
@@ -66,6 +76,7 @@ namespace Facebook
         public static void Login(string scope, FacebookDelegate callback)
         {
             IsLoggedIn = true;
+            s_me = s_users.First(u => u.Id == LocalUserId);
             UserId = s_me.Id;
             AccessToken = "local-fb-token-" + Guid.NewGuid().ToString("N");
             callback(new FBResult(new JObject { ["is_logged_in"] = true, ["user_id"] = UserId, ["access_token"] = AccessToken }.ToString(Newtonsoft.Json.Formatting.None), null));
@@ -86,7 +97,7 @@ namespace Facebook
             if (method == HttpMethod.GET && who == s_me.Id && edge == null)
                 answer = Profile();
             else if (method == HttpMethod.GET && who == s_me.Id && edge == "apprequests")
-                answer = new JObject { ["data"] = new JArray(s_incoming) };
+                answer = Requests(HttpMethod.GET, "apprequests/" + s_me.Id, null);
             else if (method == HttpMethod.POST && who == s_me.Id && edge == "achievements" && formData != null && formData.ContainsKey("achievement"))
             {
                 s_achievements.Add(formData["achievement"]);
@@ -98,11 +109,7 @@ namespace Facebook
                 answer = new JObject { ["success"] = true };
             }
             else if (method == HttpMethod.DELETE && edge == null)
-            {
-                string id = path.Split('_')[0];
-                int removed = s_incoming.RemoveAll(r => (string)r["id"] == id || (string)r["id"] == path);
-                answer = removed > 0 ? new JObject { ["success"] = true } : null;
-            }
+                answer = Requests(HttpMethod.DELETE, "apprequests/" + Uri.EscapeDataString(path), null);
             callback(answer != null ? new FBResult(answer.ToString(Newtonsoft.Json.Formatting.None), null) : new FBResult(null, "Unsupported Graph call: " + method + " " + query));
         }
 
@@ -114,10 +121,25 @@ namespace Facebook
                 callback(new FBResult(null, "Not logged in"));
                 return;
             }
-            string requestId = (s_nextId++).ToString();
-            var recipients = new JArray(to ?? new string[0]);
-            s_sent.Add(new JObject { ["id"] = requestId, ["message"] = message, ["title"] = title, ["data"] = data, ["to"] = recipients });
-            callback(new FBResult(new JObject { ["request"] = requestId, ["to"] = recipients }.ToString(Newtonsoft.Json.Formatting.None), null));
+            JToken answer = Requests(HttpMethod.POST, "apprequests", new JObject
+            {
+                ["from"] = new JObject { ["id"] = s_me.Id, ["name"] = s_me.Name },
+                ["to"] = new JArray(to ?? new string[0]), ["message"] = message, ["title"] = title, ["data"] = data,
+            });
+            callback(answer != null ? new FBResult(answer.ToString(Newtonsoft.Json.Formatting.None), null) : new FBResult(null, "App request not sent"));
+        }
+
+        // An app request call to RequestsServer; null when it fails.
+        static JToken Requests(HttpMethod method, string path, JObject body)
+        {
+            try
+            {
+                var request = new HttpRequestMessage(new System.Net.Http.HttpMethod(method.ToString()), RequestsServer.TrimEnd('/') + "/" + path);
+                if (body != null) request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+                using (HttpResponseMessage response = s_http.SendAsync(request).Result)
+                    return response.IsSuccessStatusCode ? JToken.Parse(response.Content.ReadAsStringAsync().Result) : null;
+            }
+            catch (Exception) { return null; }
         }
 
         static JObject Profile()
@@ -131,7 +153,7 @@ namespace Facebook
                 ["picture"] = Picture(),
                 ["friends"] = new JObject
                 {
-                    ["data"] = new JArray(s_friends.Select(f => new JObject
+                    ["data"] = new JArray(s_users.Where(f => f != s_me).Select(f => new JObject
                     {
                         ["id"] = f.Id, ["name"] = f.Name, ["installed"] = f.Installed, ["picture"] = Picture()
                     }))

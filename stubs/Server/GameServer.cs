@@ -8,7 +8,8 @@
 //   GET  accounts/me            -> {Account}
 //   PUT  accounts/{id}          the account (player state) -> {Account} with Version+1; 409 when Version is stale
 //   PUT  accounts/{id}/friends  {Networks:{provider:[{Uid,...}]}} -> {}; keeps the friends' uids
-//   GET  accounts/{id}/friends  -> {Accounts:[...]}: the accounts logged in with those uids (without token or private data)
+//   GET  accounts/{id}/friends  -> {Accounts:[...]}: the accounts logged in with those uids (without token or private data),
+//                               each with FriendData {provider in lower case: its provider entry's Data}
 //   GET  messages               -> {Messages:[...]} sent to the account and not accepted
 //   POST messages/accept        {MessageIds:[...]} -> {}
 //   POST leaderboards           {Leaderboards:{board:[{Name,Score}]}} -> {}; keeps each account's best score a board
@@ -16,6 +17,10 @@
 //   POST purchases/verify       -> 400: no purchase is verified
 //   GET  configs/{path}         the data file {folder}/{path}(.json|.txt), or a folder's files as one array; 404 if none
 //   POST metrics                [event, ...] -> {}; kept in Events, their names logged
+//   Facebook's app requests (no token; the Facebook stand-in's calls), kept as messages to "facebook:{uid}":
+//   POST apprequests            {from:{id,name}, to:[uid], message, title, data} -> {request, to}
+//   GET  apprequests/{uid}      -> {data:[{id, from, to:{id}, message, title, data}]}
+//   DELETE apprequests/{id}     -> {success}; 404 if none
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +36,7 @@ namespace Server
 {
     public class GameServer
     {
-        static readonly string[] Roots = { "accounts", "messages", "leaderboards", "purchases", "configs", "metrics" };
+        static readonly string[] Roots = { "accounts", "messages", "leaderboards", "purchases", "configs", "metrics", "apprequests" };
         const StringComparison NoCase = StringComparison.OrdinalIgnoreCase;
 
         readonly object _lock = new object();
@@ -100,12 +105,14 @@ namespace Server
         public string SendMessage(string accountId, string type, string text, JObject data = null)
         {
             string id = NewId();
-            lock (_lock)
-            {
-                if (!_messages.TryGetValue(accountId, out List<JObject> list)) _messages[accountId] = list = new List<JObject>();
-                list.Add(new JObject { ["_id"] = id, ["Type"] = type, ["text"] = text, ["Data"] = data });
-            }
+            lock (_lock) Inbox(accountId).Add(new JObject { ["_id"] = id, ["Type"] = type, ["text"] = text, ["Data"] = data });
             return id;
+        }
+
+        List<JObject> Inbox(string key)
+        {
+            if (!_messages.TryGetValue(key, out List<JObject> list)) _messages[key] = list = new List<JObject>();
+            return list;
         }
 
         static int FreePort()
@@ -159,7 +166,7 @@ namespace Server
         {
             if (path[0] == "configs") return method + " configs";
             if (path.Count == 1) return method + " " + path[0];
-            string second = (path[0] == "accounts" && path[1] != "me" && path[1] != "authenticate") || path[0] == "leaderboards" ? "{id}" : path[1];
+            string second = (path[0] == "accounts" && path[1] != "me" && path[1] != "authenticate") || path[0] == "leaderboards" || path[0] == "apprequests" ? "{id}" : path[1];
             return method + " " + path[0] + "/" + second + (path.Count > 2 ? "/" + path[2] : "");
         }
 
@@ -175,6 +182,15 @@ namespace Server
                     foreach (JToken e in body is JArray a ? a : new JArray(body)) if (e is JObject o) _events.Add(o);
                     Console.WriteLine("server: events " + string.Join(", ", (body is JArray l ? l : new JArray(body)).Select(e => (string)e["Event"])));
                     return Ok(new JObject());
+                case "POST apprequests":
+                    string requestId = NewId();
+                    foreach (string uid in (Get(body, "to") as JArray ?? new JArray()).Select(t => (string)t))
+                        Inbox("facebook:" + uid).Add(new JObject { ["id"] = requestId + "_" + uid, ["from"] = Get(body, "from"), ["to"] = new JObject { ["id"] = uid },
+                            ["message"] = Get(body, "message"), ["title"] = Get(body, "title"), ["data"] = Get(body, "data") });
+                    return Ok(new JObject { ["request"] = requestId, ["to"] = Get(body, "to") });
+                case "GET apprequests/{id}": return Ok(new JObject { ["data"] = new JArray(Inbox("facebook:" + path[1])) });
+                case "DELETE apprequests/{id}":
+                    return _messages.Values.Sum(l => l.RemoveAll(m => (string)m["id"] == path[1])) > 0 ? Ok(new JObject { ["success"] = true }) : Fail(404, "no such request");
             }
 
             string token = request.Headers["X-Auth-Token"];
@@ -195,7 +211,7 @@ namespace Server
                     }
                     return Ok(new JObject());
                 case "GET accounts/{id}/friends":
-                    return Ok(new JObject { ["Accounts"] = new JArray(FriendsOf(myId).Select(Public)) });
+                    return Ok(new JObject { ["Accounts"] = new JArray(FriendsOf(myId).Select(Public).Select(WithFriendData)) });
                 case "GET messages":
                     return Ok(new JObject { ["Messages"] = new JArray(_messages.TryGetValue(myId, out var inbox) ? inbox : new List<JObject>()) });
                 case "POST messages/accept":
@@ -288,6 +304,14 @@ namespace Server
                 copy.Properties().Where(p => string.Equals(p.Name, name, NoCase)).ToList().ForEach(p => p.Remove());
             foreach (JToken p in Providers(copy)) (p as JObject)?.Remove("AuthToken");
             return copy;
+        }
+
+        // A friend's account with its providers' data as FriendData, by network name in lower case ("FB": "facebook").
+        static JObject WithFriendData(JObject account)
+        {
+            string Network(JToken p) { string name = ((string)Get(p, "Provider") ?? "").ToLowerInvariant(); return name == "fb" ? "facebook" : name; }
+            account["FriendData"] = new JObject(Providers(account).Select(p => new JProperty(Network(p), Get(p, "Data") as JObject ?? new JObject { ["Uid"] = Get(p, "Uid") })));
+            return account;
         }
 
         // A data file under the config folder (.json, .txt or as named), or every file of a folder as one array.

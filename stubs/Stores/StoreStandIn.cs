@@ -1,6 +1,6 @@
 // Stand-in switch for the store plugins below (outside libraries; no store is reached): every store answers unpaid,
 // so a purchase fails through its failure event, unless a test itself sets SimulatePaidForTests. Product lists give
-// back the ids asked for, priced from Prices (empty price for an id it doesn't hold).
+// back the ids asked for, priced from Prices ($0.99 for an id it doesn't hold).
 using System.Collections.Generic;
 
 public static class StoreStandIn
@@ -14,7 +14,7 @@ public static class StoreStandIn
     internal static string PriceOf(string sku)
     {
         string price;
-        return Prices.TryGetValue(sku, out price) ? price : string.Empty;
+        return Prices.TryGetValue(sku, out price) ? price : "$0.99";
     }
 
     internal const string UnpaidError = "Purchase not completed: no payment was made";

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ClientSDK.Renrevel;
+using Facebook;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // Facebook's local users: the test user and its friends Ada and Ben.
+    public class FriendsTests : IDisposable
+    {
+        const string Me = "100000000000001", Ada = "100000000000002", Ben = "100000000000003";
+
+        public void Dispose() { FB.LocalUserId = Me; }
+
+        // A new account on the quest map.
+        static TestGame OnTheMap()
+        {
+            Account.Reset();
+            var game = new TestGame(buildLevels: true);
+            game.Run();
+            UnityEngine.Object.FindObjectOfType<LoginController>().Play();
+            game.Run(300);
+            return game;
+        }
+
+        // Connects the account to Facebook as the local user uid, the way the game's Connect buttons do.
+        static void Connect(TestGame game, string uid)
+        {
+            FB.LocalUserId = uid;
+            FB.Login("", r => { });
+            DragonAcademyController.Instance.StartCoroutine(DragonAcademyController.Instance.AuthenticateFacebook());
+            game.Run(100);
+        }
+
+        static InboxRow[] OpenInbox(TestGame game)
+        {
+            FacebookRequests.Instance.FetchRequests();
+            ServerMessage.FetchMessages();
+            game.Run(30);
+            DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowInboxDialog(new InboxDialogInputData(), null));
+            game.Run(100);
+            return UnityEngine.Object.FindObjectsOfType<InboxRow>().Where(r => r.Data != null).ToArray();
+        }
+
+        // Checks every message and presses Accept.
+        static void AcceptAll(TestGame game, InboxRow[] rows)
+        {
+            foreach (InboxRow row in rows) row.RowButton.Tap();
+            UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton.GetComponent<UIButton>().Tap();
+            game.Run(100);
+        }
+
+        [Fact]
+        public void ALifeAFriendSendsReachesTheInboxThroughTheServerAndAcceptingItAddsALife()
+        {
+            using (TestGame game = OnTheMap())
+            {
+                Connect(game, Ada);
+                FacebookRequests.Instance.SendMoreLivesReward(Me);   // Ada's account gives the test user a life
+                Connect(game, Me);
+                InboxRow life = Assert.Single(OpenInbox(game));
+                Assert.Equal("Ada sent you an extra life!", life.Description.Text);
+                int lives = Account.Instance.PrivateData.Lives;
+                AcceptAll(game, new[] { life });
+                Assert.Equal(lives + 1, Account.Instance.PrivateData.Lives);
+            }
+        }
+
+        // A message the server sends with a reward (three Runic Hammers): accepted, its reward is given; the inbox opened
+        // again has nothing left to accept.
+        [Fact]
+        public void AMessageAcceptedTwiceCountsOnce()
+        {
+            using (TestGame game = OnTheMap())
+            {
+                var reward = Newtonsoft.Json.Linq.JObject.Parse("{\"Rewards\":[{\"ProductId\":\"1000\",\"Quantity\":1}]}");
+                Player.Program.Server.SendMessage(Account.Instance.Id, ServerMessage.MESSAGE_TYPE_CSR, "Sorry for the wait!", reward);
+                int hammers = Account.Instance.PrivateData.Boosters.TryGetValue(BoosterType.HAMMER, out int h) ? h : 0;
+                InboxRow message = Assert.Single(OpenInbox(game));
+                Assert.Equal("Customer Service", message.PlayerName.Text);
+                AcceptAll(game, new[] { message });
+                AcceptAll(game, OpenInbox(game));
+                Assert.Equal(hammers + 3, Account.Instance.PrivateData.Boosters[BoosterType.HAMMER]);
+            }
+        }
+
+        // The map's friends: each friend's name by the milestone it is at.
+        static string[] FriendsOnTheMap(TestGame game)
+        {
+            Application.LoadLevel("Quests");
+            game.Run(100);
+            return UnityEngine.Object.FindObjectsOfType<POIFacebookPic>().Where(p => p.gameObject.activeInHierarchy)
+                .Select(p => p.transform.parent.parent.GetComponent<MilestonePOI>().Milestone.Id + " " + p.PlayerName.GetComponent<SpriteText>().Text).OrderBy(n => n).ToArray();
+        }
+
+        // Connected, with no friend who plays: no friend on the map, and a level's leaderboard lists no one and asks to invite.
+        [Fact]
+        public void AnEmptyFriendsListShowsNoFriendAndAsksToInvite()
+        {
+            using (TestGame game = OnTheMap())
+            {
+                Connect(game, Me);
+                Assert.Empty(ChaosSocial.Instance.Friends);
+                Assert.Empty(FriendsOnTheMap(game));
+                LevelLeaderboards board = Leaderboard(game);
+                Assert.Empty(board.GetComponentsInChildren<LeaderboardSlot>());
+                Assert.Equal("Invite your friends to play!", board.ConnectDescription.GetComponent<SpriteText>().Text);
+            }
+        }
+
+        // Ada and Ben played the first level (their accounts saved with their progress): the map shows them at that level,
+        // and its leaderboard lists them best first.
+        [Fact]
+        public void FriendsShowAtTheirMilestoneAndTheLevelsLeaderboardListsThemBestFirst()
+        {
+            using (TestGame game = OnTheMap())
+            {
+                Played(Ada, "Ada", 500);
+                Played(Ben, "Ben", 900);
+                Connect(game, Me);
+                Assert.Equal(new[] { First.Id + " Ada", First.Id + " Ben" }, FriendsOnTheMap(game));
+                Assert.Equal(new[] { "1 Ben 900", "2 Ada 500" }, Leaderboard(game).GetComponentsInChildren<LeaderboardSlot>()
+                    .Select(s => string.Join(" ", new[] { s.LeaderboardPosition, s.PlayerName, s.PlayerScoreText }.Select(t => t.GetComponent<SpriteText>().Text))));
+            }
+        }
+
+        static Milestone First { get { return QuestController.CurrentCampaign.Quests[0].Milestones[0]; } }
+
+        // The first level's leaderboard, as the level's dialog shows it.
+        static LevelLeaderboards Leaderboard(TestGame game)
+        {
+            var board = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/LevelLeaderboards", typeof(GameObject)))).GetComponent<LevelLeaderboards>();
+            board.Init(First);
+            game.Run(10);
+            return board;
+        }
+
+        // A friend's account on the server, logged in with Facebook, that scored on the first level.
+        static void Played(string uid, string name, int score)
+        {
+            DAAppClient client = DragonAcademyController.AppClient;
+            var login = client.Authenticate(new ApplicationClient<ServerMessage, Account, FriendData>.Requests.AuthenticationRequest
+            {
+                Upsert = true,
+                Providers = new List<ProviderEntry<FriendData>> { new ProviderEntry<FriendData> { Provider = ProviderType.FACEBOOK, Uid = uid } },
+            });
+            while (!login.Done) { }
+            Account friend = login.Response.Account;
+            friend.DisplayName = name;
+            friend.PublicData = new PublicPlayerState
+            {
+                CampaignProgress = new Dictionary<string, CampaignProgressData> { { "main", new CampaignProgressData { CurrentMilestone = First, QuestProgress = new QuestProgressData[0] } } },
+                LevelScores = new Dictionary<string, ScoreRecordSet> { { First.Id, new ScoreRecordSet(First.Id, new[] { new ScoreRecord { Score = score } }) } },
+            };
+            var save = client.UpdateAccount(friend, friend.Id, friend.AuthToken);
+            while (!save.Done) { }
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using ClientSDK.Utils;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class ProgressTests
+    {
+        static void RunUntil(Func<bool> done, int maxFrames = 3000)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++) Host.Frame();
+        }
+
+        // A new account on the map, as a fresh process has it.
+        static TestGame AtMap()
+        {
+            Account.Reset();
+            DialogManager.EnableAnywhereCloses();
+            var game = new TestGame(buildLevels: true);
+            game.Run();
+            UnityEngine.Object.FindObjectsOfType<UIButton>().First(b => b.name == "PlayButton").Tap();
+            RunUntil(() => UnityEngine.Object.FindObjectOfType<MilestonePOI>() != null);
+            RunUntil(() => false, 300);
+            return game;
+        }
+
+        // Plays the one-move level (tests/Levels) as the given milestone, as the map starts it; wins or loses by its score
+        // ranks, then goes on from the result dialog.
+        static GameController Play(Milestone milestone, int[] ranks, bool won = true)
+        {
+            LevelConfig level = Json.GetObjectFromJson<LevelConfig>(Data("test_win"));
+            ranks.CopyTo(level.Objectives.ScoreRanks, 0);
+            var playerConfig = new PlayerConfig(Account.Instance.PrivateData.CurrentDragon, new BoosterType[0]);
+            GameController.StartQuestMilestoneGame(DragonAcademyController.ScoreConfig, playerConfig, null, new TestMilestone(level, milestone));
+            GameController game = null;
+            RunUntil(() => (game = UnityEngine.Object.FindObjectOfType<GameController>()) != null && game.IsInitialized() && !game.IsProcessing());
+            RunUntil(() => false, 3);
+            game.OnPlayerMove(game.Grid.GetAvailableMoves().First());
+            foreach (string button in won ? new[] { "ContinueButton" } : new[] { "EndGameButton", "EndButton" })
+            {
+                RunUntil(() => GameObject.Find(button) != null, 5000);
+                RunUntil(() => false, 60);
+                GameObject.Find(button).GetComponent<AutoSpriteControlBase>().Tap();
+            }
+            RunUntil(() => UnityEngine.Object.FindObjectOfType<MilestonePOI>() != null, 5000);
+            RunUntil(() => false, 600);
+            return game;
+        }
+
+        static string Data(string name, [CallerFilePath] string here = "")
+        {
+            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "Levels", name + ".json"));
+        }
+
+        class TestMilestone : Milestone
+        {
+            public TestMilestone(LevelConfig level, Milestone of)
+            {
+                Id = level.Id;
+                _level = level;
+                level.Milestone = this;
+                Init(of.Quest, of.MilestoneIndex);
+                Init(of.CampaignLevelNumber);
+            }
+        }
+
+        static Milestone MilestoneAt(int quest, int index) { return QuestUtils.GetMilestone("main", quest, index); }
+
+        [Fact]
+        public void AWonGameUnlocksTheNextMilestoneAndKeepsTheBestStars()
+        {
+            using (TestGame game = AtMap())
+            {
+                Play(MilestoneAt(0, 0), new[] { 1, 2, 3 });
+                MilestoneResult result = QuestUtils.GetMilestoneResult(MilestoneAt(0, 0));
+                Assert.Equal(3, result.StarsEarned);
+                Assert.Equal("main_002", QuestUtils.GetLastActiveMilestone().Id);
+                Assert.Equal("Quests", game.LevelsAsked.Last());
+
+                Play(MilestoneAt(0, 0), new[] { 1, 100000, 200000 });
+                Assert.Equal(3, result.StarsEarned);
+                Assert.Equal(2, result.CompletionCount);
+            }
+        }
+
+        [Fact]
+        public void ALostGameChangesNoProgress()
+        {
+            using (TestGame game = AtMap())
+            {
+                Play(MilestoneAt(0, 0), new[] { 100000, 200000, 300000 }, won: false);
+                MilestoneResult result = QuestUtils.GetMilestoneResult(MilestoneAt(0, 0));
+                Assert.Equal(1, result.AttemptCount);
+                Assert.Equal(0, result.StarsEarned + result.CompletionCount);
+                Assert.Equal("main_001", QuestUtils.GetLastActiveMilestone().Id);
+                Assert.Equal("Quests", game.LevelsAsked.Last());
+            }
+        }
+
+        // The Book of Chapters (other campaigns) opens once the campaign's unlock level is won; 1 here, as the admin flag
+        // sets it to 0, since campaign "main" has 4 levels.
+        [Fact]
+        public void TheCampaignBookUnlocksAtItsLevel()
+        {
+            int unlockLevel = QuestController.CAMPAIGNS_UNLOCK_LEVEL;
+            try
+            {
+                QuestController.CAMPAIGNS_UNLOCK_LEVEL = 1;
+                using (TestGame game = AtMap())
+                {
+                    QuestController quests = UnityEngine.Object.FindObjectOfType<QuestController>();
+                    Assert.True(quests.CampaignLockIcon.activeSelf);
+                    Assert.False(quests.CampaignKey.activeSelf);
+                    quests.CampaignButton.Tap();
+                    RunUntil(() => false, 60);
+                    Assert.Contains("Find a key", UnityEngine.Object.FindObjectOfType<ObjectiveModule>().DialogText.Text);
+                    DialogManager.AnywhereClosesBtn.Tap();
+                    Play(MilestoneAt(0, 0), new[] { 1, 2, 3 });
+                    quests = UnityEngine.Object.FindObjectOfType<QuestController>();
+                    Assert.True(quests.CampaignKey.activeSelf);
+                    Assert.Contains("unlocked the [#FF0000]Book of Chapters", UnityEngine.Object.FindObjectOfType<ObjectiveModule>().DialogText.Text);
+
+                    // The book opens; campaign "aqua" must be bought, and the store answers unpaid: it stays locked.
+                    quests.CampaignButton.Tap();
+                    RunUntil(() => false, 60);
+                    UnityEngine.Object.FindObjectsOfType<CampaignRow>().First(r => r.Data.Id == "aqua").RowButton.Tap();
+                    RunUntil(() => GameObject.Find("GreenButton") != null);
+                    RunUntil(() => false, 60);
+                    GameObject.Find("GreenButton").GetComponent<UIButton>().Tap();
+                    RunUntil(() => false, 300);
+                    Assert.False(QuestUtils.GetCampaignHistory("aqua").IsUnlocked);
+                    Assert.Equal("main", QuestController.CurrentCampaign.Id);
+                }
+            }
+            finally { QuestController.CAMPAIGNS_UNLOCK_LEVEL = unlockLevel; }
+        }
+
+        // Quest 1 with a gate of 5 stars or 2 keys (diplomas), its two milestones won with 2 stars each.
+        [Fact]
+        public void AGateOpensOnlyWithItsStarsOrKeys()
+        {
+            using (AtMap())
+            {
+                Quest gated = Json.GetObjectFromJson<Quest>(Data("quest_gated"));
+                gated.Init(QuestController.CurrentCampaign, 0);
+                foreach (Milestone m in gated.Milestones) { QuestUtils.GetMilestoneResult(m).CompletionCount = 1; QuestUtils.GetMilestoneResult(m).StarsEarned = 2; }
+                CampaignHistory campaign = QuestUtils.GetCampaignHistory("main");
+                campaign.AddDiploma();
+                Assert.Equal(QuestGateState.LOCKED, QuestUtils.CheckQuestGateRequirements(gated));
+                campaign.AddDiploma();
+                Assert.Equal(QuestGateState.DIPLOMAS, QuestUtils.CheckQuestGateRequirements(gated));
+                campaign.ClearDiplomas();
+                QuestUtils.GetMilestoneResult(gated.Milestones[1]).StarsEarned = 3;
+                Assert.Equal(QuestGateState.STARS, QuestUtils.CheckQuestGateRequirements(gated));
+                QuestUtils.UnlockQuestGate(gated, QuestGateState.STARS);
+                Assert.True(QuestUtils.GetQuestHistory(gated).IsGateUnlocked);
+            }
+        }
+    }
+}
