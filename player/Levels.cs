@@ -72,6 +72,7 @@ namespace Player
                         camera.AddComponent<SwipeDetector>();
                         Pool(quests, "Quests", "QuestPOI", "POIFacebookPic");
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
+                        script.DownloadCampaignPrefab = P("MapDownloadDialog");
                         GameObject familiars = Child(quests, "AnimatedFamiliarManager");   // the level info's dragon
                         familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
                         familiars.AddComponent<AnimatedFamiliarManager>().VirtualAnimatedFamiliarPrefab = P("Dragons/VirtualAnimatedFamiliar");
@@ -105,6 +106,7 @@ namespace Player
                         script.Container = Child(map, "Container");
                         script.MapTitlePrefab = P("MapTitle");
                         script.PlayerMarkerPrefab = P("PlayerMarker");
+                        script.DownlaodMapPrefab = P("MapDownloadDialog");
                         script.LeftAnchor = Child(map, "LeftAnchor").transform;
                         script.RightAnchor = Child(map, "RightAnchor").transform;
                     });
@@ -157,7 +159,54 @@ namespace Player
                     m.name = name;
                     m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>();
                     m.Background.gameObject.AddComponent<MeshRenderer>();   // what the map gallery sees of a map
+                    m.QuestEndPOIPrefab = P("QuestEndPOI");
                 });
+            // The quest's gate at its end: the diploma to earn, and its marker that opens the unlock dialog.
+            Prefab<QuestEndPOI>("QuestEndPOI", e =>
+            {
+                e.Diploma = Child(e.gameObject, "Diploma").AddComponent<UIStateToggleBtn>();
+                e.Marker = Child(e.gameObject, "Marker").AddComponent<UIStateToggleBtn>();
+                e.Marker.SetSize(80f, 80f);
+                e.Marker.scriptWithMethodToInvoke = e;
+                e.Marker.methodToInvoke = "OnTap";
+                e.Glow = Child(e.gameObject, "Glow");
+                e.GlowEffect = Child(e.Glow, "GlowEffect").AddComponent<Sprite>();
+                e.GlowEffect.gameObject.AddComponent<MeshRenderer>();
+            });
+            // The gate's dialog: the stars still needed, Unlock (buys a diploma), Ask (friends' diplomas), Play and Close.
+            Host.Prefabs["Dialogs/UnlockLevelsDialog"] = () =>
+            {
+                UnlockLevelsDialog d = new GameObject("UnlockLevelsDialog").AddComponent<UnlockLevelsDialog>();
+                GameObject go = d.gameObject;
+                d.DialogTitleText = Text(go, "Title");
+                d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
+                d.FBSection = Child(go, "FBSection");
+                d.FacebookUI = Child(d.FBSection, "FacebookUI");
+                d.AskText = Text(d.FacebookUI, "AskText");
+                d.AskNowButton = Button(d.FacebookUI, "AskNowButton", null, null, 0f, 150f);
+                Text(d.AskNowButton.gameObject, "Text");
+                d.LimitedOfferBanner = Child(d.FacebookUI, "LimitedOfferBanner");
+                d.LoadingEgg = Child(go, "LoadingEgg");
+                d.PayUnlockSection = Child(go, "PayUnlockSection");
+                d.UnlockButton = Button(d.PayUnlockSection, "UnlockButton", null, null, 0f, 0f);
+                d.ButtonDiplomaIcon = Child(d.UnlockButton.gameObject, "DiplomaIcon").AddComponent<UIStateToggleBtn>();
+                d.RemainingStarsSection = Child(go, "RemainingStarsSection");
+                d.PlayButtonIntro = Text(d.RemainingStarsSection, "PlayButtonIntro");
+                d.PlayButton = Button(d.RemainingStarsSection, "PlayButton", null, null, 0f, -200f);
+                d.RedButtonText = Text(d.PlayButton.gameObject, "RedButtonText");
+                d.RedButtonSubText = Text(d.PlayButton.gameObject, "RedButtonSubText");
+                d.ButtonStarIcon = Child(d.PlayButton.gameObject, "StarIcon");
+                d.ButtonWobblinIcon = Child(d.PlayButton.gameObject, "WobblinIcon");
+                d.PlaqueDiplomaIcon = Child(go, "PlaqueDiplomaIcon").AddComponent<UIStateToggleBtn>();
+                d.LevelProgress = Text(go, "LevelProgress");
+                d.CongratsText = Text(go, "CongratsText");
+                d.EarnRemainingText = Text(go, "EarnRemainingText");
+                d.OrText1 = Child(go, "OrText1"); d.OrText2 = Child(go, "OrText2"); d.Box1 = Child(go, "Box1"); d.Box2 = Child(go, "Box2");
+                d.ECreditContainer = Child(go, "ECreditContainer");
+                d.ExtraCreditBanner = Child(d.ECreditContainer, "ExtraCreditBanner");
+                d.EggstraCreditBanner = Child(d.ECreditContainer, "EggstraCreditBanner");
+                return go;
+            };
             Prefab<MilestonePOI>("QuestPOI", poi =>
             {
                 poi.POIMarker = Child(poi.gameObject, "POIMarker").AddComponent<UIStateToggleBtn>();
@@ -220,6 +269,16 @@ namespace Player
                 d.SwapDragonButton = Child(d.Frame, "SwapDragonButton");
                 d.PlayButton = Button(d.gameObject, "PlayButton", d, "OnContinue", 0f, 0f).gameObject;
                 d.LeaderboardsPrefab = P("LevelLeaderboards");
+            });
+            // A map's or a campaign's download: fetching, then on failure its Try Again and Close buttons.
+            Prefab<MapDownloadDialog>("MapDownloadDialog", d =>
+            {
+                d.Frame = Child(d.gameObject, "Frame");
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                d.FetchingText = Text(d.gameObject, "FetchingText");
+                d.FailText = Text(d.gameObject, "FailText");
+                d.TryAgainButton = Button(d.gameObject, "TryAgainButton", d, "OnTryAgain", 0f, -200f).gameObject;
+                d.CloseButton = Button(d.gameObject, "CloseButton", d, "OnExit", 250f, 400f);
             });
             // The Book of Chapters: a row a campaign, its buttons' Data the campaign.
             Prefab<CampaignRow>("CampaignRow", r =>
@@ -316,9 +375,22 @@ namespace Player
             };
         }
 
-        // The services' dialogs: settings (the puns toggle) and the message of the day.
+        // The services' dialogs: settings (the puns toggle, the story), the game menu's how to play, and the message of the day.
         static void RegisterServices()
         {
+            Host.Prefabs["Dialogs/HowToPlayDialog"] = () =>
+            {
+                HowToPlayDialog d = new GameObject("HowToPlayDialog").AddComponent<HowToPlayDialog>();
+                d.TitleText = Text(d.gameObject, "TitleText");
+                d.SubtitleText = Text(d.gameObject, "SubtitleText");
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                d.HowToMatch3 = Child(d.gameObject, "HowToMatch3");
+                d.HowToCombinations = Child(d.gameObject, "HowToCombinations");
+                d.HowToSpecialEggs = Child(d.gameObject, "HowToSpecialEggs");
+                d.NextButton = Button(d.gameObject, "NextButton", null, null, 0f, -300f);
+                d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 400f);
+                return d.gameObject;
+            };
             Host.Prefabs["Dialogs/SettingsDialog"] = () =>
             {
                 GameObject dialog = new GameObject("SettingsDialog");

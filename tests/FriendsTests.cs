@@ -39,7 +39,7 @@ namespace Tests
         {
             FacebookRequests.Instance.FetchRequests();
             ServerMessage.FetchMessages();
-            game.Run(30);
+            Settle(game);
             DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowInboxDialog(new InboxDialogInputData(), null));
             game.Run(100);
             return UnityEngine.Object.FindObjectsOfType<InboxRow>().Where(r => r.Data != null).ToArray();
@@ -50,7 +50,14 @@ namespace Tests
         {
             foreach (InboxRow row in rows) row.RowButton.Tap();
             UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton.GetComponent<UIButton>().Tap();
-            game.Run(100);
+            Settle(game);
+        }
+
+        // Gives the calls that the game does not wait for the time to reach the server and come back.
+        static void Settle(TestGame game)
+        {
+            System.Threading.Thread.Sleep(300);
+            game.Run(60);
         }
 
         [Fact]
@@ -58,8 +65,10 @@ namespace Tests
         {
             using (TestGame game = OnTheMap())
             {
-                Connect(game, Ada);
-                FacebookRequests.Instance.SendMoreLivesReward(Me);   // Ada's account gives the test user a life
+                Played(Ada, "Ada", 500);
+                FB.LocalUserId = Ada;
+                FB.Login("", r => { });
+                FacebookRequests.Instance.SendMoreLivesReward(Me);   // as Ada's game gives the test user a life
                 Connect(game, Me);
                 InboxRow life = Assert.Single(OpenInbox(game));
                 Assert.Equal("Ada sent you an extra life!", life.Description.Text);

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using ClientSDK.Connection.Api;
 using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
@@ -139,26 +141,53 @@ namespace Tests
             finally { QuestController.CAMPAIGNS_UNLOCK_LEVEL = unlockLevel; }
         }
 
-        // Quest 1 with a gate of 5 stars or 2 keys (diplomas), its two milestones won with 2 stars each.
-        [Fact]
-        public void AGateOpensOnlyWithItsStarsOrKeys()
+        // Quest 1's gate needs 4 stars or 3 keys (diplomas); its first milestone was won with 1 star, then the second is.
+        [Theory]
+        [InlineData(1, 2, QuestGateState.LOCKED)]
+        [InlineData(3, 2, QuestGateState.STARS)]
+        [InlineData(1, 3, QuestGateState.DIPLOMAS)]
+        public void AGateOpensOnlyWithItsStarsOrKeys(int stars, int keys, QuestGateState gate)
         {
             using (AtMap())
             {
-                Quest gated = Json.GetObjectFromJson<Quest>(Data("quest_gated"));
-                gated.Init(QuestController.CurrentCampaign, 0);
-                foreach (Milestone m in gated.Milestones) { QuestUtils.GetMilestoneResult(m).CompletionCount = 1; QuestUtils.GetMilestoneResult(m).StarsEarned = 2; }
-                CampaignHistory campaign = QuestUtils.GetCampaignHistory("main");
-                campaign.AddDiploma();
-                Assert.Equal(QuestGateState.LOCKED, QuestUtils.CheckQuestGateRequirements(gated));
-                campaign.AddDiploma();
-                Assert.Equal(QuestGateState.DIPLOMAS, QuestUtils.CheckQuestGateRequirements(gated));
-                campaign.ClearDiplomas();
-                QuestUtils.GetMilestoneResult(gated.Milestones[1]).StarsEarned = 3;
-                Assert.Equal(QuestGateState.STARS, QuestUtils.CheckQuestGateRequirements(gated));
-                QuestUtils.UnlockQuestGate(gated, QuestGateState.STARS);
-                Assert.True(QuestUtils.GetQuestHistory(gated).IsGateUnlocked);
+                MilestoneResult first = QuestUtils.GetMilestoneResult(MilestoneAt(0, 0));
+                first.CompletionCount = first.StarsEarned = 1;
+                for (int i = 0; i < keys; i++) QuestUtils.GetCampaignHistory("main").AddDiploma();
+                Play(MilestoneAt(0, 1), stars == 3 ? new[] { 1, 2, 3 } : new[] { 1, 100000, 200000 });
+                Assert.Equal(gate, QuestUtils.GetQuestHistory(QuestUtils.GetQuest(0)).GateState);
+                Assert.Equal(gate != QuestGateState.LOCKED, QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).IsUnlocked);
+                if (gate == QuestGateState.LOCKED)
+                    Assert.Equal("Need 2 more stars", UnityEngine.Object.FindObjectOfType<UnlockLevelsDialog>().RedButtonSubText.Text);
             }
+        }
+
+        // The next quest's map is an external one (in the map manifest) that the asset server doesn't have.
+        [Fact]
+        public void AMapDownloadThatFailsLeavesTheMapUsable()
+        {
+            string manifest = Path.Combine(Host.ResourcesPath, "Config", "ExternalMapManifest.json");
+            File.WriteAllText(manifest, "{ \"PrefabMap\": { \"MOUNTAIN1\": \"mountain1\" } }");
+            // As in a fresh process, only this start's app controller downloads the maps when the network is found.
+            typeof(ReachabilityManager).GetField("NetworkStatusUpdated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            try
+            {
+                using (AtMap())
+                {
+                    MilestoneResult first = QuestUtils.GetMilestoneResult(MilestoneAt(0, 0));
+                    first.CompletionCount = first.StarsEarned = 1;
+                    Play(MilestoneAt(0, 1), new[] { 1, 2, 3 });   // 4 stars open the gate
+                    RunUntil(() => GameObject.Find("TryAgainButton") != null, 100000);   // the fetching dialog stays 2 s
+                    Assert.StartsWith("Unable to download the next map.", GameObject.Find("FailText").GetComponent<SpriteText>().Text);
+                    GameObject.Find("CloseButton").GetComponent<UIButton>().Tap();
+                    RunUntil(() => false, 300);
+                    Assert.True(QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).IsUnlocked);
+                    Assert.Equal(new[] { "FOREST1(Clone)" }, UnityEngine.Object.FindObjectsOfType<QuestScrollMap>().Select(m => m.name));
+                    UnityEngine.Object.FindObjectsOfType<MilestonePOI>().First(p => p.Milestone.Id == "main_001").OnTap();
+                    RunUntil(() => false, 60);
+                    Assert.Equal("Level 1", UnityEngine.Object.FindObjectOfType<LevelInfoDialog>().LevelId.Text);
+                }
+            }
+            finally { File.Delete(manifest); }
         }
     }
 }

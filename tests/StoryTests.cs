@@ -79,7 +79,7 @@ namespace Tests
         // The player's lines from one cell to the other: a 7x7 board's cell (x, y) is at screen (320 + 70(x-3), 480 + 70(y-3)).
         static void Swap(GameController board, int x1, int y1, int x2, int y2)
         {
-            Player.Program.Run(new StringReader($"press {110 + 70 * x1} {270 + 70 * y1}\nwait 2\nmove {110 + 70 * x2} {270 + 70 * y2}\nwait 2\nrelease\n"), true, 5);
+            Player.Program.Run(new StringReader($"press {110 + 70 * x1} {270 + 70 * y1}\nwait 2\nmove {110 + 70 * x2} {270 + 70 * y2}\nwait 2\nrelease\n"), true, 7);
             RunUntil(() => !board.IsProcessing());
         }
     }
