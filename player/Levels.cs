@@ -49,7 +49,7 @@ namespace Player
                     MainCamera(login);
                     script.Options = Child(login, "Options");
                     script.ConnectButton = Child(script.Options, "ConnectButton");
-                    script.SettingsButton = Child(login, "SettingsButton");
+                    script.SettingsButton = Button(login, "SettingsButton", script, "OnSettingsPressed", 250f, 400f).gameObject;
                     Button(script.Options, "PlayButton", script, "Play", 0f, 0f);
                 }) },
             { "Home", () => Root("HomeController").AddComponent<HomeController>() },

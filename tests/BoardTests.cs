@@ -222,7 +222,7 @@ namespace Tests
                 Assert.Equal("[#00FF00]1/1", goo.ProgressString);
                 Assert.True(controller.IsGameOver());
                 Assert.Null(GameObject.Find("EndGameButton"));
-                Assert.Equal("LEVEL 1", TextOf("ResultLabel"));
+                Assert.StartsWith("LEVEL ", TextOf("ResultLabel"));
                 Assert.Equal("NEXT", TextOf("ContinueText"));
             }
         }

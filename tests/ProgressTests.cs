@@ -7,11 +7,15 @@ using ClientSDK.Connection.Api;
 using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    public class ProgressTests
+    // Each test leaves no account in memory: its progress is not the next test's.
+    public class ProgressTests : IDisposable
     {
+        public void Dispose() { Account.Reset(); }
+
         static void RunUntil(Func<bool> done, int maxFrames = 3000)
         {
             for (int i = 0; i < maxFrames && !done(); i++) Host.Frame();
@@ -24,38 +28,35 @@ namespace Tests
             DialogManager.EnableAnywhereCloses();
             var game = new TestGame(buildLevels: true);
             game.Run();
-            UnityEngine.Object.FindObjectsOfType<UIButton>().First(b => b.name == "PlayButton").Tap();
-            RunUntil(() => UnityEngine.Object.FindObjectOfType<MilestonePOI>() != null);
+            Object.FindObjectsOfType<UIButton>().First(b => b.name == "PlayButton").Tap();
+            RunUntil(() => Object.FindObjectOfType<MilestonePOI>() != null);
             RunUntil(() => false, 300);
             return game;
         }
 
         // Plays the one-move level (tests/Levels) as the given milestone, as the map starts it; wins or loses by its score
-        // ranks, then goes on from the result dialog.
-        static GameController Play(Milestone milestone, int[] ranks, bool won = true)
+        // ranks, then goes on from the result dialog back to the map.
+        static void Play(Milestone milestone, int[] ranks, bool won = true, [CallerFilePath] string here = "")
         {
-            LevelConfig level = Json.GetObjectFromJson<LevelConfig>(Data("test_win"));
+            LevelConfig level = Json.GetObjectFromJson<LevelConfig>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "Levels", "test_win.json")));
             ranks.CopyTo(level.Objectives.ScoreRanks, 0);
             var playerConfig = new PlayerConfig(Account.Instance.PrivateData.CurrentDragon, new BoosterType[0]);
             GameController.StartQuestMilestoneGame(DragonAcademyController.ScoreConfig, playerConfig, null, new TestMilestone(level, milestone));
             GameController game = null;
-            RunUntil(() => (game = UnityEngine.Object.FindObjectOfType<GameController>()) != null && game.IsInitialized() && !game.IsProcessing());
+            RunUntil(() => (game = Object.FindObjectOfType<GameController>()) != null && game.IsInitialized() && !game.IsProcessing());
             RunUntil(() => false, 3);
             game.OnPlayerMove(game.Grid.GetAvailableMoves().First());
-            foreach (string button in won ? new[] { "ContinueButton" } : new[] { "EndGameButton", "EndButton" })
-            {
-                RunUntil(() => GameObject.Find(button) != null, 5000);
-                RunUntil(() => false, 60);
-                GameObject.Find(button).GetComponent<AutoSpriteControlBase>().Tap();
-            }
-            RunUntil(() => UnityEngine.Object.FindObjectOfType<MilestonePOI>() != null, 5000);
+            foreach (string button in won ? new[] { "ContinueButton" } : new[] { "EndGameButton", "EndButton" }) Tap(button);
+            RunUntil(() => Object.FindObjectOfType<MilestonePOI>() != null, 5000);
             RunUntil(() => false, 600);
-            return game;
         }
 
-        static string Data(string name, [CallerFilePath] string here = "")
+        // Once the dialog has popped in, a tap on its button of that name.
+        static void Tap(string name)
         {
-            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "Levels", name + ".json"));
+            RunUntil(() => GameObject.Find(name) != null, 5000);
+            RunUntil(() => false, 60);
+            GameObject.Find(name).GetComponent<AutoSpriteControlBase>().Tap();
         }
 
         class TestMilestone : Milestone
@@ -114,25 +115,23 @@ namespace Tests
                 QuestController.CAMPAIGNS_UNLOCK_LEVEL = 1;
                 using (TestGame game = AtMap())
                 {
-                    QuestController quests = UnityEngine.Object.FindObjectOfType<QuestController>();
+                    QuestController quests = Object.FindObjectOfType<QuestController>();
                     Assert.True(quests.CampaignLockIcon.activeSelf);
                     Assert.False(quests.CampaignKey.activeSelf);
                     quests.CampaignButton.Tap();
                     RunUntil(() => false, 60);
-                    Assert.Contains("Find a key", UnityEngine.Object.FindObjectOfType<ObjectiveModule>().DialogText.Text);
+                    Assert.Contains("Find a key", Object.FindObjectOfType<ObjectiveModule>().DialogText.Text);
                     DialogManager.AnywhereClosesBtn.Tap();
                     Play(MilestoneAt(0, 0), new[] { 1, 2, 3 });
-                    quests = UnityEngine.Object.FindObjectOfType<QuestController>();
+                    quests = Object.FindObjectOfType<QuestController>();
                     Assert.True(quests.CampaignKey.activeSelf);
-                    Assert.Contains("unlocked the [#FF0000]Book of Chapters", UnityEngine.Object.FindObjectOfType<ObjectiveModule>().DialogText.Text);
+                    Assert.Contains("unlocked the [#FF0000]Book of Chapters", Object.FindObjectOfType<ObjectiveModule>().DialogText.Text);
 
                     // The book opens; campaign "aqua" must be bought, and the store answers unpaid: it stays locked.
                     quests.CampaignButton.Tap();
                     RunUntil(() => false, 60);
-                    UnityEngine.Object.FindObjectsOfType<CampaignRow>().First(r => r.Data.Id == "aqua").RowButton.Tap();
-                    RunUntil(() => GameObject.Find("GreenButton") != null);
-                    RunUntil(() => false, 60);
-                    GameObject.Find("GreenButton").GetComponent<UIButton>().Tap();
+                    Object.FindObjectsOfType<CampaignRow>().First(r => r.Data.Id == "aqua").RowButton.Tap();
+                    Tap("GreenButton");
                     RunUntil(() => false, 300);
                     Assert.False(QuestUtils.GetCampaignHistory("aqua").IsUnlocked);
                     Assert.Equal("main", QuestController.CurrentCampaign.Id);
@@ -141,7 +140,8 @@ namespace Tests
             finally { QuestController.CAMPAIGNS_UNLOCK_LEVEL = unlockLevel; }
         }
 
-        // Quest 1's gate needs 4 stars or 3 keys (diplomas); its first milestone was won with 1 star, then the second is.
+        // Quest 1's gate needs 4 stars or 3 keys (diplomas); its first milestone was won with 1 star, then the second is
+        // won with 1 or 3.
         [Theory]
         [InlineData(1, 2, QuestGateState.LOCKED)]
         [InlineData(3, 2, QuestGateState.STARS)]
@@ -157,7 +157,7 @@ namespace Tests
                 Assert.Equal(gate, QuestUtils.GetQuestHistory(QuestUtils.GetQuest(0)).GateState);
                 Assert.Equal(gate != QuestGateState.LOCKED, QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).IsUnlocked);
                 if (gate == QuestGateState.LOCKED)
-                    Assert.Equal("Need 2 more stars", UnityEngine.Object.FindObjectOfType<UnlockLevelsDialog>().RedButtonSubText.Text);
+                    Assert.Equal("Need 2 more stars", Object.FindObjectOfType<UnlockLevelsDialog>().RedButtonSubText.Text);
             }
         }
 
@@ -178,13 +178,13 @@ namespace Tests
                     Play(MilestoneAt(0, 1), new[] { 1, 2, 3 });   // 4 stars open the gate
                     RunUntil(() => GameObject.Find("TryAgainButton") != null, 100000);   // the fetching dialog stays 2 s
                     Assert.StartsWith("Unable to download the next map.", GameObject.Find("FailText").GetComponent<SpriteText>().Text);
-                    GameObject.Find("CloseButton").GetComponent<UIButton>().Tap();
+                    Tap("CloseButton");
                     RunUntil(() => false, 300);
                     Assert.True(QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).IsUnlocked);
-                    Assert.Equal(new[] { "FOREST1(Clone)" }, UnityEngine.Object.FindObjectsOfType<QuestScrollMap>().Select(m => m.name));
-                    UnityEngine.Object.FindObjectsOfType<MilestonePOI>().First(p => p.Milestone.Id == "main_001").OnTap();
+                    Assert.Equal(new[] { "FOREST1(Clone)" }, Object.FindObjectsOfType<QuestScrollMap>().Select(m => m.name));
+                    Object.FindObjectsOfType<MilestonePOI>().First(p => p.Milestone.Id == "main_001").OnTap();
                     RunUntil(() => false, 60);
-                    Assert.Equal("Level 1", UnityEngine.Object.FindObjectOfType<LevelInfoDialog>().LevelId.Text);
+                    Assert.Equal("Level 1", Object.FindObjectOfType<LevelInfoDialog>().LevelId.Text);
                 }
             }
             finally { File.Delete(manifest); }

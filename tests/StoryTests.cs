@@ -43,7 +43,7 @@ namespace Tests
                     if (now != shown.Last()) shown.Add(now);
                     return game.LevelsAsked.Contains("Quests");
                 });
-                Assert.Equal(new[] { "", "Page1Frame1", "Page1Frame1 Page1Frame2", "", "Page2Frame1", "Page2Frame1 Page2Frame2", "" }, shown);
+                Assert.Equal(new[] { "", "Page1Frame1", "Page1Frame1 Page1Frame2", "Page2Frame1", "Page2Frame1 Page2Frame2", "" }, shown);
                 Assert.Equal(new[] { "Transition", "Story", "Transition", "Quests" }, game.LevelsAsked);
                 Assert.True(Account.Instance.PrivateData.HasViewedStory);
             }

@@ -374,7 +374,7 @@ namespace UnityEngine
                 if (!moved)
                 {
                     co.stack.Pop();
-                    if (co.stack.Count == 0) co.done = true;
+                    if (co.stack.Count == 0) Finish(co);
                     continue;
                 }
                 object current = top.Current;
@@ -384,6 +384,17 @@ namespace UnityEngine
                 else if (current is YieldInstruction && !(current is Coroutine) && !(current is AsyncOperation)) { }
                 else co.waitOn = current;
                 return;
+            }
+        }
+
+        // A coroutine that waits on one that ends goes on in the same frame, as in Unity.
+        static void Finish(Coroutine co)
+        {
+            co.done = true;
+            foreach (Coroutine waiter in s_coroutines.Where(c => !c.done && c.waitOn == (object)co).ToList())
+            {
+                Step(waiter);
+                if (waiter.done) s_coroutines.Remove(waiter);
             }
         }
 
