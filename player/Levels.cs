@@ -31,6 +31,8 @@ namespace Player
                         app.AddComponent<IAPInterface>();
                         app.AddComponent<ProductPurchaser>();
                         app.AddComponent<AssetBundles>();
+                        // The admin flags a developer's scene sets (--debug): level skipping, the map menu's admin dialog.
+                        app.AddComponent<AdminFlags>().Flags = Debug.isDebugBuild ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];
                         app.AddComponent<DragonAcademyController>().AutoPlay = AutoPlay;
                     });
                     Root("SplashController").AddComponent<SplashController>();
@@ -70,6 +72,7 @@ namespace Player
                         QuestController script = quests.AddComponent<QuestController>();
                         camera = MainCamera(quests);
                         camera.AddComponent<SwipeDetector>();
+                        Menu(camera, null, new Vector3(-250f, 400f, 900f));
                         Pool(quests, "Quests", "QuestPOI", "POIFacebookPic");
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
                         script.DownloadCampaignPrefab = P("MapDownloadDialog");
@@ -218,6 +221,16 @@ namespace Player
                 poi.Stars = Sprites(poi.StarContainer, "Star");
                 foreach (PackedSprite star in poi.Stars) star.gameObject.AddComponent<MeshRenderer>();   // EarnStar fades it in
                 poi.FacebookPicsPrefab = P("POIFacebookPics");
+                poi.POIMarker.gameObject.SetActive(false);   // Load shows it on the map; the admin dialog's POIs take taps on Button
+                poi.Button = Child(poi.gameObject, "Button").AddComponent<UIButton>();
+                poi.Button.SetSize(60f, 60f);
+                poi.Button.transform.localPosition = new Vector3(0f, 0f, 1f);   // behind the marker
+            });
+            // The quest admin dialog (the menu's Admin button): a POI a milestone, a quest a row; a tap completes those before it.
+            Dialog<QuestAdminDialog>(d =>
+            {
+                d.QuestPOIPrefab = P("QuestPOI");
+                d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 150f);
             });
             Prefab<MapTitle>("MapTitle", t =>
             {
@@ -375,7 +388,7 @@ namespace Player
             };
         }
 
-        // The services' dialogs: settings (the puns toggle, the story), the game menu's how to play, and the message of the day.
+        // The services' dialogs: settings (the puns toggle, the story), the game menu's how to play and exit, and the message of the day.
         static void RegisterServices()
         {
             Host.Prefabs["Dialogs/HowToPlayDialog"] = () =>
@@ -391,6 +404,12 @@ namespace Player
                 d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 400f);
                 return d.gameObject;
             };
+            Dialog<ExitConfirmationDialog>(d =>   // the board menu's Back: Exit goes back to the map, Cancel plays on
+            {
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                Button(d.gameObject, "ExitButton", d, "OnExit", 0f, 0f);
+                Button(d.gameObject, "CancelButton", d, "OnCancel", 0f, -200f);
+            });
             Host.Prefabs["Dialogs/SettingsDialog"] = () =>
             {
                 GameObject dialog = new GameObject("SettingsDialog");
@@ -637,6 +656,39 @@ namespace Player
             return button;
         }
 
+        // The map's and the board's menu, its icon at screen (70, 880): open, its buttons drop down at screen x 70, 114 pixels
+        // apart: Help at y 681, Sound, Music, Back, Admin (Achievements above Help when connected, the rest 66 lower). A press
+        // on the dimmed background closes it.
+        static void Menu(GameObject camera, GameController game, Vector3 at)
+        {
+            GameObject go = Child(camera, "Menu");   // at the world's origin while its children are made, then placed
+            go.AddComponent<UIButton>().SetSize(100f, 100f);
+            MenuDropdownController menu = go.AddComponent<MenuDropdownController>();
+            menu.Game = game;
+            menu.YShowOffset = -400f;
+            menu.Ribbon = Child(go, "Ribbon");
+            menu.Blocker = Child(go, "Blocker");
+            menu.ButtonHolder = Child(menu.Ribbon, "ButtonHolder");
+            menu.AchievementButton = Button(menu.ButtonHolder, "AchievementButton", null, null, 0f, 0f);
+            menu.HelpButton = Button(menu.ButtonHolder, "HelpButton", null, null, 0f, 0f);
+            menu.SoundButton = Child(menu.ButtonHolder, "SoundButton").AddComponent<UIStateToggleBtn>();
+            menu.MusicButton = Child(menu.ButtonHolder, "MusicButton").AddComponent<UIStateToggleBtn>();
+            menu.SoundButton.SetSize(200f, 80f);
+            menu.MusicButton.SetSize(200f, 80f);
+            menu.BackButton = Button(menu.ButtonHolder, "BackButton", null, null, 0f, 0f);
+            menu.AdminButton = Button(menu.ButtonHolder, "AdminButton", null, null, 0f, 0f);
+            menu.Buttons = new AutoSpriteControlBase[] { menu.AchievementButton, menu.HelpButton, menu.SoundButton, menu.MusicButton, menu.BackButton, menu.AdminButton }.Select(b => b.gameObject).ToArray();
+            menu.CenteredTitleText = Text(go, "CenteredTitleText");
+            menu.CenteredSubtitleText = Text(go, "CenteredSubtitleText");
+            menu.TitleFlourish = Child(go, "TitleFlourish");
+            menu.UpArrow = Child(go, "UpArrow");
+            menu.DimBackground = Child(go, "DimBackground");
+            menu.DimBackground.AddComponent<MeshRenderer>();
+            menu.DimBackground.AddComponent<UIButton>().SetSize(674f, 1011f);   // the whole screen, behind the buttons
+            menu.DimBackground.transform.localPosition = new Vector3(263f, -421f, 10f);
+            go.transform.localPosition = at;
+        }
+
         static GameObject Child(GameObject parent, string name)
         {
             var child = new GameObject(name);
@@ -654,6 +706,7 @@ namespace Player
             GameObject camera = Child(root, "Camera");
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>().orthographicSize = Screen.height;
+            Menu(camera, game, new Vector3(-500f, 800f, -100f));
             Pool(root, "BoardObjects", "Grid/GridCell", "Grid/CellBackground", "Grid/DisabledCell", "Grid/GooSprite", "Grid/GooSpriteDesaturated");
             Pool(root, "BoardEffects", "Effects/effect_egg_splosion", "Effects/Effect");
             GameObject familiars = Child(root, "AnimatedFamiliarManager");

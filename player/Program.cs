@@ -58,8 +58,10 @@ namespace Player
         // the frames run out. Returns the frames run.
         public static int Run(TextReader input, bool readEachFrame, int maxFrames)
         {
-            int frame = 0, wait = 0;
+            int frame = 0, wait = 0, quietSince = 0, writes = 0;
             bool inputEnded = input == null;
+            var log = new CountingWriter(Console.Out);
+            Console.SetOut(log);
             var typed = new BlockingCollection<string>();
             if (!readEachFrame && input != null)
                 new Thread(() => { string l; while ((l = input.ReadLine()) != null) typed.Add(l); typed.CompleteAdding(); }) { IsBackground = true }.Start();
@@ -84,9 +86,26 @@ namespace Player
                     Console.WriteLine("player: level \"" + Host.MissingLevel + "\" has no entry yet");
                     break;
                 }
-                if (inputEnded && wait == 0 && Host.Idle) break;
+                if (log.Writes != writes) { writes = log.Writes; quietSince = frame; }
+                if (inputEnded && wait == 0 && (Host.Idle || frame - quietSince >= QuietFrames)) break;
             }
             return frame;
+        }
+
+        // A game that waits for the player but keeps a loop running is never idle: with no input left, the run ends
+        // once the log has been quiet this long (30 s of game time).
+        const int QuietFrames = 900;
+
+        sealed class CountingWriter : TextWriter
+        {
+            readonly TextWriter _out;
+            public int Writes;
+            public CountingWriter(TextWriter output) { _out = output; }
+            public override System.Text.Encoding Encoding { get { return _out.Encoding; } }
+            public override void Write(char value) { Writes++; _out.Write(value); }
+            public override void Write(string value) { Writes++; _out.Write(value); }
+            public override void WriteLine(string value) { Writes++; _out.WriteLine(value); }
+            public override void Flush() { _out.Flush(); }
         }
 
         // One input line: press X Y, move X Y, release, choose LABEL, wait N. Returns the frames to wait.

@@ -161,6 +161,34 @@ namespace Tests
             }
         }
 
+        // The map menu's Admin button shows only where the app's AdminFlags allow level skipping and the build config honours
+        // them; its dialog's POI of level 4 completes levels 1-3 (2 stars each) and opens level 4.
+        [Theory]
+        [InlineData(true, BuildConfig.BuildEnvironment.DEVELOPMENT, true)]
+        [InlineData(true, BuildConfig.BuildEnvironment.PRODUCTION, false)]
+        [InlineData(false, BuildConfig.BuildEnvironment.DEVELOPMENT, false)]
+        public void TheAdminDialogSetsProgressWhereAdminFlagsAllowIt(bool flag, BuildConfig.BuildEnvironment environment, bool allowed)
+        {
+            using (AtMap())
+            {
+                DragonAcademyController.Instance.GetComponent<AdminFlags>().Flags = flag ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];
+                BuildConfig.ActiveEnvironment = environment;
+                for (BaseDialog d; (d = UIScript.CurrentDialog) != null; RunUntil(() => false, 60)) d.AnimateOut();   // greeting, level info
+                MenuDropdownController menu = Object.FindObjectOfType<MenuDropdownController>();
+                menu.GetComponent<UIButton>().Tap();
+                RunUntil(() => false, 30);
+                Assert.Equal(allowed, menu.AdminButton.gameObject.activeSelf);
+                if (!allowed) return;
+                menu.AdminButton.Tap();
+                RunUntil(() => false, 60);
+                Object.FindObjectOfType<QuestAdminDialog>()._poiObjects[3].GetComponent<MilestonePOI>().Button.Tap();
+                RunUntil(() => QuestController.LastGame == null);   // the map reloaded has taken the admin's result
+                Assert.Equal(new[] { 2, 2, 2, 0 }, new[] { MilestoneAt(0, 0), MilestoneAt(0, 1), MilestoneAt(1, 0), MilestoneAt(1, 1) }
+                    .Select(m => QuestUtils.GetMilestoneResult(m).StarsEarned));
+                Assert.Equal("main_004", QuestUtils.GetLastActiveMilestone().Id);
+            }
+        }
+
         // The next quest's map is an external one (in the map manifest) that the asset server doesn't have.
         [Fact]
         public void AMapDownloadThatFailsLeavesTheMapUsable()

@@ -96,7 +96,7 @@ namespace Tests
             }
         }
 
-        // The settings dialog's puns choice, and the sound turned off as the menu's sound button does, outlive a restart.
+        // The settings dialog's puns choice outlives a restart.
         [Fact]
         public void SettingsAreKeptAcrossARestart()
         {
@@ -107,13 +107,30 @@ namespace Tests
                 Assert.Equal("Puns: Eggnabled", dialog.PunText.Text);
                 dialog.PunCheckbox.Tap();
                 dialog.CloseButton.Tap();
-                GlobalAudio.Instance.SoundFxVolume = 0;
                 game.Run();
                 Player.Program.Start(game.DataPath, false, false, 0);
                 game.Run();
                 Assert.Equal("Puns: Disabled", OpenSettings(game).PunText.Text);
+            }
+        }
+
+        // The map's menu: its Sound and Music buttons turn them off, and the choice outlives a restart.
+        [Fact]
+        public void TheMenuTurnsSoundAndMusicOffForGood()
+        {
+            using (TestGame game = LoggedIn())
+            {
+                MenuDropdownController menu = UnityEngine.Object.FindObjectOfType<MenuDropdownController>();
+                UIScript.CurrentDialog.AnimateOut();   // the map's greeting
+                game.Run(30);
+                menu.GetComponent<UIButton>().Tap();
+                game.Run(30);
+                menu.SoundButton.Tap();
+                menu.MusicButton.Tap();
+                Player.Program.Start(game.DataPath, false, false, 0);
+                game.Run();
                 Assert.Equal(0f, GlobalAudio.Instance.SoundFxVolume);
-                Assert.Equal(1f, GlobalAudio.Instance.MusicVolume);
+                Assert.Equal(0f, GlobalAudio.Instance.MusicVolume);
             }
         }
 

@@ -39,6 +39,12 @@ namespace Tests
             return said;
         }
 
+        // Runs frames until done (at most 3000).
+        static void Until(Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) Host.Frame(); }
+
+        // The player's input lines, a line a frame.
+        static void Lines(string lines) { Player.Program.Run(new System.IO.StringReader(lines), true, 200); }
+
         [Fact]
         public void AnUnpaidPurchaseGrantsNothingAndTheDialogSaysSo()
         {
@@ -47,6 +53,31 @@ namespace Tests
                 int hammers = Hammers;
                 Assert.Equal("We were unable to complete your purchase. Please try again later.", BuyHammers(game));
                 Assert.Equal(hammers, Hammers);
+            }
+        }
+
+        // The map's first board, its last move short of the target: PLAY ON in the out-of-moves dialog offers five
+        // moves at the store's price; unpaid, the game goes on to its result (the player's input lines, as README's).
+        [Fact]
+        public void AGameLostOnMovesOffersMovesAndUnpaidGoesOnToItsResult()
+        {
+            using (TestGame game = SignedIn())
+            {
+                GameController board = null;
+                GameController.JumpToFirstBoard();
+                Until(() => (board = Object.FindObjectOfType<GameController>()) != null && board.IsInitialized() && !board.IsProcessing());
+                board.Constraints.MovesUsed = board.Constraints.MoveLimit - 1;
+                Lines("wait 3\npress 250 270\nwait 3\nmove 320 270\nwait 3\nrelease\n");
+                Until(() => GameObject.Find("PlayOnButton") != null);
+                Lines("wait 60\npress 320 405\nrelease\nwait 60\n");
+                ItemUnlockDialog dialog = Object.FindObjectOfType<ItemUnlockDialog>();
+                Assert.Equal(new[] { "5 Extra Moves", "$0.99" }, new[] { dialog.Title.Text, dialog.PriceText.Text });
+                Lines("press 320 380\nrelease\nwait 30\n");
+                Assert.Equal("We were unable to complete your purchase. Please try again later.", dialog.Subtitle.Text);
+                Lines("press 320 380\nrelease\n");
+                Until(() => GameObject.Find("EndButton") != null);
+                Assert.True(board.IsGameOver());
+                Assert.Equal(0, board.Constraints.MovesPurchased);
             }
         }
 
