@@ -15,16 +15,6 @@ namespace Tests
 
         public void Dispose() { FB.LocalUserId = Me; }
 
-        // A new account on the quest map.
-        static TestGame OnTheMap()
-        {
-            Account.Reset();
-            var game = new TestGame(buildLevels: true);
-            game.Run();
-            UnityEngine.Object.FindObjectOfType<LoginController>().Play();
-            game.Run(300);
-            return game;
-        }
 
         // Connects the account to Facebook as the local user uid, the way the game's Connect buttons do.
         static void Connect(TestGame game, string uid)
@@ -63,7 +53,7 @@ namespace Tests
         [Fact]
         public void ALifeAFriendSendsReachesTheInboxThroughTheServerAndAcceptingItAddsALife()
         {
-            using (TestGame game = OnTheMap())
+            using (TestGame game = TestGame.AtMap())
             {
                 Played(Ada, "Ada", 500);
                 FB.LocalUserId = Ada;
@@ -83,7 +73,7 @@ namespace Tests
         [Fact]
         public void AMessageAcceptedTwiceCountsOnce()
         {
-            using (TestGame game = OnTheMap())
+            using (TestGame game = TestGame.AtMap())
             {
                 var reward = Newtonsoft.Json.Linq.JObject.Parse("{\"Rewards\":[{\"ProductId\":\"1000\",\"Quantity\":1}]}");
                 Player.Program.Server.SendMessage(Account.Instance.Id, ServerMessage.MESSAGE_TYPE_CSR, "Sorry for the wait!", reward);
@@ -109,7 +99,7 @@ namespace Tests
         [Fact]
         public void AnEmptyFriendsListShowsNoFriendAndAsksToInvite()
         {
-            using (TestGame game = OnTheMap())
+            using (TestGame game = TestGame.AtMap())
             {
                 Connect(game, Me);
                 Assert.Empty(ChaosSocial.Instance.Friends);
@@ -125,7 +115,7 @@ namespace Tests
         [Fact]
         public void FriendsShowAtTheirMilestoneAndTheLevelsLeaderboardListsThemBestFirst()
         {
-            using (TestGame game = OnTheMap())
+            using (TestGame game = TestGame.AtMap())
             {
                 Played(Ada, "Ada", 500);
                 Played(Ben, "Ben", 900);

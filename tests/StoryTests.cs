@@ -9,16 +9,6 @@ namespace Tests
 {
     public class StoryTests
     {
-        // A new player on the map.
-        static TestGame AtMap()
-        {
-            Account.Reset();
-            var game = new TestGame(buildLevels: true);
-            game.Run();
-            UnityEngine.Object.FindObjectOfType<LoginController>().Play();
-            game.Run(300);
-            return game;
-        }
 
         static void RunUntil(Func<bool> done, int maxFrames = 3000)
         {
@@ -30,7 +20,7 @@ namespace Tests
         [Fact]
         public void TheStoryShowsItsFramesInOrderThenTheMap()
         {
-            using (TestGame game = AtMap())
+            using (TestGame game = TestGame.AtMap())
             {
                 DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowSettingsDialog());
                 game.Run(60);
@@ -54,7 +44,7 @@ namespace Tests
         [Fact]
         public void AGuidedFirstMoveRefusesAnotherSwapAndTakesTheGuidedOne()
         {
-            using (TestGame game = AtMap())
+            using (TestGame game = TestGame.AtMap())
             {
                 GameController.JumpToFirstBoard();
                 GameController board = null;

@@ -29,6 +29,17 @@ namespace Tests
 
         public int Run(int maxFrames = 2000) { return Host.RunUntilIdle(maxFrames); }
 
+        // A new player, signed in by the Login screen's Play, on the quest map.
+        public static TestGame AtMap()
+        {
+            Account.Reset();
+            var game = new TestGame(buildLevels: true);
+            game.Run();
+            UnityEngine.Object.FindObjectOfType<LoginController>().Play();
+            game.Run(300);
+            return game;
+        }
+
         public void Dispose()
         {
             Host.Reset(DataPath);
