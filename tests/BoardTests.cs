@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
+using static Tests.TestGame;
 
 namespace Tests
 {
@@ -20,25 +19,10 @@ namespace Tests
         }
 
         // Plays a test level (tests/Levels) from the map's first milestone, as the map starts a milestone's level.
-        static GameController PlayTestLevel(TestGame game, string name, [CallerFilePath] string here = "")
+        static GameController PlayTestLevel(TestGame game, string name)
         {
             LogIn(game);
-            LevelConfig level = Json.GetObjectFromJson<LevelConfig>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "Levels", name + ".json")));
-            var playerConfig = new PlayerConfig(Account.Instance.PrivateData.CurrentDragon, new BoosterType[0]);
-            GameController.StartQuestMilestoneGame(DragonAcademyController.ScoreConfig, playerConfig, null, new TestMilestone(level, QuestUtils.GetLastActiveMilestone()));
-            return Ready();
-        }
-
-        class TestMilestone : Milestone
-        {
-            public TestMilestone(LevelConfig level, Milestone first)
-            {
-                Id = level.Id;
-                _level = level;
-                level.Milestone = this;
-                Init(first.Quest, first.MilestoneIndex);
-                Init(first.CampaignLevelNumber);
-            }
+            return PlayLevel(name, QuestUtils.GetLastActiveMilestone());
         }
 
         static void LogIn(TestGame game)
@@ -46,19 +30,6 @@ namespace Tests
             game.Run();
             UnityEngine.Object.FindObjectsOfType<UIButton>().First(b => b.name == "PlayButton").Tap();
             game.Run(3000);
-        }
-
-        static GameController Ready()
-        {
-            GameController game = null;
-            RunUntil(() => (game = UnityEngine.Object.FindObjectOfType<GameController>()) != null && game.IsInitialized() && !game.IsProcessing());
-            RunUntil(() => false, 3);
-            return game;
-        }
-
-        static void RunUntil(Func<bool> done, int maxFrames = 3000)
-        {
-            for (int i = 0; i < maxFrames && !done(); i++) Host.Frame();
         }
 
         // The player's input lines: press on one cell, move onto the other, release.

@@ -2,11 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using ClientSDK.Connection.Api;
-using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
+using static Tests.TestGame;
 using Object = UnityEngine.Object;
 
 namespace Tests
@@ -15,11 +14,6 @@ namespace Tests
     public class ProgressTests : IDisposable
     {
         public void Dispose() { Account.Reset(); }
-
-        static void RunUntil(Func<bool> done, int maxFrames = 3000)
-        {
-            for (int i = 0; i < maxFrames && !done(); i++) Host.Frame();
-        }
 
         // A new account on the map, as a fresh process has it.
         static TestGame AtMap()
@@ -36,15 +30,9 @@ namespace Tests
 
         // Plays the one-move level (tests/Levels) as the given milestone, as the map starts it; wins or loses by its score
         // ranks, then goes on from the result dialog back to the map.
-        static void Play(Milestone milestone, int[] ranks, bool won = true, [CallerFilePath] string here = "")
+        static void Play(Milestone milestone, int[] ranks, bool won = true)
         {
-            LevelConfig level = Json.GetObjectFromJson<LevelConfig>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "Levels", "test_win.json")));
-            ranks.CopyTo(level.Objectives.ScoreRanks, 0);
-            var playerConfig = new PlayerConfig(Account.Instance.PrivateData.CurrentDragon, new BoosterType[0]);
-            GameController.StartQuestMilestoneGame(DragonAcademyController.ScoreConfig, playerConfig, null, new TestMilestone(level, milestone));
-            GameController game = null;
-            RunUntil(() => (game = Object.FindObjectOfType<GameController>()) != null && game.IsInitialized() && !game.IsProcessing());
-            RunUntil(() => false, 3);
+            GameController game = PlayLevel("test_win", milestone, level => ranks.CopyTo(level.Objectives.ScoreRanks, 0));
             game.OnPlayerMove(game.Grid.GetAvailableMoves().First());
             foreach (string button in won ? new[] { "ContinueButton" } : new[] { "EndGameButton", "EndButton" }) Tap(button);
             RunUntil(() => Object.FindObjectOfType<MilestonePOI>() != null, 5000);
@@ -57,18 +45,6 @@ namespace Tests
             RunUntil(() => GameObject.Find(name) != null, 5000);
             RunUntil(() => false, 60);
             GameObject.Find(name).GetComponent<AutoSpriteControlBase>().Tap();
-        }
-
-        class TestMilestone : Milestone
-        {
-            public TestMilestone(LevelConfig level, Milestone of)
-            {
-                Id = level.Id;
-                _level = level;
-                level.Milestone = this;
-                Init(of.Quest, of.MilestoneIndex);
-                Init(of.CampaignLevelNumber);
-            }
         }
 
         static Milestone MilestoneAt(int quest, int index) { return QuestUtils.GetMilestone("main", quest, index); }

@@ -4,17 +4,12 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Tests.TestGame;
 
 namespace Tests
 {
     public class StoryTests
     {
-
-        static void RunUntil(Func<bool> done, int maxFrames = 3000)
-        {
-            for (int i = 0; i < maxFrames && !done(); i++) Host.Frame();
-        }
-
         // From the map, the settings dialog's Story button: each page's frames show one after another
         // and leave together, then the map comes back.
         [Fact]

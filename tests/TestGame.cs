@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
+using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +40,43 @@ namespace Tests
             UnityEngine.Object.FindObjectOfType<LoginController>().Play();
             game.Run(300);
             return game;
+        }
+
+        // Runs frames until done holds or maxFrames ran.
+        public static void RunUntil(Func<bool> done, int maxFrames = 3000)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++) Host.Frame();
+        }
+
+        // The board once its game has started and settled.
+        public static GameController Ready()
+        {
+            GameController game = null;
+            RunUntil(() => (game = UnityEngine.Object.FindObjectOfType<GameController>()) != null && game.IsInitialized() && !game.IsProcessing());
+            RunUntil(() => false, 3);
+            return game;
+        }
+
+        // Plays a test level (tests/Levels, changed by adjust) as the given milestone, as the map starts a milestone's level.
+        public static GameController PlayLevel(string name, Milestone milestone, Action<LevelConfig> adjust = null, [CallerFilePath] string here = "")
+        {
+            LevelConfig level = Json.GetObjectFromJson<LevelConfig>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(here), "Levels", name + ".json")));
+            adjust?.Invoke(level);
+            var playerConfig = new PlayerConfig(Account.Instance.PrivateData.CurrentDragon, new BoosterType[0]);
+            GameController.StartQuestMilestoneGame(DragonAcademyController.ScoreConfig, playerConfig, null, new TestMilestone(level, milestone));
+            return Ready();
+        }
+
+        class TestMilestone : Milestone
+        {
+            public TestMilestone(LevelConfig level, Milestone of)
+            {
+                Id = level.Id;
+                _level = level;
+                level.Milestone = this;
+                Init(of.Quest, of.MilestoneIndex);
+                Init(of.CampaignLevelNumber);
+            }
         }
 
         public void Dispose()
