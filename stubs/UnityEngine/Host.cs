@@ -17,6 +17,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> s_destroys = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, GameObject> s_prefabCache = new Dictionary<string, GameObject>();
         static readonly Dictionary<string, MethodInfo[]> s_methods = new Dictionary<string, MethodInfo[]>();
+        static readonly Dictionary<Type, FieldInfo[]> s_serialized = new Dictionary<Type, FieldInfo[]>();
         static string s_pendingLevel;
         static AsyncOperation s_pendingOp;
 
@@ -213,17 +214,28 @@ namespace UnityEngine
         // of a class that is neither an Object nor [Serializable] is not serialized: it stays null.
         internal static void SerializedDefaults(Component c)
         {
-            for (Type t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || f.IsNotSerialized || f.IsInitOnly || f.GetValue(c) != null) continue;
-                    Type ft = f.FieldType;
-                    Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
-                    if (et != null && et.IsClass && et != typeof(string) && !typeof(Object).IsAssignableFrom(et) && !et.IsDefined(typeof(SerializableAttribute), false)) continue;
-                    if (ft == typeof(string)) f.SetValue(c, "");
-                    else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (et != null) f.SetValue(c, Activator.CreateInstance(ft));
-                }
+            foreach (FieldInfo f in SerializedFields(c.GetType()))
+            {
+                if (f.GetValue(c) != null) continue;
+                Type ft = f.FieldType;
+                Type et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (et != null && et.IsClass && et != typeof(string) && !typeof(Object).IsAssignableFrom(et) && !et.IsDefined(typeof(SerializableAttribute), false)) continue;
+                if (ft == typeof(string)) f.SetValue(c, "");
+                else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (et != null) f.SetValue(c, Activator.CreateInstance(ft));
+            }
+        }
+
+        // The fields Unity serializes, of the class and its bases: public or [SerializeField], not [NonSerialized] or
+        // readonly. Instantiate copies them; a new component's start empty.
+        internal static FieldInfo[] SerializedFields(Type type)
+        {
+            if (s_serialized.TryGetValue(type, out FieldInfo[] fields)) return fields;
+            var list = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+                list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly));
+            return s_serialized[type] = list.ToArray();
         }
 
         internal static void Wake(Component c)

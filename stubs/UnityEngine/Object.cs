@@ -158,15 +158,8 @@ namespace UnityEngine
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
-            for (Type t = src.GetType(); t != null && t != typeof(Component); t = t.BaseType)
-            {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly;
-                    if (!serialized) continue;
-                    f.SetValue(dst, Remap(f.GetValue(src), map));
-                }
-            }
+            foreach (FieldInfo f in Host.SerializedFields(src.GetType()))
+                f.SetValue(dst, Remap(f.GetValue(src), map));
             if (src is Behaviour b) ((Behaviour)dst).enabled0 = b.enabled;
         }
 
