@@ -135,21 +135,14 @@ namespace Player
                         return frame.AddComponent<StoryFrame>();
                     }).ToArray();
                 });
-            Host.Prefabs["Prefabs/Background"] = () =>
+            Prefab<OpeningBackground>("Background", b => b.Egg = Child(b.gameObject, "Egg").AddComponent<PackedSprite>());
+            Prefab<SceneTransition>("SceneTransition", script =>
             {
-                GameObject background = new GameObject("Background");
-                background.AddComponent<OpeningBackground>().Egg = Child(background, "Egg").AddComponent<PackedSprite>();
-                return background;
-            };
-            Host.Prefabs["Prefabs/SceneTransition"] = () =>
-            {
-                GameObject transition = new GameObject("SceneTransition");
+                GameObject transition = script.gameObject;
                 Child(transition, "Camera").AddComponent<Camera>();
-                SceneTransition script = transition.AddComponent<SceneTransition>();
                 script.EggFrames = new[] { Child(transition, "Egg0"), Child(transition, "Egg1") };
                 script.Background = Child(transition, "Background").AddComponent<Sprite>();
-                return transition;
-            };
+            });
         }
 
         // The quest map's prefabs: a map per quest's MapPrefab, its milestones' POIs, the map title, the player's marker,
@@ -177,9 +170,8 @@ namespace Player
                 e.GlowEffect.gameObject.AddComponent<MeshRenderer>();
             });
             // The gate's dialog: the stars still needed, Unlock (buys a diploma), Ask (friends' diplomas), Play and Close.
-            Host.Prefabs["Dialogs/UnlockLevelsDialog"] = () =>
+            Dialog<UnlockLevelsDialog>(d =>
             {
-                UnlockLevelsDialog d = new GameObject("UnlockLevelsDialog").AddComponent<UnlockLevelsDialog>();
                 GameObject go = d.gameObject;
                 d.DialogTitleText = Text(go, "Title");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
@@ -208,8 +200,7 @@ namespace Player
                 d.ECreditContainer = Child(go, "ECreditContainer");
                 d.ExtraCreditBanner = Child(d.ECreditContainer, "ExtraCreditBanner");
                 d.EggstraCreditBanner = Child(d.ECreditContainer, "EggstraCreditBanner");
-                return go;
-            };
+            });
             Prefab<MilestonePOI>("QuestPOI", poi =>
             {
                 poi.POIMarker = Child(poi.gameObject, "POIMarker").AddComponent<UIStateToggleBtn>();
@@ -302,17 +293,14 @@ namespace Player
                 r.PlayButton = Child(r.gameObject, "PlayButton").AddComponent<UIButton>();
                 r.UnlockIcon = Child(r.gameObject, "UnlockIcon");
             });
-            Host.Prefabs["Dialogs/QuestCampaignsDialog"] = () =>
+            Dialog<QuestCampaignsDialog>(d =>
             {
-                QuestCampaignsDialog d = new GameObject("QuestCampaignsDialog").AddComponent<QuestCampaignsDialog>();
                 d.List = Child(d.gameObject, "List").AddComponent<UIScrollList>();
                 d.CampaignRow = P("CampaignRow");
                 d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 400f);
-                return d.gameObject;
-            };
-            Host.Prefabs["Dialogs/GuideBasicDialog"] = () =>
+            });
+            Dialog<GuideBasicDialog>(d =>
             {
-                GuideBasicDialog d = new GameObject("GuideBasicDialog").AddComponent<GuideBasicDialog>();
                 d.Frame = Child(d.gameObject, "Frame");
                 d.Background = Child(d.gameObject, "Background");
                 d.ObjectiveModulePrefab = P("ObjectiveModule");
@@ -320,17 +308,15 @@ namespace Player
                 d.SkipButton = Child(d.gameObject, "SkipButton").AddComponent<UIButton>();
                 d.ClickBlocker = Child(d.gameObject, "ClickBlocker").AddComponent<UIButton>();
                 d.Headmaster = Child(d.gameObject, "Headmaster");
-                return d.gameObject;
-            };
+            });
         }
 
         // The store's dialogs: a product's purchase (its price on the green button, which buys and then closes it),
         // out of lives (buy, ask, close) and a dragon unlocked.
         static void RegisterStore()
         {
-            Host.Prefabs["Dialogs/ItemUnlockDialog"] = () =>
+            Dialog<ItemUnlockDialog>(d =>
             {
-                ItemUnlockDialog d = new GameObject("ItemUnlockDialog").AddComponent<ItemUnlockDialog>();
                 GameObject go = d.gameObject;
                 d.Frame = Child(go, "Frame");
                 d.Headmaster = Child(go, "Headmaster");
@@ -353,11 +339,9 @@ namespace Player
                 d.PriceText = Text(d.GreenButton.gameObject, "PriceText");
                 d.LoadingEgg = Child(go, "LoadingEgg");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
-                return go;
-            };
-            Host.Prefabs["Dialogs/OutOfLivesDialog"] = () =>
+            });
+            Dialog<OutOfLivesDialog>(d =>
             {
-                OutOfLivesDialog d = new GameObject("OutOfLivesDialog").AddComponent<OutOfLivesDialog>();
                 GameObject go = d.gameObject;
                 d.Facebook = Child(go, "Facebook");
                 d.Purchase = Child(go, "Purchase");
@@ -369,11 +353,9 @@ namespace Player
                 d.HeaderText = Text(go, "HeaderText");
                 d.Heart = Child(go, "Heart").AddComponent<PackedSprite>();
                 d.LoadingEgg = Child(go, "LoadingEgg");
-                return go;
-            };
-            Host.Prefabs["Dialogs/UnlockDragonDialog"] = () =>
+            });
+            Dialog<UnlockDragonDialog>(d =>
             {
-                UnlockDragonDialog d = new GameObject("UnlockDragonDialog").AddComponent<UnlockDragonDialog>();
                 GameObject go = d.gameObject;
                 d.Headmaster = Child(go, "Headmaster");
                 d.Title = Text(go, "Title");
@@ -384,16 +366,14 @@ namespace Player
                 d.GreenButton = Button(go, "GreenButton", null, null, 0f, -200f);
                 d.GreenButtonText = Text(d.GreenButton.gameObject, "GreenButtonText");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
-                return go;
-            };
+            });
         }
 
         // The services' dialogs: settings (the puns toggle, the story), the game menu's how to play and exit, and the message of the day.
         static void RegisterServices()
         {
-            Host.Prefabs["Dialogs/HowToPlayDialog"] = () =>
+            Dialog<HowToPlayDialog>(d =>
             {
-                HowToPlayDialog d = new GameObject("HowToPlayDialog").AddComponent<HowToPlayDialog>();
                 d.TitleText = Text(d.gameObject, "TitleText");
                 d.SubtitleText = Text(d.gameObject, "SubtitleText");
                 d.Headmaster = Child(d.gameObject, "Headmaster");
@@ -402,18 +382,16 @@ namespace Player
                 d.HowToSpecialEggs = Child(d.gameObject, "HowToSpecialEggs");
                 d.NextButton = Button(d.gameObject, "NextButton", null, null, 0f, -300f);
                 d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 400f);
-                return d.gameObject;
-            };
+            });
             Dialog<ExitConfirmationDialog>(d =>   // the board menu's Back: Exit goes back to the map, Cancel plays on
             {
                 d.Headmaster = Child(d.gameObject, "Headmaster");
                 Button(d.gameObject, "ExitButton", d, "OnExit", 0f, 0f);
                 Button(d.gameObject, "CancelButton", d, "OnCancel", 0f, -200f);
             });
-            Host.Prefabs["Dialogs/SettingsDialog"] = () =>
+            Dialog<SettingsDialog>(script =>
             {
-                GameObject dialog = new GameObject("SettingsDialog");
-                SettingsDialog script = dialog.AddComponent<SettingsDialog>();
+                GameObject dialog = script.gameObject;
                 script.PlayerName = Text(dialog, "PlayerName");
                 script.FacebookPic = Child(dialog, "FacebookPic").AddComponent<POIFacebookPic>();
                 script.LoggedInText = Text(dialog, "LoggedInText").gameObject;
@@ -425,18 +403,15 @@ namespace Player
                 script.PunText = Text(dialog, "PunText");
                 script.Version = Text(dialog, "Version");
                 Button(dialog, "StoryButton", script, "OnStory", -250f, 400f);
-                return dialog;
-            };
-            Host.Prefabs["Prefabs/Dialogs/MOTDDialog"] = () =>
+            });
+            Prefab<MOTDDialog>("Dialogs/MOTDDialog", script =>
             {
-                GameObject dialog = new GameObject("MOTDDialog");
-                MOTDDialog script = dialog.AddComponent<MOTDDialog>();
+                GameObject dialog = script.gameObject;
                 script.Image = Child(dialog, "Image").AddComponent<SimpleSprite>();
                 script.MaxSize = new Vector2(560f, 700f);
                 script.ButtonText = Text(Button(dialog, "CTAButton", script, "OnCTA", 0f, -380f).gameObject, "Text");
                 Button(dialog, "CloseButton", script, "OnClose", 250f, 400f);
-                return dialog;
-            };
+            });
         }
 
         // Friends: the inbox, giving lives, the invite prompt, the Facebook offer and the friend selector (dialogs with their
@@ -589,15 +564,7 @@ namespace Player
         }
 
         // A dialog that DialogManager opens: the prefab at "Dialogs/" + its class name.
-        static void Dialog<T>(Action<T> set) where T : Component
-        {
-            Host.Prefabs["Dialogs/" + typeof(T).Name] = () =>
-            {
-                T dialog = new GameObject(typeof(T).Name).AddComponent<T>();
-                set(dialog);
-                return dialog.gameObject;
-            };
-        }
+        static void Dialog<T>(Action<T> set) where T : Component { Asset("Dialogs/" + typeof(T).Name, set); }
 
         static UIStateToggleBtn Checkbox(GameObject parent, string name)
         {
@@ -884,9 +851,8 @@ namespace Player
                 d.Headmaster = Child(d.gameObject, "Headmaster");
                 d.AnywhereClosesText = Text(d.gameObject, "AnywhereClosesText");
             });
-            Host.Prefabs["Dialogs/OutOfMovesDialog"] = () =>
+            Dialog<OutOfMovesDialog>(d =>
             {
-                OutOfMovesDialog d = new GameObject("OutOfMovesDialog").AddComponent<OutOfMovesDialog>();
                 d.Frame = Child(d.gameObject, "Frame");
                 d.Headmaster = Child(d.Frame, "Headmaster");
                 d.Title = Text(d.Frame, "Title");
@@ -898,8 +864,7 @@ namespace Player
                 d.BonusText = Text(d.BonusContainer, "BonusText");
                 d.ProductIconPrefab = P("Sprite");
                 d.IconToggle = Child(d.Frame, "IconToggle").AddComponent<UIStateToggleBtn>();
-                return d.gameObject;
-            };
+            });
             Prefab<GameResultDialog>("Dialogs/GameResultDialog", d =>
             {
                 GameObject go = d.gameObject;
@@ -972,11 +937,14 @@ namespace Player
         }
 
         // A prefab at "Prefabs/" + path: an object with the component T, set up by set.
-        static void Prefab<T>(string path, Action<T> set = null) where T : Component
+        static void Prefab<T>(string path, Action<T> set = null) where T : Component { Asset("Prefabs/" + path, set); }
+
+        // The prefab at a Resources path: an object with a T that set fills in.
+        static void Asset<T>(string path, Action<T> set) where T : Component
         {
-            Host.Prefabs["Prefabs/" + path] = () =>
+            Host.Prefabs[path] = () =>
             {
-                T component = new GameObject(path).AddComponent<T>();
+                T component = new GameObject(path.Substring(path.LastIndexOf('/') + 1)).AddComponent<T>();
                 set?.Invoke(component);
                 return component.gameObject;
             };
