@@ -139,6 +139,7 @@ public class MapController : ItemGallery<QuestScrollItem>
         QuestEvent.OnQuestEvent += OnQuestEvent;
         ProductPurchaser.OnUnlockZone += OnUnlockZone;
         OrientationMonitor.OrientationChanged += OnOrientationChanged;
+        QuestController.InboxClosed += OnInboxClosed;
     }
 
     public override void OnDisable()
@@ -146,6 +147,7 @@ public class MapController : ItemGallery<QuestScrollItem>
         QuestEvent.OnQuestEvent -= OnQuestEvent;
         ProductPurchaser.OnUnlockZone -= OnUnlockZone;
         OrientationMonitor.OrientationChanged -= OnOrientationChanged;
+        QuestController.InboxClosed -= OnInboxClosed;
     }
 
     private void OnOrientationChanged(ScreenOrientation orientation)
