@@ -214,10 +214,10 @@ public class GameUIController : UIScript
             TargetStars[i].Hide(false);
         }
 
-        MilestoneResult milestoneResult =
+        MilestoneResult milestoneResult = GameController.Milestone == null ? null :
             Account.Instance.PrivateData.CampaignHistory.GetMilestoneResult(GameController.Milestone);
 
-        _previousStarsEarned = milestoneResult.StarsEarned;
+        _previousStarsEarned = milestoneResult != null ? milestoneResult.StarsEarned : 0;
         _targetStarIndex = Mathf.Min(_previousStarsEarned, 2);
 
         Target.Text = "[#000000]" + GameController.LevelConfig.Objectives.ScoreRanks[_targetStarIndex];
