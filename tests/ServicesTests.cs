@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using AndroidPlugins;
 using ClientSDK.Renrevel;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -22,24 +23,37 @@ namespace Tests
             return game;
         }
 
+        // A board's events reach the achievement tracker and the stat counter that GameController joins to them.
         [Fact]
         public void GameEventsUnlockAnAchievementAtItsThreshold()
         {
             using (LoggedIn())
             {
-                // As GameController joins them: the achievement tracker and the stat counter system hear the game's events.
-                GameEventManager events = new GameObject("Game").AddComponent<GameEventManager>();
-                events.AddGameEventHandler(DragonAcademyController.AchievementTracker.HandleGameEvent);
-                events.AddGameEventHandler(new GameEventStatCounterProxy().HandleGameEvent);
-                events.FireEvent(new GameEvent(GameEventType.GAMESTART));
+                GameController board = TestGame.PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
                 AchievementRecord record = Account.Instance.PublicData.AchievementLog.GetRecord("bomb_maker");
                 for (int i = 1; i <= 3; i++)
                 {
                     Assert.False(record.Unlocked);
-                    events.FireEvent(new GameEvent(GameEventType.TILEMATCH, new Dictionary<string, int> { { "ABOMB", 1 } }));
+                    board.GameEventManager.FireEvent(new GameEvent(GameEventType.TILEMATCH, new Dictionary<string, int> { { "ABOMB", 1 } }));   // as the grid's T-match
                 }
                 Assert.True(record.Unlocked);
                 Assert.Equal(3, Account.Instance.PrivateData.StatCounter.LifeStats.Get(GameEventType.TILEMATCH, "ABOMB"));
+            }
+        }
+
+        // A won board's start and end reach the server as analytics events, the end with the game's score.
+        [Fact]
+        public void ABoardsAnalyticsEventsReachTheServer()
+        {
+            using (LoggedIn())
+            {
+                GameController board = TestGame.PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
+                board.OnPlayerMove(board.Grid.GetAvailableMoves().First());
+                Func<string, JObject> sent = name => Player.Program.Server.Events.FirstOrDefault(e => (string)e["Event"] == name);
+                TestGame.RunUntil(() => sent("level_ended") != null);
+                Assert.NotNull(sent("level_started"));
+                Assert.Equal(board.ScoreTracker.Score, (int)sent("level_ended")["Properties"]["score"]);
+                Assert.True((bool)sent("level_ended")["Properties"]["success"]);
             }
         }
 
