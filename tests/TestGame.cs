@@ -18,10 +18,10 @@ namespace Tests
         public readonly string DataPath;
         public readonly List<string> LevelsAsked = new List<string>();
 
-        public TestGame(bool buildLevels = false, string dataPath = null)
+        public TestGame(bool buildLevels = false, string dataPath = null, bool debug = false)
         {
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
-            Player.Program.Start(DataPath, false, false, 0);
+            Player.Program.Start(DataPath, debug, false, 0);
             Host.LevelBuilder = level =>
             {
                 LevelsAsked.Add(level);
