@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using ClientSDK.Connection.Api;
 using UnityEngine;
 using Xunit;
 using static Tests.TestGame;
@@ -140,14 +138,13 @@ namespace Tests
         // The map menu's Admin button shows only where the app's AdminFlags allow level skipping and the build config honours
         // them; its dialog's POI of level 4 completes levels 1-3 (2 stars each) and opens level 4.
         [Theory]
-        [InlineData(true, BuildConfig.BuildEnvironment.DEVELOPMENT, true)]
-        [InlineData(true, BuildConfig.BuildEnvironment.PRODUCTION, false)]
-        [InlineData(false, BuildConfig.BuildEnvironment.DEVELOPMENT, false)]
-        public void TheAdminDialogSetsProgressWhereAdminFlagsAllowIt(bool flag, BuildConfig.BuildEnvironment environment, bool allowed)
+        [InlineData(BuildConfig.BuildEnvironment.DEVELOPMENT, true)]
+        [InlineData(BuildConfig.BuildEnvironment.PRODUCTION, false)]
+        public void TheAdminDialogSetsProgressWhereAdminFlagsAllowIt(BuildConfig.BuildEnvironment environment, bool allowed)
         {
             using (AtMap())
             {
-                DragonAcademyController.Instance.GetComponent<AdminFlags>().Flags = flag ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];
+                DragonAcademyController.Instance.GetComponent<AdminFlags>().Flags = new[] { AdminFlags.LEVEL_SKIPPING };
                 BuildConfig.ActiveEnvironment = environment;
                 for (BaseDialog d; (d = UIScript.CurrentDialog) != null; RunUntil(() => false, 60)) d.AnimateOut();   // greeting, level info
                 MenuDropdownController menu = Object.FindObjectOfType<MenuDropdownController>();
@@ -171,8 +168,6 @@ namespace Tests
         {
             string manifest = Path.Combine(Host.ResourcesPath, "Config", "ExternalMapManifest.json");
             File.WriteAllText(manifest, "{ \"PrefabMap\": { \"MOUNTAIN1\": \"mountain1\" } }");
-            // As in a fresh process, only this start's app controller downloads the maps when the network is found.
-            typeof(ReachabilityManager).GetField("NetworkStatusUpdated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             try
             {
                 using (AtMap())

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using ClientSDK.Connection.Api;
 using ClientSDK.Utils;
 using UnityEngine;
 using Xunit;
@@ -21,6 +22,7 @@ namespace Tests
         public TestGame(bool buildLevels = false, string dataPath = null, bool debug = false)
         {
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
+            ReachabilityManager.Reset();
             Player.Program.Start(DataPath, debug, false, 0);
             Host.LevelBuilder = level =>
             {

@@ -15,6 +15,13 @@ namespace ClientSDK.Connection.Api
 
         public static event Action<NetworkStatus> NetworkStatusUpdated;
 
+        // A new start's state: no one listening and nothing known yet (the tests start the game many times in one process).
+        public static void Reset()
+        {
+            NetworkStatusUpdated = null;
+            s_active = null;
+        }
+
         // Called on the main thread with each finished web call, and with a connection's first check (initial), which
         // is always told.
         internal static void Report(bool reached, bool initial = false)
