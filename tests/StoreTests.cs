@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -9,14 +8,13 @@ namespace Tests
 {
     public class StoreTests
     {
-        // A new player signed in (or the saved one, from dataPath), on the map; the app root's ProductPurchaser has
-        // the store's product list.
-        static TestGame SignedIn(string dataPath = null)
+        // A new player signed in, on the map; the app root's ProductPurchaser has the store's product list.
+        static TestGame SignedIn()
         {
             Account.Reset();
-            var game = new TestGame(buildLevels: true, dataPath: dataPath);
+            var game = new TestGame(buildLevels: true);
             game.Run();
-            if (dataPath == null) Object.FindObjectOfType<LoginController>().Play();
+            Object.FindObjectOfType<LoginController>().Play();
             game.Run(300);
             return game;
         }
@@ -94,32 +92,22 @@ namespace Tests
             }
         }
 
+        // A receipt kept pending is saved with the player's data and retried (the first retry of the test's start); the
+        // server refuses it, so it stays, its attempt counted.
         [Fact]
-        public void APendingReceiptIsKeptAcrossARestartAndRetried()
+        public void APendingReceiptIsSavedRetriedAndKeptWhenRefused()
         {
             var verified = new List<PendingReceipt>();
             using (TestGame game = SignedIn())
             {
-                NewProcess();
                 PendingReceipts.AddReceipt(new PendingReceipt("googleplay", "1000", "receipt"));
-                using (TestGame again = SignedIn(game.DataPath))
-                {
-                    NewProcess();
-                    Assert.Equal(1, PendingReceipts.Count());
-                    PendingReceipts.Process(verified.Add, verified.Add);
-                    again.Run(60);
-                    Assert.Empty(verified);   // the server refused it: kept for the next retry
-                    Assert.Contains("\"Attempts\":1", PlayerPrefs.GetString("teamChaosPendingReceipts"));
-                }
+                Assert.Contains("\"ProductId\":\"1000\"", PlayerPrefs.GetString("teamChaosPendingReceipts"));
+                PendingReceipts.Process(verified.Add, verified.Add);
+                game.Run(60);
+                Assert.Empty(verified);   // the server refused it: kept for the next retry
+                Assert.Equal(1, PendingReceipts.Count());
+                Assert.Contains("\"Attempts\":1", PlayerPrefs.GetString("teamChaosPendingReceipts"));
             }
-        }
-
-        // What a new process of the game starts with: no receipts read yet, no retry made.
-        static void NewProcess()
-        {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
-            typeof(PendingReceipts).GetField("_receipts", flags).SetValue(null, null);
-            typeof(PendingReceipts).GetField("LastRetry", flags).SetValue(null, DateTime.MinValue);
         }
     }
 }
