@@ -25,28 +25,28 @@ namespace Tests
             game.Run(100);
         }
 
+        // Fetches the friends' requests and, once the server's messages have come, opens the inbox.
         static InboxRow[] OpenInbox(TestGame game)
         {
+            bool fetched = false;
+            Action<IMessage[]> done = m => fetched = true;
+            ServerMessage.OnMessagesReceived += done;
             FacebookRequests.Instance.FetchRequests();
             ServerMessage.FetchMessages();
-            Settle(game);
+            TestGame.RunUntil(() => fetched);
+            ServerMessage.OnMessagesReceived -= done;
             DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowInboxDialog(new InboxDialogInputData(), null));
             game.Run(100);
             return UnityEngine.Object.FindObjectsOfType<InboxRow>().Where(r => r.Data != null).ToArray();
         }
 
-        // Checks every message and presses Accept.
+        // Checks every message and presses Accept; the inbox then saves the account (after telling the server which
+        // messages were accepted): waits for the save's answer.
         static void AcceptAll(TestGame game, InboxRow[] rows)
         {
             foreach (InboxRow row in rows) row.RowButton.Tap();
             UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton.GetComponent<UIButton>().Tap();
-            Settle(game);
-        }
-
-        // Gives the calls that the game does not wait for the time to reach the server and come back.
-        static void Settle(TestGame game)
-        {
-            System.Threading.Thread.Sleep(300);
+            TestGame.RunUntil(() => !Account.IsSaving);
             game.Run(60);
         }
 
