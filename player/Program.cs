@@ -16,15 +16,17 @@ namespace Player
         {
             int frames = int.MaxValue;
             bool debug = false, autoPlay = false;
+            (int, int)? screen = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i], CultureInfo.InvariantCulture);
                 else if (args[i] == "--debug") debug = true;
                 else if (args[i] == "--autoplay") autoPlay = true;
-                else { Console.Error.WriteLine("usage: Player [--frames N] [--debug] [--autoplay]"); return 2; }
+                else if (args[i] == "--screen" && i + 1 < args.Length) { string[] size = args[++i].Split('x'); screen = (int.Parse(size[0]), int.Parse(size[1])); }
+                else { Console.Error.WriteLine("usage: Player [--frames N] [--debug] [--autoplay] [--screen WxH]"); return 2; }
             }
             string data = Path.Combine(AppContext.BaseDirectory, "PersistentData");
-            Start(data, debug, autoPlay, -1, Path.Combine(data, "server.json"));
+            Start(data, debug, autoPlay, -1, Path.Combine(data, "server.json"), screen);
             int run = Run(Console.In, Console.IsInputRedirected, frames);
             Console.WriteLine("player: " + run + " frames, level " + Application.loadedLevelName);
             return Host.MissingLevel == null ? 0 : 1;
@@ -34,10 +36,11 @@ namespace Player
 
         // Starts the server stand-in on the build config's port (-1) or the given one (0: any free port), keeping its
         // state in serverState if given, and points the build config's servers and Facebook's app requests at it, then
-        // builds the first level, as Unity loads the first scene.
-        public static void Start(string persistentDataPath, bool debug, bool autoPlay, int serverPort, string serverState = null)
+        // builds the first level, as Unity loads the first scene, on the device's screen (width, height) if given.
+        public static void Start(string persistentDataPath, bool debug, bool autoPlay, int serverPort, string serverState = null, (int, int)? screen = null)
         {
             Host.Reset(persistentDataPath);
+            if (screen != null) (Screen.width, Screen.height) = screen.Value;
             Debug.SetDebugBuild(debug);
             BuildConfig.ConfigEntry config = BuildConfig.ActiveConfig;
             Server?.Stop();
@@ -125,6 +128,9 @@ namespace Player
                 case "release":
                     Input.SetPointer(false, Input.mousePosition);
                     UIManager.instance.PointerUp(Input.mousePosition);
+                    return 0;
+                case "turn":   // the device turned in the hand: width and height swap
+                    (Screen.width, Screen.height) = (Screen.height, Screen.width);
                     return 0;
                 case "wait":
                     return Math.Max(0, (int)Number(words[1]) - 1);

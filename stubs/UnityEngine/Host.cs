@@ -56,6 +56,7 @@ namespace UnityEngine
             FrameCount = 0;
             Time.Reset();
             Input.Reset();
+            Screen.Reset();
             Application.loadedLevelName = "";
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();
