@@ -30,6 +30,7 @@ namespace Player
                         app.AddComponent<Analytics>();
                         app.AddComponent<IAPInterface>();
                         app.AddComponent<ProductPurchaser>();
+                        app.AddComponent<OrientationMonitor>();   // tells the screens when a tablet turns (a phone stays upright)
                         app.AddComponent<AssetBundles>();
                         // The admin flags a developer's scene sets (--debug): level skipping, the map menu's admin dialog.
                         app.AddComponent<AdminFlags>().Flags = Debug.isDebugBuild ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];
