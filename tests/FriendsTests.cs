@@ -126,6 +126,28 @@ namespace Tests
             }
         }
 
+        // On a tablet held sideways, the map of an account connected to Facebook shows the star leaderboard of friends in
+        // its tray, the lives and inbox moved aside for it; turned upright, the map hides them and moves them back.
+        [Fact]
+        public void OnALandscapeScreenTheMapShowsTheStarLeaderboardAndATurnToPortraitHidesIt()
+        {
+            using (TestGame game = TestGame.AtMap((1920, 1080)))
+            {
+                Connect(game, Me);
+                Application.LoadLevel("Quests");
+                game.Run(100);
+                QuestController quests = UnityEngine.Object.FindObjectOfType<QuestController>();
+                GameObject leaderboard = quests.LeaderboardAnchor.transform.Find("Leaderboard").gameObject;
+                GameObject tray = quests.LeaderboardAnchor.transform.Find("LeaderboardTray").gameObject;
+                Assert.True(leaderboard.activeSelf && tray.activeSelf);
+                Assert.Equal(375f, quests.LeftParentAnchor.transform.localPosition.x);
+                (Screen.width, Screen.height) = (Screen.height, Screen.width);
+                TestGame.RunUntil(() => !leaderboard.activeSelf, 30);
+                Assert.False(leaderboard.activeSelf || tray.activeSelf);
+                Assert.Equal(0f, quests.LeftParentAnchor.transform.localPosition.x);
+            }
+        }
+
         static Milestone First { get { return QuestController.CurrentCampaign.Quests[0].Milestones[0]; } }
 
         // The first level's leaderboard, as the level's dialog shows it.

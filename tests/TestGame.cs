@@ -19,11 +19,11 @@ namespace Tests
         public readonly string DataPath;
         public readonly List<string> LevelsAsked = new List<string>();
 
-        public TestGame(bool buildLevels = false, string dataPath = null, bool debug = false)
+        public TestGame(bool buildLevels = false, string dataPath = null, bool debug = false, (int, int)? screen = null)
         {
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
             ReachabilityManager.Reset();
-            Player.Program.Start(DataPath, debug, false, 0);
+            Player.Program.Start(DataPath, debug, false, 0, null, screen);
             Host.LevelBuilder = level =>
             {
                 LevelsAsked.Add(level);
@@ -33,11 +33,11 @@ namespace Tests
 
         public int Run(int maxFrames = 2000) { return Host.RunUntilIdle(maxFrames); }
 
-        // A new player, signed in by the Login screen's Play, on the quest map.
-        public static TestGame AtMap()
+        // A new player, signed in by the Login screen's Play, on the quest map (on the device's screen if given).
+        public static TestGame AtMap((int, int)? screen = null)
         {
             Account.Reset();
-            var game = new TestGame(buildLevels: true);
+            var game = new TestGame(buildLevels: true, screen: screen);
             game.Run();
             UnityEngine.Object.FindObjectOfType<LoginController>().Play();
             game.Run(300);
