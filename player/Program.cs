@@ -58,6 +58,7 @@ namespace Player
         // the frames run out. Returns the frames run.
         public static int Run(TextReader input, bool readEachFrame, int maxFrames)
         {
+            Time.RealTime = !readEachFrame;
             int frame = 0, wait = 0, quietSince = 0, writes = 0;
             bool inputEnded = input == null;
             var log = new CountingWriter(Console.Out);
