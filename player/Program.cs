@@ -26,6 +26,7 @@ namespace Player
             string data = Path.Combine(AppContext.BaseDirectory, "PersistentData");
             Start(data, debug, autoPlay, -1, Path.Combine(data, "server.json"));
             int run = Run(Console.In, Console.IsInputRedirected, frames);
+            Quit();
             Console.WriteLine("player: " + run + " frames, level " + Application.loadedLevelName);
             return Host.MissingLevel == null ? 0 : 1;
         }
@@ -109,7 +110,15 @@ namespace Player
             public override void Flush() { _out.Flush(); }
         }
 
-        // One input line: press X Y, move X Y, release, choose LABEL, wait N. Returns the frames to wait.
+        // The app quits, as a run ends: OnApplicationQuit, then the frames that what it started needs to finish (until
+        // the code is idle, a second at most), so that what it sends reaches the server.
+        public static void Quit()
+        {
+            Host.Broadcast("OnApplicationQuit");
+            Host.RunUntilIdle(30);
+        }
+
+        // One input line: press X Y, move X Y, release, choose LABEL, wait N, pause, resume. Returns the frames to wait.
         static int Apply(string line)
         {
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -129,6 +138,10 @@ namespace Player
                     return 0;
                 case "wait":
                     return Math.Max(0, (int)Number(words[1]) - 1);
+                case "pause":
+                case "resume":
+                    Host.Broadcast("OnApplicationPause", words[0] == "pause");   // the app goes to the background and back
+                    return 0;
                 case "choose":
                     Levels.Choose(line.Substring(line.IndexOf(' ') + 1).Trim());
                     return 0;

@@ -96,6 +96,22 @@ namespace Tests
             }
         }
 
+        // The app quitting sends what analytics has tracked since the last level change (the settings' puns toggle).
+        [Fact]
+        public void QuittingSendsTheLastAnalyticsBatch()
+        {
+            using (var game = new TestGame(buildLevels: true))
+            {
+                game.Run();
+                OpenSettings(game).PunCheckbox.Tap();
+                TestGame.RunUntil(() => false, 1);
+                Func<bool> sent = () => Player.Program.Server.Events.Any(e => (string)e["Event"] == "click");
+                Assert.False(sent());
+                Player.Program.Quit();
+                Assert.True(sent());
+            }
+        }
+
         // The settings dialog's puns choice outlives a restart.
         [Fact]
         public void SettingsAreKeptAcrossARestart()
