@@ -8,11 +8,13 @@ public interface IUIListObject : IUIObject
     void SetList(UIScrollList list);
 }
 
-// A list of rows made from prefabs, kept under the list's object.
+// A list of rows made from prefabs, kept under the list's object on its layer, one below the other from the list's
+// origin down, each as tall as the sprites and controls in it.
 public class UIScrollList : MonoBehaviour
 {
     public float scrollWheelFactor = 100f;
     readonly List<IUIListObject> m_items = new List<IUIListObject>();
+    float m_end;   // the top of the next row: the bottom of the last
 
     public int Count { get { return m_items.Count; } }
     public float ScrollPosition { get; private set; }
@@ -24,6 +26,18 @@ public class UIScrollList : MonoBehaviour
         var go = (GameObject)Instantiate(prefab);
         var item = (IUIListObject)go.GetComponent(typeof(IUIListObject));
         go.transform.SetParent(transform, false);
+        SetLayer(go.transform, gameObject.layer);
+        float top = 0f, bottom = 0f;
+        foreach (SpriteRoot sprite in go.GetComponentsInChildren<SpriteRoot>(true))
+        {
+            float y = 0f;
+            for (Transform t = sprite.transform; t != go.transform; t = t.parent) y += t.localPosition.y;
+            top = Mathf.Max(top, y + sprite.height / 2f);
+            bottom = Mathf.Min(bottom, y - sprite.height / 2f);
+        }
+        Vector3 at = go.transform.localPosition;
+        go.transform.localPosition = new Vector3(at.x, m_end - top, at.z);
+        m_end -= top - bottom;
         item.SetList(this);
         m_items.Add(item);
         return item;
@@ -39,7 +53,14 @@ public class UIScrollList : MonoBehaviour
             else item.gameObject.transform.SetParent(null);
         }
         m_items.Clear();
+        m_end = 0f;
         ScrollPosition = 0f;
+    }
+
+    static void SetLayer(Transform t, int layer)
+    {
+        t.gameObject.layer = layer;
+        foreach (Transform child in t) SetLayer(child, layer);
     }
 
     public void ScrollToItem(int index, float scrollTime)
