@@ -149,10 +149,10 @@ namespace Player
         // and the guide dialog (the map's greeting).
         static void RegisterQuests()
         {
-            foreach (string name in new[] { "FOREST1", "MOUNTAIN1" })
-                Prefab<QuestScrollMap>("Quests/Maps/" + name, m =>
+            // MOUNTAIN1 is downloaded from the asset server (Config/ExternalMapManifest), its prefab where the download puts it.
+            foreach (string path in new[] { "Prefabs/Quests/Maps/FOREST1", ExternalMapUtils.PREFAB_RESOURCE_PATH + "MOUNTAIN1" })
+                Asset<QuestScrollMap>(path, m =>
                 {
-                    m.name = name;
                     m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>();
                     m.Background.gameObject.AddComponent<MeshRenderer>();   // what the map gallery sees of a map
                     m.QuestEndPOIPrefab = P("QuestEndPOI");

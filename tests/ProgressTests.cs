@@ -158,7 +158,8 @@ namespace Tests
                 menu.AdminButton.Tap();
                 RunUntil(() => false, 60);
                 Object.FindObjectOfType<QuestAdminDialog>()._poiObjects[3].GetComponent<MilestonePOI>().Button.Tap();
-                RunUntil(() => QuestController.LastGame == null);   // the map reloaded has taken the admin's result
+                RunUntil(() => QuestController.LastGame == null, 100000);   // the map reloaded (its quest's map downloaded) has taken the admin's result
+                Assert.Contains(Object.FindObjectsOfType<QuestScrollMap>(), m => m.name == "MOUNTAIN1(Clone)");
                 Assert.Equal(new[] { 2, 2, 2, 0 }, new[] { MilestoneAt(0, 0), MilestoneAt(0, 1), MilestoneAt(1, 0), MilestoneAt(1, 1) }
                     .Select(m => QuestUtils.GetMilestoneResult(m).StarsEarned));
                 Assert.Equal("main_004", QuestUtils.GetLastActiveMilestone().Id);
@@ -169,7 +170,7 @@ namespace Tests
         [Fact]
         public void AMapDownloadThatFailsLeavesTheMapUsable()
         {
-            string manifest = Path.Combine(Host.ResourcesPath, "Config", "ExternalMapManifest.json");
+            string manifest = Path.Combine(Host.ResourcesPath, "Config", "ExternalMapManifest.json"), shipped = File.ReadAllText(manifest);
             File.WriteAllText(manifest, "{ \"PrefabMap\": { \"MOUNTAIN1\": \"mountain1\" } }");
             // As in a fresh process, only this start's app controller downloads the maps when the network is found.
             typeof(ReachabilityManager).GetField("NetworkStatusUpdated", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -191,7 +192,7 @@ namespace Tests
                     Assert.Equal("Level 1", Object.FindObjectOfType<LevelInfoDialog>().LevelId.Text);
                 }
             }
-            finally { File.Delete(manifest); }
+            finally { File.WriteAllText(manifest, shipped); }
         }
     }
 }

@@ -77,10 +77,7 @@ namespace Tests
         {
             using (var game = new TestGame(buildLevels: true))
             {
-                game.Run();
-                string image = Path.Combine(game.DataPath, "motd.png");
-                File.WriteAllBytes(image, new byte[0]);
-                DataCache.Find<MOTD>("motd_0001").Image = image;
+                game.Run();   // the data the server sends names its image on the asset server, at the server's port
                 MOTDManager motd = MOTDManager.Instance;
                 game.Run();
                 int shown = 0;

@@ -1,6 +1,6 @@
 // Stand-in for the game's server (not to be had): a plain HTTP server on 127.0.0.1 that keeps accounts, player state,
 // friends, messages, scores and analytics events in memory (all but the events also in a state file when given one),
-// serves configs from data files, and verifies no purchase.
+// serves configs from data files and assets from its asset folder (each fetch logged), and verifies no purchase.
 // Protocol: JSON bodies, answers {"Error": "..."} on failure; X-Auth-Token names the logged-in account. A path may carry
 // any prefix (the client's API path) before its first known part.
 //   POST accounts/authenticate  {Upsert, Providers:[{Provider,Uid,...}]} -> {Account}; finds the account by a provider,
@@ -15,7 +15,10 @@
 //   POST leaderboards           {Leaderboards:{board:[{Name,Score}]}} -> {}; keeps each account's best score a board
 //   GET  leaderboards/{board}?filter=ALL|FRIENDS -> {Leaderboards:[{Name,Scores:[{AccountId,Name,Score}]}]}, best first
 //   POST purchases/verify       -> 400: no purchase is verified
-//   GET  configs/{path}         the data file {folder}/{path}(.json|.txt), or a folder's files as one array; 404 if none
+//   GET  configs/{path}         the data file {folder}/{path}(.json|.txt), or a folder's files as one array; 404 if none.
+//                               The data's loopback addresses (http://127.0.0.1:port) name this server, at its port
+//   GET  assets/{path}          the asset server: a file of AssetFolder, or a folder named *.unity3d as an asset bundle
+//                               (a zip archive of its files); 404 if none. Art there is blank (empty files)
 //   POST metrics                [event, ...] -> {}; kept in Events, their names logged
 //   Facebook's app requests (no token; the Facebook stand-in's calls), kept as messages to "facebook:{uid}":
 //   POST apprequests            {from:{id,name}, to:[uid], message, title, data} -> {request, to}
@@ -24,10 +27,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -36,7 +41,7 @@ namespace Server
 {
     public class GameServer
     {
-        static readonly string[] Roots = { "accounts", "messages", "leaderboards", "purchases", "configs", "metrics", "apprequests" };
+        static readonly string[] Roots = { "accounts", "messages", "leaderboards", "purchases", "configs", "metrics", "apprequests", "assets" };
         const StringComparison NoCase = StringComparison.OrdinalIgnoreCase;
 
         readonly object _lock = new object();
@@ -60,6 +65,9 @@ namespace Server
         }
 
         object State() { return new { Accounts = _accounts, Friends = _friends, Messages = _messages, Scores = _scores }; }
+
+        // The asset server's files (stubs/Server/Assets, copied beside the program).
+        public string AssetFolder = Path.Combine(AppContext.BaseDirectory, "Server", "Assets");
 
         public int Port { get; private set; }
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
@@ -136,6 +144,11 @@ namespace Server
                 JToken json = string.IsNullOrWhiteSpace(body) ? new JObject() : JToken.Parse(body);
                 List<string> path = context.Request.Url.AbsolutePath.Split('/').Where(s => s.Length > 0).Select(Uri.UnescapeDataString).ToList();
                 int root = path.FindIndex(s => Roots.Contains(s));
+                if (root >= 0 && path[root] == "assets")
+                {
+                    Asset(context, path.Skip(root + 1).ToList());
+                    return;
+                }
                 lock (_lock)
                 {
                     (status, answer) = root < 0 ? Fail(404, "no such call") : Route(context.Request, path.Skip(root).ToList(), json);
@@ -149,6 +162,35 @@ namespace Server
                 byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
                 context.Response.StatusCode = status;
                 context.Response.ContentType = "application/json";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception) { }   // the client went away
+        }
+
+        void Asset(HttpListenerContext context, List<string> parts)
+        {
+            string path = parts.Contains("..") ? "" : Path.Combine(new[] { AssetFolder }.Concat(parts).ToArray());
+            byte[] bytes = null;
+            if (File.Exists(path)) bytes = File.ReadAllBytes(path);
+            else if (path.EndsWith(".unity3d") && Directory.Exists(path))
+                using (var zip = new MemoryStream())
+                {
+                    using (var archive = new ZipArchive(zip, ZipArchiveMode.Create))
+                        foreach (string file in Directory.GetFiles(path))
+                            using (Stream entry = archive.CreateEntry(Path.GetFileName(file)).Open())
+                            {
+                                byte[] data = File.ReadAllBytes(file);
+                                entry.Write(data, 0, data.Length);
+                            }
+                    bytes = zip.ToArray();
+                }
+            Console.WriteLine("server: asset " + string.Join("/", parts) + (bytes == null ? " (none)" : ""));
+            try
+            {
+                context.Response.StatusCode = bytes == null ? 404 : 200;
+                bytes = bytes ?? new byte[0];
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
@@ -320,10 +362,13 @@ namespace Server
             if (_configFolder == null || parts.Count == 0 || parts.Any(p => p == ".." || p.Contains("\\"))) return Fail(404, "no such config");
             string path = Path.Combine(new[] { _configFolder }.Concat(parts).ToArray());
             if (Directory.Exists(path))
-                return Ok(new JArray(Directory.GetFiles(path).OrderBy(f => f, StringComparer.Ordinal).Select(f => JToken.Parse(File.ReadAllText(f)))));
+                return Ok(new JArray(Directory.GetFiles(path).OrderBy(f => f, StringComparer.Ordinal).Select(f => JToken.Parse(Data(f)))));
             foreach (string file in new[] { path + ".json", path + ".txt", path })
-                if (File.Exists(file)) return Ok(JToken.Parse(File.ReadAllText(file)));
+                if (File.Exists(file)) return Ok(JToken.Parse(Data(file)));
             return Fail(404, "no such config: " + string.Join("/", parts));
         }
+
+        // A data file as served: the addresses it names on 127.0.0.1 are this server's.
+        string Data(string file) { return Regex.Replace(File.ReadAllText(file), @"http://127\.0\.0\.1:\d+/", Url); }
     }
 }
