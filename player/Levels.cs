@@ -31,6 +31,13 @@ namespace Player
                         app.AddComponent<IAPInterface>();
                         app.AddComponent<ProductPurchaser>();
                         app.AddComponent<AssetBundles>();
+                        // Push registration: GCM, which PushRegistrar asks first, and on an Amazon build ADM.
+                        GcmManager gcm = app.AddComponent<GcmManager>();
+                        gcm.SenderId = "dev-gcm-sender";
+                        gcm.ApiKey = "dev-gcm-api-key";
+                        if (ClientSDK.Utils.Json.GetObjectFromJson<ChaosBuildSettings>(Resources.Load<TextAsset>("Config/ChaosBuildSettings").text).IsAmazonBuild)
+                            app.AddComponent<AdmManager>();
+                        app.AddComponent<PushRegistrar>();
                         // The admin flags a developer's scene sets (--debug): level skipping, the map menu's admin dialog.
                         app.AddComponent<AdminFlags>().Flags = Debug.isDebugBuild ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];
                         app.AddComponent<DragonAcademyController>().AutoPlay = AutoPlay;

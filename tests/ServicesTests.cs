@@ -109,6 +109,21 @@ namespace Tests
             }
         }
 
+        // A player past the first quest registers for push on the map: the account keeps GCM's registration id.
+        [Fact]
+        public void APlayerPastTheFirstQuestRegistersForPush()
+        {
+            using (TestGame game = LoggedIn())
+            {
+                QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).Unlock();   // as the admin dialog opens a quest
+                Account.SaveLocal(true);
+                Account.Reset();
+                Player.Program.Start(game.DataPath, false, false, 0);
+                TestGame.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelInfoDialog>() != null, 100000);   // on quest 2's map, downloaded
+                Assert.Equal(new[] { "googleplay:gcm-" + SystemInfo.deviceUniqueIdentifier }, Account.Instance.DeviceIds);
+            }
+        }
+
         // The settings dialog's puns choice outlives a restart.
         [Fact]
         public void SettingsAreKeptAcrossARestart()

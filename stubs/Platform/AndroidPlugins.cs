@@ -1,8 +1,10 @@
 // Stand-ins for the Java side of the game's Android plugins (com.fentario.unity.plugins.push): the local notification
-// manager keeps what it is asked to show and schedule (and logs each scheduled one); the GCM and ADM push managers keep what init gives them and,
-// with no push service on this machine, report themselves unsupported and unregistered.
+// manager keeps what it is asked to show and schedule (and logs each scheduled one); the GCM and ADM push managers keep what
+// init gives them, and register the device: the registration id (the same for this device each time) goes back to the
+// object init named (OnRegistrationSucceeded), as the Java side's UnitySendMessage does.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace AndroidPlugins
 {
@@ -57,6 +59,7 @@ namespace AndroidPlugins
         public string SenderId;
         public string ApiKey;
         public readonly List<string> SentMessages = new List<string>();
+        public bool Registered;
 
         internal object Call(string method, object[] a)
         {
@@ -73,13 +76,24 @@ namespace AndroidPlugins
                 case "sendMessage":
                     SentMessages.Add((string)a[1]);
                     return null;
+                case "register":
+                    Registered = true;
+                    Send("OnRegistrationSucceeded", (this == Gcm ? "gcm-" : "adm-") + SystemInfo.deviceUniqueIdentifier);
+                    return null;
+                case "unregister":
+                    Registered = false;
+                    Send("OnUnregistrationSucceeded", null);
+                    return null;
                 case "isSupported":
+                    return true;
                 case "isRegistered":
-                    return false;
+                    return Registered;
                 default:
                     return null;
             }
         }
+
+        void Send(string method, string value) { GameObject.Find(GameObjectName)?.SendMessage(method, value); }
     }
 
     internal static class Plugins
