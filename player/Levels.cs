@@ -21,7 +21,9 @@ namespace Player
                     Scene("DragonAcademy", app =>
                     {
                         app.AddComponent<DAConnection>();
-                        app.AddComponent<AudioClipRegistry>();
+                        // A sound group a blank clip, at Audio/<group> (Register puts them in Resources).
+                        app.AddComponent<AudioClipRegistry>().DynamicEntries = s_sounds
+                            .Select(g => new AudioClipRegistry.AudioEntry { Name = g, ClipNames = new[] { "Audio/" + g } }).ToList();
                         app.AddComponent<GlobalAudio>();
                         app.AddComponent<ChaosSocial>();
                         app.AddComponent<AccountManager>();
@@ -123,8 +125,21 @@ namespace Player
                 } },
         };
 
+        // The sound and music groups that the scripts play.
+        static readonly string[] s_sounds = new[]
+        {
+            "Music_Opening_v2", "Music_Adventure_v1", "Music_Gameplay", "Headmaster_PopIn", "New_Message", "POI_Entry", "Gate_Open",
+            "Map_Star0", "Map_Star2", "Star_One", "Star_Two", "Star_Three", "Game_Win", "Extra_Credit", "XP_Gain", "UI_Settings_Open",
+            "UI_Settings_Close", "UI_Pun_Text", "UI_Gem_Tap", "UI_Gem_Swap", "UI_Button_Buy", "Tile_Match", "Tile_Match_Four",
+            "Tile_Match_Swirl", "Tile_Match_Rainbow", "No_Moves_Scramble", "Wobblin_Noise", "Wobblin_Encased", "Vine_Spread",
+            "Vine_Destroy", "Slime_Break", "Scroll_Appear", "Scroll_Destroy", "Potion_Appear", "Potion_Destroy", "Wall_Wood_Destroy",
+            "Wall_Stone_Destroy", "Magic_Wand_Select", "Magic_Wand_Event", "Hammer", "Hammer_Booster_Tap", "Dragon_Gem_Eat",
+            "Dragon_Evolve",
+        }.Concat(new[] { "Baby", "Teen", "Adult" }.SelectMany(age => new[] { "Happy", "Happy_Win", "Sad_Lose" }.Select(v => "Dragon_" + age + "_VO_" + v))).ToArray();
+
         public static void Register()
         {
+            foreach (string sound in s_sounds) Host.Art["Audio/" + sound] = typeof(AudioClip);
             RegisterQuests();
             RegisterBoard();
             RegisterServices();

@@ -31,6 +31,9 @@ namespace UnityEngine
         // The prefab table: a Resources path and the code that builds that prefab (built once, kept out of the level).
         public static readonly Dictionary<string, Func<GameObject>> Prefabs = new Dictionary<string, Func<GameObject>>();
 
+        // The other art in Resources that an untyped Resources.Load finds: a path and its type (a blank placeholder).
+        public static readonly Dictionary<string, Type> Art = new Dictionary<string, Type>();
+
         // Where Resources.Load finds text assets: the src/Resources folder copied beside the program.
         public static string ResourcesPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 
@@ -49,6 +52,7 @@ namespace UnityEngine
             s_destroys.Clear();
             s_prefabCache.Clear();
             Prefabs.Clear();
+            Art.Clear();
             s_pendingLevel = null;
             s_pendingOp = null;
             MissingLevel = null;

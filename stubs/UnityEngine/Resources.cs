@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity is not run here): text assets are read from src/Resources
-// (copied beside the program), prefabs come from the host's prefab table, other assets are blank placeholders.
+// (copied beside the program), prefabs come from the host's prefab table, other assets are blank placeholders (untyped,
+// those the host's Art table names).
 using System;
 using System.IO;
 using System.Linq;
@@ -34,7 +35,7 @@ namespace UnityEngine
         {
             string file = TextFile(path);
             if (file != null) return ReadText(file);
-            return Host.LoadPrefab(path);
+            return Host.Art.TryGetValue(path, out Type art) ? Load(path, art) : Host.LoadPrefab(path);
         }
 
         public static Object Load(string path, Type type)
