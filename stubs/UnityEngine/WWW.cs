@@ -119,16 +119,24 @@ namespace UnityEngine
         }
     }
 
-    // What WWW.LoadFromCacheOrDownload downloaded, by url and version (kept in memory for the run).
+    // What WWW.LoadFromCacheOrDownload downloaded, by url and version, kept across runs as Unity keeps its cache: a file
+    // a download in Application.persistentDataPath/Caching.
     public static class Caching
     {
-        static readonly Dictionary<string, byte[]> s_cached = new Dictionary<string, byte[]>();
+        static string FileOf(string url, int version)
+        {
+            return Path.Combine(Application.persistentDataPath, "Caching", version + " " + Uri.EscapeDataString(url));
+        }
 
-        internal static void Store(string url, int version, byte[] data) { lock (s_cached) s_cached[version + " " + url] = data; }
+        internal static void Store(string url, int version, byte[] data)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FileOf(url, version)));
+            File.WriteAllBytes(FileOf(url, version), data);
+        }
 
         internal static byte[] Find(string url, int version)
         {
-            lock (s_cached) return s_cached.TryGetValue(version + " " + url, out byte[] data) ? data : null;
+            return File.Exists(FileOf(url, version)) ? File.ReadAllBytes(FileOf(url, version)) : null;
         }
 
         public static bool IsVersionCached(string url, int version) { return Find(url, version) != null; }
