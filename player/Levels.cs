@@ -21,7 +21,9 @@ namespace Player
                     Scene("DragonAcademy", app =>
                     {
                         app.AddComponent<DAConnection>();
-                        app.AddComponent<AudioClipRegistry>();
+                        // A sound group a blank clip, at Audio/<group> (Register puts them in Resources).
+                        app.AddComponent<AudioClipRegistry>().DynamicEntries = s_sounds
+                            .Select(g => new AudioClipRegistry.AudioEntry { Name = g, ClipNames = new[] { "Audio/" + g } }).ToList();
                         app.AddComponent<GlobalAudio>();
                         app.AddComponent<ChaosSocial>();
                         app.AddComponent<AccountManager>();
@@ -32,6 +34,13 @@ namespace Player
                         app.AddComponent<ProductPurchaser>();
                         app.AddComponent<OrientationMonitor>();   // tells the screens when a tablet turns (a phone stays upright)
                         app.AddComponent<AssetBundles>();
+                        // Push registration: GCM, which PushRegistrar asks first, and on an Amazon build ADM.
+                        GcmManager gcm = app.AddComponent<GcmManager>();
+                        gcm.SenderId = "dev-gcm-sender";
+                        gcm.ApiKey = "dev-gcm-api-key";
+                        if (ClientSDK.Utils.Json.GetObjectFromJson<ChaosBuildSettings>(Resources.Load<TextAsset>("Config/ChaosBuildSettings").text).IsAmazonBuild)
+                            app.AddComponent<AdmManager>();
+                        app.AddComponent<PushRegistrar>();
                         // The admin flags a developer's scene sets (--debug): level skipping, the map menu's admin dialog.
                         app.AddComponent<AdminFlags>().Flags = Debug.isDebugBuild ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];
                         app.AddComponent<DragonAcademyController>().AutoPlay = AutoPlay;
@@ -117,8 +126,21 @@ namespace Player
                 } },
         };
 
+        // The sound and music groups that the scripts play.
+        static readonly string[] s_sounds = new[]
+        {
+            "Music_Opening_v2", "Music_Adventure_v1", "Music_Gameplay", "Headmaster_PopIn", "New_Message", "POI_Entry", "Gate_Open",
+            "Map_Star0", "Map_Star2", "Star_One", "Star_Two", "Star_Three", "Game_Win", "Extra_Credit", "XP_Gain", "UI_Settings_Open",
+            "UI_Settings_Close", "UI_Pun_Text", "UI_Gem_Tap", "UI_Gem_Swap", "UI_Button_Buy", "Tile_Match", "Tile_Match_Four",
+            "Tile_Match_Swirl", "Tile_Match_Rainbow", "No_Moves_Scramble", "Wobblin_Noise", "Wobblin_Encased", "Vine_Spread",
+            "Vine_Destroy", "Slime_Break", "Scroll_Appear", "Scroll_Destroy", "Potion_Appear", "Potion_Destroy", "Wall_Wood_Destroy",
+            "Wall_Stone_Destroy", "Magic_Wand_Select", "Magic_Wand_Event", "Hammer", "Hammer_Booster_Tap", "Dragon_Gem_Eat",
+            "Dragon_Evolve",
+        }.Concat(new[] { "Baby", "Teen", "Adult" }.SelectMany(age => new[] { "Happy", "Happy_Win", "Sad_Lose" }.Select(v => "Dragon_" + age + "_VO_" + v))).ToArray();
+
         public static void Register()
         {
+            foreach (string sound in s_sounds) Host.Art["Audio/" + sound] = typeof(AudioClip);
             RegisterQuests();
             RegisterBoard();
             RegisterServices();
@@ -150,10 +172,10 @@ namespace Player
         // and the guide dialog (the map's greeting).
         static void RegisterQuests()
         {
-            foreach (string name in new[] { "FOREST1", "MOUNTAIN1" })
-                Prefab<QuestScrollMap>("Quests/Maps/" + name, m =>
+            // MOUNTAIN1 is downloaded from the asset server (Config/ExternalMapManifest), its prefab where the download puts it.
+            foreach (string path in new[] { "Prefabs/Quests/Maps/FOREST1", ExternalMapUtils.PREFAB_RESOURCE_PATH + "MOUNTAIN1" })
+                Asset<QuestScrollMap>(path, m =>
                 {
-                    m.name = name;
                     m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>();
                     m.Background.gameObject.AddComponent<MeshRenderer>();   // what the map gallery sees of a map
                     m.QuestEndPOIPrefab = P("QuestEndPOI");

@@ -91,10 +91,7 @@ namespace Tests
         {
             using (var game = new TestGame(buildLevels: true))
             {
-                game.Run();
-                string image = Path.Combine(game.DataPath, "motd.png");
-                File.WriteAllBytes(image, new byte[0]);
-                DataCache.Find<MOTD>("motd_0001").Image = image;
+                game.Run();   // the data the server sends names its image on the asset server, at the server's port
                 MOTDManager motd = MOTDManager.Instance;
                 game.Run();
                 int shown = 0;
@@ -107,6 +104,37 @@ namespace Tests
                     game.Run();
                 }
                 Assert.Equal(1, shown);
+            }
+        }
+
+        // The app quitting sends what analytics has tracked since the last level change (the settings' puns toggle).
+        [Fact]
+        public void QuittingSendsTheLastAnalyticsBatch()
+        {
+            using (var game = new TestGame(buildLevels: true))
+            {
+                game.Run();
+                OpenSettings(game).PunCheckbox.Tap();
+                TestGame.RunUntil(() => false, 1);
+                Func<bool> sent = () => Player.Program.Server.Events.Any(e => (string)e["Event"] == "click");
+                Assert.False(sent());
+                Player.Program.Quit();
+                Assert.True(sent());
+            }
+        }
+
+        // A player past the first quest registers for push on the map: the account keeps GCM's registration id.
+        [Fact]
+        public void APlayerPastTheFirstQuestRegistersForPush()
+        {
+            using (TestGame game = LoggedIn())
+            {
+                QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).Unlock();   // as the admin dialog opens a quest
+                Account.SaveLocal(true);
+                Account.Reset();
+                Player.Program.Start(game.DataPath, false, false, 0);
+                TestGame.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelInfoDialog>() != null, 100000);   // on quest 2's map, downloaded
+                Assert.Equal(new[] { "googleplay:gcm-" + SystemInfo.deviceUniqueIdentifier }, Account.Instance.DeviceIds);
             }
         }
 
