@@ -350,7 +350,7 @@ public class MapController : ItemGallery<QuestScrollItem>
         MilestoneResult campaignUnlockMilestoneResult = QuestUtils.GetMilestoneResultByCampaignLevelNumber("main", QuestController.CAMPAIGNS_UNLOCK_LEVEL);
 
         if (!BaseDialog.IsActive &&
-            campaignUnlockMilestoneResult != null && campaignUnlockMilestoneResult.IsCompleted &&
+            campaignUnlockMilestoneResult.IsCompleted &&
             DragonAcademyController.AppState != DragonAcademyController.AppUpdateState.INSTALLED &&
             MOTDManager.Instance.HasMOTD)
         {
