@@ -769,13 +769,16 @@ namespace Player
             Prefab<IngredientArrow>("Grid/CharmArrow", a => a.gameObject.AddComponent<PackedSprite>());
             Prefab<PackedSprite>("Grid/GooSprite");
             Prefab<PackedSprite>("Grid/GooSpriteDesaturated");
+            // The creep's two looks, by its level: vines, and the vine root (a factory) that grows them.
+            Prefab<PackedSprite>("Grid/CreepSprite", s => s.animations = new[] { new UVAnimation { name = "Creep", frameCount = 1 }, new UVAnimation { name = "Factory", frameCount = 1 } });
             Prefab<GridCellBackground>("Grid/CellBackground", b => b.Quadrants = Sprites(b.gameObject, "Quadrant", 4));
             Prefab<GridCell>("Grid/GridCell", c =>
             {
                 c.BackgroundSpritePrefab = P("Grid/CellBackground");
                 c.DisabledBackgroundSpritePrefab = P("Grid/DisabledCell");
                 c.GlowPrefab = P("Grid/Glow");
-                c.InactiveBackgroundSpritePrefab = c.CageSpritePrefab = c.CreepSpritePrefab = c.WallSpritePrefab = P("Sprite");
+                c.InactiveBackgroundSpritePrefab = c.CageSpritePrefab = c.WallSpritePrefab = P("Sprite");
+                c.CreepSpritePrefab = P("Grid/CreepSprite");
                 c.PortalEntrySpritePrefab = c.PortalExitSpritePrefab = c.PortalEntryPopPrefab = c.PortalExitPopPrefab = P("Sprite");
                 c.CharmArrowSpritePrefab = P("Grid/CharmArrow");
                 c.GooTopSpritePrefab = P("Grid/GooSpriteDesaturated");
