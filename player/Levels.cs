@@ -77,7 +77,8 @@ namespace Player
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
                         script.DownloadCampaignPrefab = P("MapDownloadDialog");
                         GameObject familiars = Child(quests, "AnimatedFamiliarManager");   // the level info's dragon
-                        familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
+                        familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name))
+                            .Concat(s_wobblins.Select(name => P("Wobblins/" + name))).ToArray();   // and the maps' Wobblins
                         familiars.AddComponent<AnimatedFamiliarManager>().VirtualAnimatedFamiliarPrefab = P("Dragons/VirtualAnimatedFamiliar");
                         script.LeftParentAnchor = Child(quests, "LeftParentAnchor");
                         script.LeaderboardAnchor = Child(script.LeftParentAnchor, "LeaderboardAnchor");
@@ -156,6 +157,33 @@ namespace Player
                     m.Background = Child(m.gameObject, "Background").AddComponent<SimpleSprite>();
                     m.Background.gameObject.AddComponent<MeshRenderer>();   // what the map gallery sees of a map
                     m.QuestEndPOIPrefab = P("QuestEndPOI");
+                    m.WoblinLocation = Child(m.gameObject, "WoblinLocation").transform;   // the quest's Wobblin, at the top right
+                    m.WoblinLocation.localPosition = new Vector3(200f, 300f, 0f);
+                    m.WoblinCagePrefab = P("WoblinCage");
+                    m.ProgressGroupPrefab = P("StarProgressGroup");
+                });
+            // The Wobblin's cage: its goo (Jiggleable's height) grows with the quest's stars; full, the Wobblin floats in it.
+            Prefab<WoblinCage>("WoblinCage", c =>
+            {
+                c.Jiggleable = Child(c.gameObject, "Jiggleable");
+                c.Bubbles = Child(c.Jiggleable, "Bubbles").transform;
+                c.BubblePrefabs = new[] { P("Sprite") };
+                c.Jiggler = c.Jiggleable.AddComponent<PunchScale>();
+                c.Jiggler.Sprite = c.Jiggleable;
+                c.Jiggler.AnimateOnStart = false;
+                c.WoblinMover = Child(c.gameObject, "WoblinMover").AddComponent<MoveAround>();
+                c.WoblinRocker = c.WoblinMover.gameObject.AddComponent<Rock>();
+                c.WoblinMover.AutoStart = c.WoblinRocker.AutoStart = false;
+            });
+            Prefab<StarProgressGroup>("StarProgressGroup");
+            Prefab<UIButton>("WhiteButton", b => b.SetSize(80f, 80f));   // the Wobblin's button: a tap tells of the Goo-hold
+            foreach (string name in s_wobblins)
+                Prefab<AnimatedFamiliar>("Wobblins/" + name, f =>
+                {
+                    f.RenderCamera = Child(f.gameObject, "RenderCamera").AddComponent<Camera>();
+                    f.GroundAnchor = Child(f.gameObject, "GroundAnchor").transform;
+                    f.OutlineSettings = new AnimatedFamiliar.SpriteOutlineSettings();
+                    f.gameObject.AddComponent<Animation>();
                 });
             // The quest's gate at its end: the diploma to earn, and its marker that opens the unlock dialog.
             Prefab<QuestEndPOI>("QuestEndPOI", e =>
@@ -757,6 +785,8 @@ namespace Player
             { "blue", typeof(BlueDragonController) }, { "purple", typeof(PurpleDragonController) }, { "bone", typeof(BoneDragonController) },
         };
         static readonly string[] s_familiars = s_dragons.Keys.SelectMany(c => new[] { c + "_baby", c + "_teen", c + "_adult" }).ToArray();
+        // The quests' Wobblins (Quest.WoblinType).
+        static readonly string[] s_wobblins = { WoblinTypes.GREEN_ARMORED, WoblinTypes.YELLOW, WoblinTypes.GREY_NINJA, WoblinTypes.RED_SHAMAN };
 
         // The prefabs Grid, GridCell, GameController and GameUIController instantiate, under "Prefabs/".
         static void RegisterBoard()

@@ -137,6 +137,27 @@ namespace Tests
             }
         }
 
+        // Quest 3's Wobblin: its cage fills by thirds of the quest's 15 stars. Quests 1 and 2 and level 7 done (2 stars each,
+        // as the admin dialog leaves them), level 8 won with 3 stars makes 5: a third.
+        [Fact]
+        public void TheQuestsWobblinCageFillsAsItsStarsAreEarned()
+        {
+            using (AtMap())
+            {
+                foreach (Quest q in QuestUtils.GetCampaign("main").Quests.Take(3))
+                {
+                    QuestUtils.GetQuestHistory(q).Unlock();
+                    if (q.QuestIndex < 2) QuestUtils.GetQuestHistory(q).UnlockGate(QuestGateState.ADMIN);
+                    foreach (Milestone m in q.Milestones.Where(m => m.CampaignLevelNumber < 8))
+                        QuestUtils.GetMilestoneResult(m).CompletionCount = QuestUtils.GetMilestoneResult(m).StarsEarned = 2;
+                }
+                Play(MilestoneAt(2, 1), new[] { 1, 2, 3 });
+                WoblinCage cage = Object.FindObjectOfType<WoblinCage>();
+                Assert.Equal(WoblinTypes.GREEN_ARMORED, cage.Woblin.AnimatedFamiliar.name);
+                Assert.Equal(1f / 3, cage.Jiggleable.transform.localScale.y, 3);
+            }
+        }
+
         // The map menu's Admin button shows only where the app's AdminFlags allow level skipping and the build config honours
         // them; its dialog's POI of level 4 completes levels 1-3 (2 stars each) and opens level 4.
         [Theory]
