@@ -36,7 +36,7 @@ namespace Tests
                 Assert.Contains(Player.Program.Server.Accounts, a => (string)a["Id"] == id);
                 Assert.Contains(id, PlayerPrefs.GetString(Account.ACCOUNT_KEY));
                 Assert.Equal("Quests", game.LevelsAsked.Last());
-                Assert.Equal(new[] { "main_001", "main_002", "main_003", "main_004" },
+                Assert.Equal(Enumerable.Range(1, 26).Select(n => "main_" + n.ToString("D3")),
                     QuestController.CurrentCampaign.Quests.SelectMany(q => q.Milestones).Select(m => m.Level.Id));
 
                 using (TestGame again = AtLogin(game.DataPath))

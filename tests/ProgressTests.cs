@@ -24,6 +24,9 @@ namespace Tests
             game.Run();
             Object.FindObjectsOfType<UIButton>().First(b => b.name == "PlayButton").Tap();
             RunUntil(() => Object.FindObjectOfType<MilestonePOI>() != null);
+            // In the experiments' groups where quest 1's gate needs 4 stars and campaign "aqua" is bought.
+            Account.Instance.PrivateData.AddToExperimentGroup("quest_stars", "control");
+            Account.Instance.PrivateData.AddToExperimentGroup("campaign_access", "paid");
             RunUntil(() => false, 300);
             return game;
         }
