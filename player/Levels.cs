@@ -169,7 +169,7 @@ namespace Player
                 c.Bubbles = Child(c.Jiggleable, "Bubbles").transform;
                 c.BubblePrefabs = new[] { P("Sprite") };
                 c.Jiggler = c.Jiggleable.AddComponent<PunchScale>();
-                c.Jiggler.Sprite = c.Jiggleable;
+                c.Jiggler.Sprite = Child(c.Jiggleable, "Goo");   // the goo jiggles, its height stays
                 c.Jiggler.AnimateOnStart = false;
                 c.WoblinMover = Child(c.gameObject, "WoblinMover").AddComponent<MoveAround>();
                 c.WoblinRocker = c.WoblinMover.gameObject.AddComponent<Rock>();
