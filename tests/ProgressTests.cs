@@ -22,6 +22,9 @@ namespace Tests
             game.Run();
             Object.FindObjectsOfType<UIButton>().First(b => b.name == "PlayButton").Tap();
             RunUntil(() => Object.FindObjectOfType<MilestonePOI>() != null);
+            // In the experiments' groups where quest 1's gate needs 4 stars and campaign "aqua" is bought.
+            Account.Instance.PrivateData.AddToExperimentGroup("quest_stars", "control");
+            Account.Instance.PrivateData.AddToExperimentGroup("campaign_access", "paid");
             RunUntil(() => false, 300);
             return game;
         }
@@ -132,6 +135,27 @@ namespace Tests
                 Assert.Equal(gate != QuestGateState.LOCKED, QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).IsUnlocked);
                 if (gate == QuestGateState.LOCKED)
                     Assert.Equal("Need 2 more stars", Object.FindObjectOfType<UnlockLevelsDialog>().RedButtonSubText.Text);
+            }
+        }
+
+        // Quest 3's Wobblin: its cage fills by thirds of the quest's 15 stars. Quests 1 and 2 and level 7 done (2 stars each,
+        // as the admin dialog leaves them), level 8 won with 3 stars makes 5: a third.
+        [Fact]
+        public void TheQuestsWobblinCageFillsAsItsStarsAreEarned()
+        {
+            using (AtMap())
+            {
+                foreach (Quest q in QuestUtils.GetCampaign("main").Quests.Take(3))
+                {
+                    QuestUtils.GetQuestHistory(q).Unlock();
+                    if (q.QuestIndex < 2) QuestUtils.GetQuestHistory(q).UnlockGate(QuestGateState.ADMIN);
+                    foreach (Milestone m in q.Milestones.Where(m => m.CampaignLevelNumber < 8))
+                        QuestUtils.GetMilestoneResult(m).CompletionCount = QuestUtils.GetMilestoneResult(m).StarsEarned = 2;
+                }
+                Play(MilestoneAt(2, 1), new[] { 1, 2, 3 });
+                WoblinCage cage = Object.FindObjectOfType<WoblinCage>();
+                Assert.Equal(WoblinTypes.GREEN_ARMORED, cage.Woblin.AnimatedFamiliar.name);
+                Assert.Equal(1f / 3, cage.Jiggleable.transform.localScale.y, 3);
             }
         }
 
