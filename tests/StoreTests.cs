@@ -62,6 +62,7 @@ namespace Tests
             using (TestGame game = SignedIn())
             {
                 GameController board = null;
+                QuestUtils.GetLastActiveMilestone().Level.Objectives.ScoreRanks[0] = 100000;   // what falls never reaches it
                 GameController.JumpToFirstBoard();
                 Until(() => (board = Object.FindObjectOfType<GameController>()) != null && board.IsInitialized() && !board.IsProcessing());
                 board.Constraints.MovesUsed = board.Constraints.MoveLimit - 1;
