@@ -70,10 +70,11 @@ public class iTween : MonoBehaviour
     {
         return Launch(target, args, false, t =>
         {
-            Vector3 from = t.transform.position, amount = t.VectorArg("amount", Vector3.zero, null);
-            Vector3 delta = t.transform.rotation * amount;
+            Vector3 delta = t.transform.rotation * t.VectorArg("amount", Vector3.zero, null);
+            float done = 0f;
             t.UseSpeed(delta.magnitude);
-            return e => t.transform.position = from + delta * e;
+            // Each frame it moves on by the eased share of the amount not yet moved, so it goes along with its parent.
+            return e => { t.transform.position += delta * (e - done); done = e; };
         });
     }
 
