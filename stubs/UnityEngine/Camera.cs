@@ -8,10 +8,11 @@ namespace UnityEngine
     {
         float? _aspect;
 
-        // The first enabled camera tagged "MainCamera" in the level.
+        // The enabled camera tagged "MainCamera" in the level; of several, the one drawn last (the highest depth), the
+        // first found of equals.
         public static Camera main
         {
-            get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera")); }
+            get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled && c.CompareTag("MainCamera")).OrderByDescending(c => c.depth).FirstOrDefault(); }
         }
 
         // The game's cameras are all orthographic; the conversions below are orthographic whatever this says.
