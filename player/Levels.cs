@@ -50,7 +50,7 @@ namespace Player
                     LoginController script = login.AddComponent<LoginController>();
                     MainCamera(login);
                     script.Options = Child(login, "Options");
-                    script.ConnectButton = Child(script.Options, "ConnectButton");
+                    script.ConnectButton = Button(script.Options, "ConnectButton", script, "Connect", 0f, -150f).gameObject;   // screen (320, 330)
                     script.SettingsButton = Button(login, "SettingsButton", script, "OnSettingsPressed", 250f, 400f).gameObject;
                     Button(script.Options, "PlayButton", script, "Play", 0f, 0f);
                 }) },
@@ -83,7 +83,7 @@ namespace Player
                         script.LeaderboardAnchor = Child(script.LeftParentAnchor, "LeaderboardAnchor");
                         script.InviteFriendAnchor = Child(script.LeftParentAnchor, "InviteFriendAnchor");
                         script.SendAllAnchor = Child(script.LeftParentAnchor, "SendAllAnchor");
-                        script.LivesButton = Child(script.LeftParentAnchor, "LivesButton").AddComponent<UIButton>();
+                        script.LivesButton = Button(script.LeftParentAnchor, "LivesButton", null, null, -250f, -280f);   // screen (70, 200)
                         script.LivesText = Text(script.LivesButton.gameObject, "LivesText");
                         script.LivesCountdownBg = Child(script.LivesButton.gameObject, "LivesCountdownBg");
                         script.LivesCountdownText = Text(script.LivesCountdownBg, "LivesCountdownText");
@@ -110,8 +110,12 @@ namespace Player
                         script.MapTitlePrefab = P("MapTitle");
                         script.PlayerMarkerPrefab = P("PlayerMarker");
                         script.DownlaodMapPrefab = P("MapDownloadDialog");
-                        script.LeftAnchor = Child(map, "LeftAnchor").transform;
-                        script.RightAnchor = Child(map, "RightAnchor").transform;
+                        // Where the player's marker waits, pointing the way, while the map shows another quest: the
+                        // screen's left and right edges, its dragon icon at screen (60, 580) and (580, 580).
+                        script.LeftAnchor = Child(camera, "LeftAnchor").transform;
+                        script.LeftAnchor.localPosition = new Vector3(-290f, 0f, 900f);
+                        script.RightAnchor = Child(camera, "RightAnchor").transform;
+                        script.RightAnchor.localPosition = new Vector3(230f, 0f, 900f);
                     });
                 } },
         };
@@ -218,10 +222,16 @@ namespace Player
                 poi.Button.transform.localPosition = new Vector3(0f, 0f, 1f);   // behind the marker
             });
             // The quest admin dialog (the menu's Admin button): a POI a milestone, a quest a row; a tap completes those before it.
+            // It is laid out for the board's camera, two world units a screen pixel, so it brings one, drawn over the map's.
             Dialog<QuestAdminDialog>(d =>
             {
                 d.QuestPOIPrefab = P("QuestPOI");
                 d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 150f);
+                GameObject camera = Child(d.gameObject, "Camera");
+                camera.tag = "MainCamera";
+                Camera view = camera.AddComponent<Camera>();
+                view.orthographicSize = Screen.height;
+                view.depth = 1f;
             });
             Prefab<MapTitle>("MapTitle", t =>
             {
@@ -236,6 +246,9 @@ namespace Player
                 m.Rotator = Child(m.gameObject, "Rotator").transform;
                 m.MarkerContainer = Child(m.Rotator.gameObject, "MarkerContainer");
                 m.DragonIcon = Child(m.MarkerContainer, "DragonIcon").AddComponent<UIStateToggleBtn>();
+                m.DragonIcon.SetSize(80f, 80f);
+                m.DragonIcon.scriptWithMethodToInvoke = m;
+                m.DragonIcon.methodToInvoke = "OnTap";
             });
             Prefab<ObjectiveModule>("ObjectiveModule", m => { m.DialogText = Text(m.gameObject, "DialogText"); m.ImageHolder = Child(m.gameObject, "ImageHolder"); });
             Prefab<UIProgressBar>("ProgressBar");
@@ -244,18 +257,23 @@ namespace Player
             {
                 m.MessageText = Text(m.gameObject, "MessageText");
                 m.OfferImage = Child(m.gameObject, "OfferImage");
-                m.MessageButton = Child(m.gameObject, "MessageButton").AddComponent<UIButton>();
+                m.MessageButton = Child(m.gameObject, "MessageButton").AddComponent<UIButton>();   // the message, right of its origin
+                m.MessageButton.SetSize(400f, 100f);
+                m.MessageButton.transform.localPosition = new Vector3(200f, 0f, 0f);
+                SceneUtils.SetLayerRecursively(m.transform, "Dialogs");   // it shows in dialogs
             });
             Prefab<LevelLeaderboards>("LevelLeaderboards", l =>
             {
-                l.FacebookButton = Child(l.gameObject, "FacebookButton");
-                l.FacebookButton.AddComponent<UIButton>();
+                l.FacebookButton = Button(l.gameObject, "FacebookButton", null, null, 0f, 0f).gameObject;   // Connect, or Invite
                 l.FacebookButtonText = Text(l.FacebookButton, "Text");
                 l.ConnectDescription = Text(l.gameObject, "ConnectDescription").gameObject;
                 l.LoadingEgg = Child(l.gameObject, "LoadingEgg");
                 l.LeaderboardSlotPrefab = P("LeaderboardSlot");
+                SceneUtils.SetLayerRecursively(l.transform, "Dialogs");   // it shows in dialogs, as its slots
             });
-            // The milestone's level before it is played: its Play button (at the screen's centre) starts the game.
+            // The milestone's level before it is played: its Play button (at the screen's centre) starts the game. In its
+            // frame (220 above), the dragon's button and its swap button at the right pick another dragon, and a row below
+            // Play holds the boosters to take along (rainbow, stripe and swirl, dragon power): a tap picks one, or offers it.
             Prefab<LevelInfoDialog>("LevelInfoDialog", d =>
             {
                 d.Frame = Child(d.gameObject, "Frame");
@@ -284,13 +302,16 @@ namespace Player
                 d.TryAgainButton = Button(d.gameObject, "TryAgainButton", d, "OnTryAgain", 0f, -200f).gameObject;
                 d.CloseButton = Button(d.gameObject, "CloseButton", d, "OnExit", 250f, 400f);
             });
-            // The Book of Chapters: a row a campaign, its buttons' Data the campaign.
+            // The Book of Chapters: a row a campaign, its buttons' Data the campaign (a tap on the row or its Play opens it).
             Prefab<CampaignRow>("CampaignRow", r =>
             {
                 r.Title = Text(r.gameObject, "Title");
                 r.Description = Text(r.gameObject, "Description");
                 r.RowButton = Child(r.gameObject, "RowButton").AddComponent<UIButton>();
+                r.RowButton.SetSize(500f, 100f);
                 r.PlayButton = Child(r.gameObject, "PlayButton").AddComponent<UIButton>();
+                r.PlayButton.SetSize(140f, 80f);
+                r.PlayButton.transform.localPosition = new Vector3(180f, 0f, -1f);   // in front of the row
                 r.UnlockIcon = Child(r.gameObject, "UnlockIcon");
             });
             Dialog<QuestCampaignsDialog>(d =>
@@ -528,7 +549,8 @@ namespace Player
                 s.LeaderboardPosition = Text(s.gameObject, "Position").gameObject;
                 s.PlayerName = Text(s.gameObject, "PlayerName").gameObject;
                 s.PlayerScoreText = Text(s.gameObject, "Score").gameObject;
-                s.SendLifeButton = Child(s.gameObject, "SendLifeButton").AddComponent<UIButton>();
+                s.SendLifeButton = SendLifeButton(s.gameObject);
+                SceneUtils.SetLayerRecursively(s.transform, "Dialogs");
             });
             Prefab<LeaderboardRow>("LeaderboardRow", r =>
             {
@@ -539,12 +561,35 @@ namespace Player
                 r.LeaderboardPosition = Text(r.gameObject, "Position").gameObject;
                 r.PlayerName = Text(r.gameObject, "PlayerName").gameObject;
                 r.PlayerScoreText = Text(r.gameObject, "Score").gameObject;
-                r.SendLifeButton = Child(r.gameObject, "SendLifeButton").AddComponent<UIButton>();
+                r.SendLifeButton = SendLifeButton(r.gameObject);
                 r.RowButton = Child(r.gameObject, "RowButton").AddComponent<UIButton>();
                 r.StarTotalSymbol = Child(r.gameObject, "StarTotalSymbol");
                 r.RowBg = Child(r.gameObject, "RowBg").AddComponent<UIStateToggleBtn>();
             });
             Prefab<PackedSprite>("Quests/GlobalLeaderboardTray");
+        }
+
+        // A booster's panel in the level info dialog at x in its row: its button, count and icons.
+        static GameObject Booster(GameObject parent, string name, BoosterType type, float x)
+        {
+            BoosterPanel panel = Child(parent, name).AddComponent<BoosterPanel>();
+            panel.BoosterType = type;
+            panel.transform.localPosition = new Vector3(x, 0f, 0f);
+            panel.Button = Button(panel.gameObject, "Button", null, null, 0f, 0f);
+            panel.CountText = Text(panel.gameObject, "CountText");
+            panel.SelectedIcon = Child(panel.gameObject, "SelectedIcon");
+            panel.BuyIcon = Child(panel.gameObject, "BuyIcon");
+            panel.LockIcon = Child(panel.gameObject, "LockIcon");
+            return panel.gameObject;
+        }
+
+        // A friend's heart, at the bottom right of the friend's picture: a tap sends the friend a life.
+        static UIButton SendLifeButton(GameObject parent)
+        {
+            UIButton button = Child(parent, "SendLifeButton").AddComponent<UIButton>();
+            button.SetSize(80f, 80f);
+            button.transform.localPosition = new Vector3(80f, -80f, -1f);
+            return button;
         }
 
         // A friend's row: its checkbox (Checked, Unchecked), picture, name and the button that checks it.
