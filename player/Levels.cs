@@ -745,7 +745,10 @@ namespace Player
             grid.SwapHBombHBombComboPrefab = grid.SwapVBombVBombComboPrefab = grid.SwapVBombHBombComboPrefab = grid.SwapLockKeyComboPrefab = P("Effects/Effect");
 
             game.Frame = Child(root, "Frame").transform;
-            game.DragonContainer = Child(root, "DragonContainer");
+            // The dragon, at the screen's bottom left (120, 90): a tap uses its power once the power bar is full.
+            UIButton dragon = Button(root, "DragonContainer", game, "OnDragonPower", -400f, -780f);
+            dragon.SetSize(200f, 160f);
+            game.DragonContainer = dragon.gameObject;
             game.DragonGlow = Child(root, "DragonGlow").AddComponent<DragonGlowEffect>();
             game.DragonGlow.glow = Child(game.DragonGlow.gameObject, "Glow").AddComponent<ParticleSystem>();
             game.DragonGlow.glowChild = Child(game.DragonGlow.glow.gameObject, "GlowChild").AddComponent<ParticleSystem>();
@@ -771,8 +774,12 @@ namespace Player
             ui.TargetMarkers = Sprites(uiRoot, "TargetMarker");
             ui.MarkerStars = Sprites(uiRoot, "MarkerStar");
             ui.CounterBackground = Child(uiRoot, "CounterBackground").AddComponent<UIStateToggleBtn>();
-            ui.HammerBoosterButton = BoosterButton(uiRoot, "HammerBooster");
-            ui.WandBoosterButton = BoosterButton(uiRoot, "WandBooster");
+            // The boosters in a row along the screen's bottom (GameUIController puts their y on the row's): the hammer at
+            // (420, 90), the wand at (520, 90).
+            GameObject boosters = Child(uiRoot, "Boosters");
+            boosters.transform.localPosition = new Vector3(0f, -780f, 0f);
+            ui.HammerBoosterButton = BoosterButton(boosters, "HammerBooster", game, "OnHammerBooster", 200f);
+            ui.WandBoosterButton = BoosterButton(boosters, "WandBooster", game, "OnWandBooster", 400f);
             ui.ObjectiveProgressPanels = new[] { ObjectiveProgressPanel(uiRoot, "Objective1"), ObjectiveProgressPanel(uiRoot, "Objective2") };
             MovesCounterController moves = ui.MovesCounter = Child(uiRoot, "MovesCounter").AddComponent<MovesCounterController>();
             moves.CounterContainer = Child(moves.gameObject, "CounterContainer");
@@ -800,6 +807,7 @@ namespace Player
         {
             { "red", typeof(RedDragonController) }, { "gold", typeof(GoldDragonController) }, { "green", typeof(GreenDragonController) },
             { "blue", typeof(BlueDragonController) }, { "purple", typeof(PurpleDragonController) }, { "bone", typeof(BoneDragonController) },
+            { "white", typeof(WhiteDragonController) },
         };
         static readonly string[] s_familiars = s_dragons.Keys.SelectMany(c => new[] { c + "_baby", c + "_teen", c + "_adult" }).ToArray();
 
@@ -809,6 +817,7 @@ namespace Player
             Prefab<PackedSprite>("Sprite");
             Prefab<ParticleSystemAutoDestroy>("Effects/Effect", e => e.gameObject.AddComponent<ParticleSystem>());
             Prefab<PackedSprite>("Effects/Banner");
+            Prefab<PackedSprite>("Boosters/BoosterEffects");   // a hammer's or wand's blow on its cell
             Prefab<PackedSprite>("Grid/DisabledCell");
             Prefab<Sprite>("Grid/Glow");
             Prefab<IngredientArrow>("Grid/CharmArrow", a => a.gameObject.AddComponent<PackedSprite>());
@@ -1020,10 +1029,15 @@ namespace Player
             return Enumerable.Range(0, count).Select(i => Child(parent, name + i).AddComponent<PackedSprite>()).ToArray();
         }
 
-        static BoosterButtonController BoosterButton(GameObject parent, string name)
+        // A booster's button at x in its row, 70 pixels square on the board, that invokes method on the game when tapped.
+        static BoosterButtonController BoosterButton(GameObject parent, string name, GameController game, string method, float x)
         {
             GameObject go = Child(parent, name);
-            go.AddComponent<UIActionBtn>();
+            UIActionBtn tap = go.AddComponent<UIActionBtn>();
+            tap.SetSize(140f, 140f);
+            tap.transform.localPosition = new Vector3(x, 0f, 0f);
+            tap.scriptWithMethodToInvoke = game;
+            tap.methodToInvoke = method;
             BoosterButtonController button = go.AddComponent<BoosterButtonController>();
             button.CountIcon = Child(go, "CountIcon").AddComponent<PackedSprite>();
             button.CountLabel = Text(go, "Count");
