@@ -75,6 +75,7 @@ namespace Player
                         Menu(camera, null, new Vector3(-250f, 400f, 900f));
                         Pool(quests, "Quests", "QuestPOI", "POIFacebookPic");
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
+                        script.DragonSelectDialogPrefab = P("Dialogs/DragonSelectDialog");
                         script.DownloadCampaignPrefab = P("MapDownloadDialog");
                         GameObject familiars = Child(quests, "AnimatedFamiliarManager");   // the level info's dragon
                         familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name)).ToArray();
@@ -282,13 +283,18 @@ namespace Player
                 d.ClockIcon = Child(d.Frame, "ClockIcon");
                 d.AchievedStars = Sprites(d.Frame, "Star");
                 d.OptionsHolder = Child(d.Frame, "Options");
+                d.OptionsHolder.transform.localPosition = new Vector3(0f, -330f, 0f);
+                d.RainbowBooster = Booster(d.OptionsHolder, "RainbowBooster", BoosterType.RAINBOW, -220f);
+                d.StripeSwirlBooster = Booster(d.OptionsHolder, "StripeSwirlBooster", BoosterType.EGGS, 0f);
+                d.DragonBooster = Booster(d.OptionsHolder, "DragonBooster", BoosterType.DRAGON_POWER, 220f);
+                d.Panels = new[] { d.RainbowBooster, d.StripeSwirlBooster, d.DragonBooster }.Select(b => b.GetComponent<BoosterPanel>()).ToArray();
                 d.DragonContainer = Child(d.Frame, "DragonContainer");
                 d.ProgressBarHolder = Child(d.Frame, "ProgressBarHolder");
                 d.ProgressBarPrefabs = Enumerable.Repeat(P("ProgressBar"), 7).ToArray();
                 d.DragonName = Text(d.Frame, "DragonName");
                 d.DragonLevel = Text(d.Frame, "DragonLevel");
-                d.DragonButton = Child(d.Frame, "DragonButton");
-                d.SwapDragonButton = Child(d.Frame, "SwapDragonButton");
+                d.DragonButton = Button(d.Frame, "DragonButton", d, "OnDragonClick", -180f, 100f).gameObject;
+                d.SwapDragonButton = Button(d.Frame, "SwapDragonButton", d, "OnDragonClick", 180f, 0f).gameObject;   // its y by the dragon's age
                 d.PlayButton = Button(d.gameObject, "PlayButton", d, "OnContinue", 0f, 0f).gameObject;
                 d.LeaderboardsPrefab = P("LevelLeaderboards");
             });
@@ -333,7 +339,7 @@ namespace Player
         }
 
         // The store's dialogs: a product's purchase (its price on the green button, which buys and then closes it),
-        // out of lives (buy, ask, close) and a dragon unlocked.
+        // out of lives (buy, ask, close), a dragon unlocked and the dragon select.
         static void RegisterStore()
         {
             Dialog<ItemUnlockDialog>(d =>
@@ -388,9 +394,55 @@ namespace Player
                 d.GreenButtonText = Text(d.GreenButton.gameObject, "GreenButtonText");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
             });
+            // The dragon select: a dragon at a time (the arrows at the sides go through them), its Use button (Buy, or
+            // Locked, when not owned) below and Close (top right).
+            Prefab<DragonSelectDialog>("Dialogs/DragonSelectDialog", d =>
+            {
+                GameObject go = d.gameObject;
+                d.Frame = Child(go, "Frame");
+                d.OptionsContainer = Child(d.Frame, "Options");
+                d.DragonSelectPanelPrefab = P("Dialogs/DragonSelectPanel");
+                d.SelectionDotPrefab = P("Dialogs/DragonSelectDot");
+                d.LockedIcon = Child(d.Frame, "LockedIcon");
+                d.PreviousArrow = Button(go, "PreviousArrow", d, "OnPreviousPressed", -250f, 0f).gameObject;
+                d.NextArrow = Button(go, "NextArrow", d, "OnNextPressed", 250f, 0f).gameObject;
+                d.DragonName = Text(d.Frame, "DragonName");
+                d.DragonAbilityText = Text(d.Frame, "DragonAbilityText");
+                d.DragonLikesText = Text(d.Frame, "DragonLikesText");
+                d.DragonUnlockSection = Child(d.Frame, "DragonUnlockSection");
+                d.DragonUnlockText = Text(d.DragonUnlockSection, "DragonUnlockText");
+                d.RedRibbon = Child(d.DragonUnlockSection, "RedRibbon");
+                d.GreenRibbon = Child(d.DragonUnlockSection, "GreenRibbon");
+                d.GreenButton = Child(go, "GreenButton").AddComponent<UIActionBtn>();
+                d.GreenButton.SetSize(200f, 80f);
+                d.GreenButton.transform.localPosition = new Vector3(0f, -250f, 0f);
+                d.GreenButton.scriptWithMethodToInvoke = d;
+                d.GreenButton.methodToInvoke = "OnAction";
+                d.ButtonText = Text(d.GreenButton.gameObject, "ButtonText");
+                d.BlueButton = Button(go, "BlueButton", d, "OnAction", 0f, -250f);
+                d.DisabledButton = Button(go, "DisabledButton", null, null, 0f, -250f);
+                d.DisabledButtonText = Text(d.DisabledButton.gameObject, "DisabledButtonText");
+                Button(go, "CloseButton", d, "OnClose", 250f, 400f);
+                d.PerchDragonContainer = Child(d.Frame, "PerchDragonContainer");
+                d.PerchDragonLevel = Text(d.Frame, "PerchDragonLevel");
+                d.LoadingEgg = Child(go, "LoadingEgg");
+                d.DragonRune = Child(d.Frame, "DragonRune").AddComponent<PackedSprite>();
+                d.ProgressBarPrefabs = Enumerable.Repeat(P("ProgressBar"), 7).ToArray();
+                d.ProgressBarHolder = Child(d.Frame, "ProgressBarHolder");
+            });
+            Prefab<DragonSelectPanel>("Dialogs/DragonSelectPanel", p =>
+            {
+                Text(p.gameObject, "Label");
+                Child(p.gameObject, "Button").AddComponent<UIActionBtn>();
+                p.ImageHolder = Child(p.gameObject, "ImageHolder");
+            });
+            Prefab<UIStateToggleBtn>("Dialogs/DragonSelectDot");
+            foreach (string dragon in new[] { "Blue", "Green", "Orange", "Red", "Violet", "White", "Bone" })
+                Prefab<PackedSprite>("Dialogs/DragonSelectImages/" + dragon);   // DragonConfig's dragons, by id
         }
 
-        // The services' dialogs: settings (the puns toggle, the story), the game menu's how to play and exit, and the message of the day.
+        // The services' dialogs: the error message, settings (the puns toggle, the story, the website and support), the game
+        // menu's how to play and exit, and the message of the day.
         static void RegisterServices()
         {
             Dialog<HowToPlayDialog>(d =>
@@ -410,11 +462,17 @@ namespace Player
                 Button(d.gameObject, "ExitButton", d, "OnExit", 0f, 0f);
                 Button(d.gameObject, "CancelButton", d, "OnCancel", 0f, -200f);
             });
+            Dialog<ErrorDialog>(d =>   // something went wrong: OK goes on (to the map, from the board)
+            {
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                d.ErrorMessageText = Text(d.gameObject, "ErrorMessageText");
+                Button(d.gameObject, "OKButton", d, "OnOK", 0f, -200f);
+            });
             Dialog<SettingsDialog>(script =>
             {
                 GameObject dialog = script.gameObject;
                 script.PlayerName = Text(dialog, "PlayerName");
-                script.FacebookPic = Child(dialog, "FacebookPic").AddComponent<POIFacebookPic>();
+                script.FacebookPic = Instantiate("POIFacebookPic", dialog).GetComponent<POIFacebookPic>();
                 script.LoggedInText = Text(dialog, "LoggedInText").gameObject;
                 script.CloseButton = Button(dialog, "CloseButton", script, "AnimateOut", 250f, 400f);
                 script.PunCheckbox = Child(dialog, "PunCheckbox").AddComponent<UIStateToggleBtn>();
@@ -424,6 +482,8 @@ namespace Player
                 script.PunText = Text(dialog, "PunText");
                 script.Version = Text(dialog, "Version");
                 Button(dialog, "StoryButton", script, "OnStory", -250f, 400f);
+                Button(dialog, "WebsiteButton", script, "OnWebsite", -150f, -300f);
+                Button(dialog, "SupportButton", script, "OnSupportPressed", 150f, -300f);
             });
             Prefab<MOTDDialog>("Dialogs/MOTDDialog", script =>
             {
@@ -615,6 +675,7 @@ namespace Player
         {
             UIStateToggleBtn box = Child(parent, name).AddComponent<UIStateToggleBtn>();
             box.states = new[] { "Checked", "Unchecked" };
+            box.SetToggleState("Unchecked");
             return box;
         }
 
@@ -756,6 +817,8 @@ namespace Player
             game.BottomUIDimmer = Child(root, "BottomUIDimmer");
             game.DragonExitEffectPosition = Child(root, "DragonExitEffectPosition").transform;
             game.SwapArrowsPrefab = game.GameWinEffect = game.GameLoseEffect = game.TimeBombExplosionPrefab = P("Effects/Effect");
+            game.LevelInfoDialogPrefab = P("LevelInfoDialog");   // RETRY after a lost game
+            game.DragonSelectDialogPrefab = P("Dialogs/DragonSelectDialog");
 
             GameUIController ui = game.UI = Child(root, "UI").AddComponent<GameUIController>();
             GameObject uiRoot = ui.gameObject;
@@ -949,6 +1012,7 @@ namespace Player
                 d.ReplayText = Text(d.WinRetry.gameObject, "ReplayText");
                 d.ObjectivePanelPrefab = P("ObjectivePanel");
                 d.LevelEffectPrefab = d.EvolveEffectPrefab = P("Effects/Effect");
+                d.LeaderboardsPrefab = P("LevelLeaderboards");
             });
             Prefab<LeaderboardModule>("LeaderboardModule", l =>
             {
