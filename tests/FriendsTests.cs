@@ -35,11 +35,13 @@ namespace Tests
             return UnityEngine.Object.FindObjectsOfType<InboxRow>().Where(r => r.Data != null).ToArray();
         }
 
-        // Checks every message and presses Accept.
+        // Checks every message and, once the dialog shows Accept (it looks at the checks twice a second), presses it.
         static void AcceptAll(TestGame game, InboxRow[] rows)
         {
             foreach (InboxRow row in rows) row.RowButton.Tap();
-            UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton.GetComponent<UIButton>().Tap();
+            GameObject accept = UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton;
+            for (int i = 0; i < 10 && !accept.activeSelf; i++) Settle(game);
+            accept.GetComponent<UIButton>().Tap();
             Settle(game);
         }
 

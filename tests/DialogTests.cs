@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ClientSDK.Renrevel;
+using UnityEngine;
+using Xunit;
+using static Tests.TestGame;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    // The dialogs of the map and the board, each control pressed as the player does: a press and a release at its place on
+    // the screen. Each test leaves no account in memory.
+    public class DialogTests : IDisposable
+    {
+        public void Dispose() { Account.Reset(); }
+
+        // A new player on the map, its dialogs closed by a tap anywhere, as a fresh process has them.
+        static TestGame Map()
+        {
+            DialogManager.EnableAnywhereCloses();
+            return AtMap();
+        }
+
+        // The player's input lines, a line a frame.
+        static void Lines(string lines) { Player.Program.Run(new StringReader(lines), true, 2000); }
+
+        // Once the named control shows and its dialog has popped in, the player's press and release on it.
+        static void Press(string name)
+        {
+            RunUntil(() => GameObject.Find(name) != null, 5000);
+            RunUntil(() => false, 60);
+            Vector3 p = Camera.main.WorldToScreenPoint(GameObject.Find(name).transform.position);
+            Lines($"press {p.x} {p.y}\nrelease\nwait 30\n");
+        }
+
+        static GameController Board() { return PlayLevel("test_board", QuestUtils.GetLastActiveMilestone()); }
+
+        // Connect on the Login screen connects a new player to Facebook; a won game's result then shows the level's
+        // leaderboard (Invite, with no friend on it) and NEXT goes back to the map.
+        [Fact]
+        public void AConnectedPlayersWonGameShowsTheLeaderboardAndNextGoesToTheMap()
+        {
+            Account.Reset();
+            DialogManager.EnableAnywhereCloses();
+            using (var game = new TestGame(buildLevels: true))
+            {
+                game.Run();
+                Press("ConnectButton");
+                RunUntil(() => Object.FindObjectOfType<MilestonePOI>() != null);
+                Assert.True(ChaosSocial.Instance.IsConnected(ProviderType.FACEBOOK));
+                GameController board = PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
+                board.OnPlayerMove(board.Grid.GetAvailableMoves().First());
+                RunUntil(() => Object.FindObjectOfType<LevelLeaderboards>() != null, 5000);
+                Assert.Equal("Invite", Object.FindObjectOfType<LevelLeaderboards>().FacebookButtonText.Text);
+                Press("ContinueButton");
+                RunUntil(() => game.LevelsAsked.Last() == "Quests");
+                Assert.Equal("Quests", game.LevelsAsked.Last());
+            }
+        }
+
+        // A lost game's RETRY opens the level's info on the board, and its Play starts the level again.
+        [Fact]
+        public void RetryAfterALostGameOpensTheLevelInfoAndPlaysAgain()
+        {
+            using (TestGame game = Map())
+            {
+                GameController board = PlayLevel("test_win", QuestUtils.GetLastActiveMilestone(), level => new[] { 100000, 200000, 300000 }.CopyTo(level.Objectives.ScoreRanks, 0));
+                board.OnPlayerMove(board.Grid.GetAvailableMoves().First());
+                Press("EndGameButton");
+                Press("ContinueButton");
+                Press("PlayButton");
+                RunUntil(() => game.LevelsAsked.Count(l => l == "Game") == 2);
+                Assert.Equal(2, game.LevelsAsked.Count(l => l == "Game"));
+            }
+        }
+
+        // The board menu's Back asks first and pauses the game: Cancel plays on, Exit leaves the board for the map.
+        [Fact]
+        public void TheBoardMenusBackAsksFirstThenExitLeavesForTheMap()
+        {
+            using (TestGame game = Map())
+            {
+                GameController board = Board();
+                Press("Menu");
+                Press("BackButton");
+                Assert.True(board.IsPaused());
+                Press("CancelButton");
+                Assert.False(board.IsPaused());
+                Press("Menu");
+                Press("BackButton");
+                Press("ExitButton");
+                RunUntil(() => game.LevelsAsked.Last() == "Quests");
+                Assert.Equal("Quests", game.LevelsAsked.Last());
+            }
+        }
+
+        // The board menu's Help pauses the game for three examples in turn; Next on the last closes it and play goes on.
+        [Fact]
+        public void HowToPlayShowsItsThreeExamplesAndPlayGoesOn()
+        {
+            using (Map())
+            {
+                GameController board = Board();
+                Press("Menu");
+                Press("HelpButton");
+                HowToPlayDialog dialog = Object.FindObjectOfType<HowToPlayDialog>();
+                var examples = new List<string>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(board.IsPaused());
+                    examples.Add(dialog.SubtitleText.Text);
+                    Press("NextButton");
+                }
+                Assert.Equal(3, examples.Distinct().Count());
+                Assert.True(dialog == null);
+                Assert.False(board.IsPaused());
+            }
+        }
+
+        // With no life left, a milestone's Play offers lives instead of the board (README's inputs); Buy goes to the store.
+        [Fact]
+        public void WithNoLifeLeftPlayOffersLivesToBuy()
+        {
+            using (TestGame game = Map())
+            {
+                for (int i = 0; i < PrivatePlayerState.MAX_LIVES; i++) Account.Instance.PrivateData.ExpendLife();
+                Lines("wait 30\npress 320 480\nrelease\nwait 30\npress 200 480\nrelease\nwait 60\npress 320 480\nrelease\nwait 60\n");
+                Assert.Equal("Out Of Lives!", Object.FindObjectOfType<OutOfLivesDialog>().HeaderText.Text);
+                Press("BuyButton");
+                Assert.Equal("Extra Lives", Object.FindObjectOfType<ItemUnlockDialog>().Title.Text);
+                Assert.DoesNotContain("Game", game.LevelsAsked);
+            }
+        }
+
+        // Winning level 11 of "main" unlocks Emma, the green dragon, and the unlock dialog says so before the result.
+        [Fact]
+        public void WinningLevelElevenUnlocksTheGreenDragon()
+        {
+            using (Map())
+            {
+                Milestone first = QuestUtils.GetLastActiveMilestone(), eleventh = new Milestone();
+                eleventh.Init(first.Quest, first.MilestoneIndex);
+                eleventh.Init(11);
+                GameController board = PlayLevel("test_win", eleventh);
+                board.OnPlayerMove(board.Grid.GetAvailableMoves().First());
+                RunUntil(() => Object.FindObjectOfType<UnlockDragonDialog>() != null, 5000);
+                Assert.Equal("Emma has joined you!", Object.FindObjectOfType<UnlockDragonDialog>().Subtitle.Text);
+                Assert.True(Account.Instance.PrivateData.HasDragon("green"));
+                Press("GreenButton");
+                RunUntil(() => Object.FindObjectOfType<GameResultDialog>() != null, 5000);
+                Assert.Null(Object.FindObjectOfType<UnlockDragonDialog>());
+            }
+        }
+
+        // Outside "main" the level info shows the dragon's buttons: the dragon select goes through the dragons (Next) to
+        // Emma, owned, and Use makes her the player's dragon; the level info opens again with her. The next test is in "main".
+        [Fact]
+        public void TheLevelInfosDragonButtonPicksAnotherDragon()
+        {
+            using (Map())
+            {
+                Account.Instance.PrivateData.UnlockDragon("green");
+                Campaign aqua = DataCache.Find<Campaign>("aqua");
+                QuestUtils.GetCampaignHistory(aqua).Unlock();
+                SceneTransition.SwitchCampaign(aqua);   // as the Book of Chapters does
+                try
+                {
+                    RunUntil(() => Object.FindObjectsOfType<MilestonePOI>().Any(poi => poi.Milestone?.Id == "aqua_001"));
+                    for (int i = 0; i < 8 && (Object.FindObjectOfType<GuideBasicDialog>() != null || Object.FindObjectOfType<LevelInfoDialog>() == null); i++)
+                        Lines("wait 60\npress 320 480\nrelease\nwait 30\n");   // the campaign's greeting, then its milestone
+                    Press("DragonButton");
+                    DragonSelectDialog select = Object.FindObjectOfType<DragonSelectDialog>();
+                    for (int i = 0; i < 7 && select.DragonName.Text != "[#38B729]Emma"; i++) Press("NextArrow");
+                    Press("GreenButton");
+                    RunUntil(() => Object.FindObjectOfType<LevelInfoDialog>() != null);
+                    Assert.Equal("green", Account.Instance.PrivateData.CurrentDragon.DragonId);
+                    Assert.Equal("Emma", Object.FindObjectOfType<LevelInfoDialog>().DragonName.Text);
+                }
+                finally { QuestController.CurrentCampaign = DataCache.Find<Campaign>("main"); }
+            }
+        }
+    }
+}
