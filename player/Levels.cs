@@ -60,7 +60,7 @@ namespace Player
                     LoginController script = login.AddComponent<LoginController>();
                     MainCamera(login);
                     script.Options = Child(login, "Options");
-                    script.ConnectButton = Child(script.Options, "ConnectButton");
+                    script.ConnectButton = Button(script.Options, "ConnectButton", script, "Connect", 0f, -150f).gameObject;   // screen (320, 330)
                     script.SettingsButton = Button(login, "SettingsButton", script, "OnSettingsPressed", 250f, 400f).gameObject;
                     Button(script.Options, "PlayButton", script, "Play", 0f, 0f);
                 }) },
@@ -85,6 +85,7 @@ namespace Player
                         Menu(camera, null, new Vector3(-250f, 400f, 900f));
                         Pool(quests, "Quests", "QuestPOI", "POIFacebookPic");
                         script.LevelInfoDialogPrefab = P("LevelInfoDialog");
+                        script.DragonSelectDialogPrefab = P("Dialogs/DragonSelectDialog");
                         script.DownloadCampaignPrefab = P("MapDownloadDialog");
                         GameObject familiars = Child(quests, "AnimatedFamiliarManager");   // the level info's dragon
                         familiars.AddComponent<PrefabRegistry>().Prefabs = s_familiars.Select(name => P("Dragons/Familiars/" + name))
@@ -94,7 +95,7 @@ namespace Player
                         script.LeaderboardAnchor = Child(script.LeftParentAnchor, "LeaderboardAnchor");
                         script.InviteFriendAnchor = Child(script.LeftParentAnchor, "InviteFriendAnchor");
                         script.SendAllAnchor = Child(script.LeftParentAnchor, "SendAllAnchor");
-                        script.LivesButton = Child(script.LeftParentAnchor, "LivesButton").AddComponent<UIButton>();
+                        script.LivesButton = Button(script.LeftParentAnchor, "LivesButton", null, null, -250f, -280f);   // screen (70, 200)
                         script.LivesText = Text(script.LivesButton.gameObject, "LivesText");
                         script.LivesCountdownBg = Child(script.LivesButton.gameObject, "LivesCountdownBg");
                         script.LivesCountdownText = Text(script.LivesCountdownBg, "LivesCountdownText");
@@ -121,8 +122,12 @@ namespace Player
                         script.MapTitlePrefab = P("MapTitle");
                         script.PlayerMarkerPrefab = P("PlayerMarker");
                         script.DownlaodMapPrefab = P("MapDownloadDialog");
-                        script.LeftAnchor = Child(map, "LeftAnchor").transform;
-                        script.RightAnchor = Child(map, "RightAnchor").transform;
+                        // Where the player's marker waits, pointing the way, while the map shows another quest: the
+                        // screen's left and right edges, its dragon icon at screen (60, 580) and (580, 580).
+                        script.LeftAnchor = Child(camera, "LeftAnchor").transform;
+                        script.LeftAnchor.localPosition = new Vector3(-290f, 0f, 900f);
+                        script.RightAnchor = Child(camera, "RightAnchor").transform;
+                        script.RightAnchor.localPosition = new Vector3(230f, 0f, 900f);
                     });
                 } },
         };
@@ -269,10 +274,16 @@ namespace Player
                 poi.Button.transform.localPosition = new Vector3(0f, 0f, 1f);   // behind the marker
             });
             // The quest admin dialog (the menu's Admin button): a POI a milestone, a quest a row; a tap completes those before it.
+            // It is laid out for the board's camera, two world units a screen pixel, so it brings one, drawn over the map's.
             Dialog<QuestAdminDialog>(d =>
             {
                 d.QuestPOIPrefab = P("QuestPOI");
                 d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 150f);
+                GameObject camera = Child(d.gameObject, "Camera");
+                camera.tag = "MainCamera";
+                Camera view = camera.AddComponent<Camera>();
+                view.orthographicSize = Screen.height;
+                view.depth = 1f;
             });
             Prefab<MapTitle>("MapTitle", t =>
             {
@@ -287,6 +298,9 @@ namespace Player
                 m.Rotator = Child(m.gameObject, "Rotator").transform;
                 m.MarkerContainer = Child(m.Rotator.gameObject, "MarkerContainer");
                 m.DragonIcon = Child(m.MarkerContainer, "DragonIcon").AddComponent<UIStateToggleBtn>();
+                m.DragonIcon.SetSize(80f, 80f);
+                m.DragonIcon.scriptWithMethodToInvoke = m;
+                m.DragonIcon.methodToInvoke = "OnTap";
             });
             Prefab<ObjectiveModule>("ObjectiveModule", m => { m.DialogText = Text(m.gameObject, "DialogText"); m.ImageHolder = Child(m.gameObject, "ImageHolder"); });
             Prefab<UIProgressBar>("ProgressBar");
@@ -295,18 +309,23 @@ namespace Player
             {
                 m.MessageText = Text(m.gameObject, "MessageText");
                 m.OfferImage = Child(m.gameObject, "OfferImage");
-                m.MessageButton = Child(m.gameObject, "MessageButton").AddComponent<UIButton>();
+                m.MessageButton = Child(m.gameObject, "MessageButton").AddComponent<UIButton>();   // the message, right of its origin
+                m.MessageButton.SetSize(400f, 100f);
+                m.MessageButton.transform.localPosition = new Vector3(200f, 0f, 0f);
+                SceneUtils.SetLayerRecursively(m.transform, "Dialogs");   // it shows in dialogs
             });
             Prefab<LevelLeaderboards>("LevelLeaderboards", l =>
             {
-                l.FacebookButton = Child(l.gameObject, "FacebookButton");
-                l.FacebookButton.AddComponent<UIButton>();
+                l.FacebookButton = Button(l.gameObject, "FacebookButton", null, null, 0f, 0f).gameObject;   // Connect, or Invite
                 l.FacebookButtonText = Text(l.FacebookButton, "Text");
                 l.ConnectDescription = Text(l.gameObject, "ConnectDescription").gameObject;
                 l.LoadingEgg = Child(l.gameObject, "LoadingEgg");
                 l.LeaderboardSlotPrefab = P("LeaderboardSlot");
+                SceneUtils.SetLayerRecursively(l.transform, "Dialogs");   // it shows in dialogs, as its slots
             });
-            // The milestone's level before it is played: its Play button (at the screen's centre) starts the game.
+            // The milestone's level before it is played: its Play button (at the screen's centre) starts the game. In its
+            // frame (220 above), the dragon's button and its swap button at the right pick another dragon, and a row below
+            // Play holds the boosters to take along (rainbow, stripe and swirl, dragon power): a tap picks one, or offers it.
             Prefab<LevelInfoDialog>("LevelInfoDialog", d =>
             {
                 d.Frame = Child(d.gameObject, "Frame");
@@ -315,13 +334,18 @@ namespace Player
                 d.ClockIcon = Child(d.Frame, "ClockIcon");
                 d.AchievedStars = Sprites(d.Frame, "Star");
                 d.OptionsHolder = Child(d.Frame, "Options");
+                d.OptionsHolder.transform.localPosition = new Vector3(0f, -330f, 0f);
+                d.RainbowBooster = Booster(d.OptionsHolder, "RainbowBooster", BoosterType.RAINBOW, -220f);
+                d.StripeSwirlBooster = Booster(d.OptionsHolder, "StripeSwirlBooster", BoosterType.EGGS, 0f);
+                d.DragonBooster = Booster(d.OptionsHolder, "DragonBooster", BoosterType.DRAGON_POWER, 220f);
+                d.Panels = new[] { d.RainbowBooster, d.StripeSwirlBooster, d.DragonBooster }.Select(b => b.GetComponent<BoosterPanel>()).ToArray();
                 d.DragonContainer = Child(d.Frame, "DragonContainer");
                 d.ProgressBarHolder = Child(d.Frame, "ProgressBarHolder");
                 d.ProgressBarPrefabs = Enumerable.Repeat(P("ProgressBar"), 7).ToArray();
                 d.DragonName = Text(d.Frame, "DragonName");
                 d.DragonLevel = Text(d.Frame, "DragonLevel");
-                d.DragonButton = Child(d.Frame, "DragonButton");
-                d.SwapDragonButton = Child(d.Frame, "SwapDragonButton");
+                d.DragonButton = Button(d.Frame, "DragonButton", d, "OnDragonClick", -180f, 100f).gameObject;
+                d.SwapDragonButton = Button(d.Frame, "SwapDragonButton", d, "OnDragonClick", 180f, 0f).gameObject;   // its y by the dragon's age
                 d.PlayButton = Button(d.gameObject, "PlayButton", d, "OnContinue", 0f, 0f).gameObject;
                 d.LeaderboardsPrefab = P("LevelLeaderboards");
             });
@@ -335,13 +359,16 @@ namespace Player
                 d.TryAgainButton = Button(d.gameObject, "TryAgainButton", d, "OnTryAgain", 0f, -200f).gameObject;
                 d.CloseButton = Button(d.gameObject, "CloseButton", d, "OnExit", 250f, 400f);
             });
-            // The Book of Chapters: a row a campaign, its buttons' Data the campaign.
+            // The Book of Chapters: a row a campaign, its buttons' Data the campaign (a tap on the row or its Play opens it).
             Prefab<CampaignRow>("CampaignRow", r =>
             {
                 r.Title = Text(r.gameObject, "Title");
                 r.Description = Text(r.gameObject, "Description");
                 r.RowButton = Child(r.gameObject, "RowButton").AddComponent<UIButton>();
+                r.RowButton.SetSize(500f, 100f);
                 r.PlayButton = Child(r.gameObject, "PlayButton").AddComponent<UIButton>();
+                r.PlayButton.SetSize(140f, 80f);
+                r.PlayButton.transform.localPosition = new Vector3(180f, 0f, -1f);   // in front of the row
                 r.UnlockIcon = Child(r.gameObject, "UnlockIcon");
             });
             Dialog<QuestCampaignsDialog>(d =>
@@ -363,7 +390,7 @@ namespace Player
         }
 
         // The store's dialogs: a product's purchase (its price on the green button, which buys and then closes it),
-        // out of lives (buy, ask, close) and a dragon unlocked.
+        // out of lives (buy, ask, close), a dragon unlocked and the dragon select.
         static void RegisterStore()
         {
             Dialog<ItemUnlockDialog>(d =>
@@ -418,9 +445,55 @@ namespace Player
                 d.GreenButtonText = Text(d.GreenButton.gameObject, "GreenButtonText");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
             });
+            // The dragon select: a dragon at a time (the arrows at the sides go through them), its Use button (Buy, or
+            // Locked, when not owned) below and Close (top right).
+            Prefab<DragonSelectDialog>("Dialogs/DragonSelectDialog", d =>
+            {
+                GameObject go = d.gameObject;
+                d.Frame = Child(go, "Frame");
+                d.OptionsContainer = Child(d.Frame, "Options");
+                d.DragonSelectPanelPrefab = P("Dialogs/DragonSelectPanel");
+                d.SelectionDotPrefab = P("Dialogs/DragonSelectDot");
+                d.LockedIcon = Child(d.Frame, "LockedIcon");
+                d.PreviousArrow = Button(go, "PreviousArrow", d, "OnPreviousPressed", -250f, 0f).gameObject;
+                d.NextArrow = Button(go, "NextArrow", d, "OnNextPressed", 250f, 0f).gameObject;
+                d.DragonName = Text(d.Frame, "DragonName");
+                d.DragonAbilityText = Text(d.Frame, "DragonAbilityText");
+                d.DragonLikesText = Text(d.Frame, "DragonLikesText");
+                d.DragonUnlockSection = Child(d.Frame, "DragonUnlockSection");
+                d.DragonUnlockText = Text(d.DragonUnlockSection, "DragonUnlockText");
+                d.RedRibbon = Child(d.DragonUnlockSection, "RedRibbon");
+                d.GreenRibbon = Child(d.DragonUnlockSection, "GreenRibbon");
+                d.GreenButton = Child(go, "GreenButton").AddComponent<UIActionBtn>();
+                d.GreenButton.SetSize(200f, 80f);
+                d.GreenButton.transform.localPosition = new Vector3(0f, -250f, 0f);
+                d.GreenButton.scriptWithMethodToInvoke = d;
+                d.GreenButton.methodToInvoke = "OnAction";
+                d.ButtonText = Text(d.GreenButton.gameObject, "ButtonText");
+                d.BlueButton = Button(go, "BlueButton", d, "OnAction", 0f, -250f);
+                d.DisabledButton = Button(go, "DisabledButton", null, null, 0f, -250f);
+                d.DisabledButtonText = Text(d.DisabledButton.gameObject, "DisabledButtonText");
+                Button(go, "CloseButton", d, "OnClose", 250f, 400f);
+                d.PerchDragonContainer = Child(d.Frame, "PerchDragonContainer");
+                d.PerchDragonLevel = Text(d.Frame, "PerchDragonLevel");
+                d.LoadingEgg = Child(go, "LoadingEgg");
+                d.DragonRune = Child(d.Frame, "DragonRune").AddComponent<PackedSprite>();
+                d.ProgressBarPrefabs = Enumerable.Repeat(P("ProgressBar"), 7).ToArray();
+                d.ProgressBarHolder = Child(d.Frame, "ProgressBarHolder");
+            });
+            Prefab<DragonSelectPanel>("Dialogs/DragonSelectPanel", p =>
+            {
+                Text(p.gameObject, "Label");
+                Child(p.gameObject, "Button").AddComponent<UIActionBtn>();
+                p.ImageHolder = Child(p.gameObject, "ImageHolder");
+            });
+            Prefab<UIStateToggleBtn>("Dialogs/DragonSelectDot");
+            foreach (string dragon in new[] { "Blue", "Green", "Orange", "Red", "Violet", "White", "Bone" })
+                Prefab<PackedSprite>("Dialogs/DragonSelectImages/" + dragon);   // DragonConfig's dragons, by id
         }
 
-        // The services' dialogs: settings (the puns toggle, the story), the game menu's how to play and exit, and the message of the day.
+        // The services' dialogs: the error message, settings (the puns toggle, the story, the website and support), the game
+        // menu's how to play and exit, and the message of the day.
         static void RegisterServices()
         {
             Dialog<HowToPlayDialog>(d =>
@@ -440,11 +513,17 @@ namespace Player
                 Button(d.gameObject, "ExitButton", d, "OnExit", 0f, 0f);
                 Button(d.gameObject, "CancelButton", d, "OnCancel", 0f, -200f);
             });
+            Dialog<ErrorDialog>(d =>   // something went wrong: OK goes on (to the map, from the board)
+            {
+                d.Headmaster = Child(d.gameObject, "Headmaster");
+                d.ErrorMessageText = Text(d.gameObject, "ErrorMessageText");
+                Button(d.gameObject, "OKButton", d, "OnOK", 0f, -200f);
+            });
             Dialog<SettingsDialog>(script =>
             {
                 GameObject dialog = script.gameObject;
                 script.PlayerName = Text(dialog, "PlayerName");
-                script.FacebookPic = Child(dialog, "FacebookPic").AddComponent<POIFacebookPic>();
+                script.FacebookPic = Instantiate("POIFacebookPic", dialog).GetComponent<POIFacebookPic>();
                 script.LoggedInText = Text(dialog, "LoggedInText").gameObject;
                 script.CloseButton = Button(dialog, "CloseButton", script, "AnimateOut", 250f, 400f);
                 script.PunCheckbox = Child(dialog, "PunCheckbox").AddComponent<UIStateToggleBtn>();
@@ -454,6 +533,8 @@ namespace Player
                 script.PunText = Text(dialog, "PunText");
                 script.Version = Text(dialog, "Version");
                 Button(dialog, "StoryButton", script, "OnStory", -250f, 400f);
+                Button(dialog, "WebsiteButton", script, "OnWebsite", -150f, -300f);
+                Button(dialog, "SupportButton", script, "OnSupportPressed", 150f, -300f);
             });
             Prefab<MOTDDialog>("Dialogs/MOTDDialog", script =>
             {
@@ -579,7 +660,8 @@ namespace Player
                 s.LeaderboardPosition = Text(s.gameObject, "Position").gameObject;
                 s.PlayerName = Text(s.gameObject, "PlayerName").gameObject;
                 s.PlayerScoreText = Text(s.gameObject, "Score").gameObject;
-                s.SendLifeButton = Child(s.gameObject, "SendLifeButton").AddComponent<UIButton>();
+                s.SendLifeButton = SendLifeButton(s.gameObject);
+                SceneUtils.SetLayerRecursively(s.transform, "Dialogs");
             });
             Prefab<LeaderboardRow>("LeaderboardRow", r =>
             {
@@ -590,12 +672,35 @@ namespace Player
                 r.LeaderboardPosition = Text(r.gameObject, "Position").gameObject;
                 r.PlayerName = Text(r.gameObject, "PlayerName").gameObject;
                 r.PlayerScoreText = Text(r.gameObject, "Score").gameObject;
-                r.SendLifeButton = Child(r.gameObject, "SendLifeButton").AddComponent<UIButton>();
+                r.SendLifeButton = SendLifeButton(r.gameObject);
                 r.RowButton = Child(r.gameObject, "RowButton").AddComponent<UIButton>();
                 r.StarTotalSymbol = Child(r.gameObject, "StarTotalSymbol");
                 r.RowBg = Child(r.gameObject, "RowBg").AddComponent<UIStateToggleBtn>();
             });
             Prefab<PackedSprite>("Quests/GlobalLeaderboardTray");
+        }
+
+        // A booster's panel in the level info dialog at x in its row: its button, count and icons.
+        static GameObject Booster(GameObject parent, string name, BoosterType type, float x)
+        {
+            BoosterPanel panel = Child(parent, name).AddComponent<BoosterPanel>();
+            panel.BoosterType = type;
+            panel.transform.localPosition = new Vector3(x, 0f, 0f);
+            panel.Button = Button(panel.gameObject, "Button", null, null, 0f, 0f);
+            panel.CountText = Text(panel.gameObject, "CountText");
+            panel.SelectedIcon = Child(panel.gameObject, "SelectedIcon");
+            panel.BuyIcon = Child(panel.gameObject, "BuyIcon");
+            panel.LockIcon = Child(panel.gameObject, "LockIcon");
+            return panel.gameObject;
+        }
+
+        // A friend's heart, at the bottom right of the friend's picture: a tap sends the friend a life.
+        static UIButton SendLifeButton(GameObject parent)
+        {
+            UIButton button = Child(parent, "SendLifeButton").AddComponent<UIButton>();
+            button.SetSize(80f, 80f);
+            button.transform.localPosition = new Vector3(80f, -80f, -1f);
+            return button;
         }
 
         // A friend's row: its checkbox (Checked, Unchecked), picture, name and the button that checks it.
@@ -621,6 +726,7 @@ namespace Player
         {
             UIStateToggleBtn box = Child(parent, name).AddComponent<UIStateToggleBtn>();
             box.states = new[] { "Checked", "Unchecked" };
+            box.SetToggleState("Unchecked");
             return box;
         }
 
@@ -751,7 +857,10 @@ namespace Player
             grid.SwapHBombHBombComboPrefab = grid.SwapVBombVBombComboPrefab = grid.SwapVBombHBombComboPrefab = grid.SwapLockKeyComboPrefab = P("Effects/Effect");
 
             game.Frame = Child(root, "Frame").transform;
-            game.DragonContainer = Child(root, "DragonContainer");
+            // The dragon, at the screen's bottom left (120, 90): a tap uses its power once the power bar is full.
+            UIButton dragon = Button(root, "DragonContainer", game, "OnDragonPower", -400f, -780f);
+            dragon.SetSize(200f, 160f);
+            game.DragonContainer = dragon.gameObject;
             game.DragonGlow = Child(root, "DragonGlow").AddComponent<DragonGlowEffect>();
             game.DragonGlow.glow = Child(game.DragonGlow.gameObject, "Glow").AddComponent<ParticleSystem>();
             game.DragonGlow.glowChild = Child(game.DragonGlow.glow.gameObject, "GlowChild").AddComponent<ParticleSystem>();
@@ -759,6 +868,8 @@ namespace Player
             game.BottomUIDimmer = Child(root, "BottomUIDimmer");
             game.DragonExitEffectPosition = Child(root, "DragonExitEffectPosition").transform;
             game.SwapArrowsPrefab = game.GameWinEffect = game.GameLoseEffect = game.TimeBombExplosionPrefab = P("Effects/Effect");
+            game.LevelInfoDialogPrefab = P("LevelInfoDialog");   // RETRY after a lost game
+            game.DragonSelectDialogPrefab = P("Dialogs/DragonSelectDialog");
 
             GameUIController ui = game.UI = Child(root, "UI").AddComponent<GameUIController>();
             GameObject uiRoot = ui.gameObject;
@@ -777,8 +888,12 @@ namespace Player
             ui.TargetMarkers = Sprites(uiRoot, "TargetMarker");
             ui.MarkerStars = Sprites(uiRoot, "MarkerStar");
             ui.CounterBackground = Child(uiRoot, "CounterBackground").AddComponent<UIStateToggleBtn>();
-            ui.HammerBoosterButton = BoosterButton(uiRoot, "HammerBooster");
-            ui.WandBoosterButton = BoosterButton(uiRoot, "WandBooster");
+            // The boosters in a row along the screen's bottom (GameUIController puts their y on the row's): the hammer at
+            // (420, 90), the wand at (520, 90).
+            GameObject boosters = Child(uiRoot, "Boosters");
+            boosters.transform.localPosition = new Vector3(0f, -780f, 0f);
+            ui.HammerBoosterButton = BoosterButton(boosters, "HammerBooster", game, "OnHammerBooster", 200f);
+            ui.WandBoosterButton = BoosterButton(boosters, "WandBooster", game, "OnWandBooster", 400f);
             ui.ObjectiveProgressPanels = new[] { ObjectiveProgressPanel(uiRoot, "Objective1"), ObjectiveProgressPanel(uiRoot, "Objective2") };
             MovesCounterController moves = ui.MovesCounter = Child(uiRoot, "MovesCounter").AddComponent<MovesCounterController>();
             moves.CounterContainer = Child(moves.gameObject, "CounterContainer");
@@ -806,6 +921,7 @@ namespace Player
         {
             { "red", typeof(RedDragonController) }, { "gold", typeof(GoldDragonController) }, { "green", typeof(GreenDragonController) },
             { "blue", typeof(BlueDragonController) }, { "purple", typeof(PurpleDragonController) }, { "bone", typeof(BoneDragonController) },
+            { "white", typeof(WhiteDragonController) },
         };
         static readonly string[] s_familiars = s_dragons.Keys.SelectMany(c => new[] { c + "_baby", c + "_teen", c + "_adult" }).ToArray();
         // The quests' Wobblins (Quest.WoblinType).
@@ -817,6 +933,7 @@ namespace Player
             Prefab<PackedSprite>("Sprite");
             Prefab<ParticleSystemAutoDestroy>("Effects/Effect", e => e.gameObject.AddComponent<ParticleSystem>());
             Prefab<PackedSprite>("Effects/Banner");
+            Prefab<PackedSprite>("Boosters/BoosterEffects");   // a hammer's or wand's blow on its cell
             Prefab<PackedSprite>("Grid/DisabledCell");
             Prefab<Sprite>("Grid/Glow");
             Prefab<IngredientArrow>("Grid/CharmArrow", a => a.gameObject.AddComponent<PackedSprite>());
@@ -951,6 +1068,7 @@ namespace Player
                 d.ReplayText = Text(d.WinRetry.gameObject, "ReplayText");
                 d.ObjectivePanelPrefab = P("ObjectivePanel");
                 d.LevelEffectPrefab = d.EvolveEffectPrefab = P("Effects/Effect");
+                d.LeaderboardsPrefab = P("LevelLeaderboards");
             });
             Prefab<LeaderboardModule>("LeaderboardModule", l =>
             {
@@ -1031,10 +1149,15 @@ namespace Player
             return Enumerable.Range(0, count).Select(i => Child(parent, name + i).AddComponent<PackedSprite>()).ToArray();
         }
 
-        static BoosterButtonController BoosterButton(GameObject parent, string name)
+        // A booster's button at x in its row, 70 pixels square on the board, that invokes method on the game when tapped.
+        static BoosterButtonController BoosterButton(GameObject parent, string name, GameController game, string method, float x)
         {
             GameObject go = Child(parent, name);
-            go.AddComponent<UIActionBtn>();
+            UIActionBtn tap = go.AddComponent<UIActionBtn>();
+            tap.SetSize(140f, 140f);
+            tap.transform.localPosition = new Vector3(x, 0f, 0f);
+            tap.scriptWithMethodToInvoke = game;
+            tap.methodToInvoke = method;
             BoosterButtonController button = go.AddComponent<BoosterButtonController>();
             button.CountIcon = Child(go, "CountIcon").AddComponent<PackedSprite>();
             button.CountLabel = Text(go, "Count");

@@ -40,12 +40,14 @@ namespace Tests
             return UnityEngine.Object.FindObjectsOfType<InboxRow>().Where(r => r.Data != null).ToArray();
         }
 
-        // Checks every message and presses Accept; the inbox then saves the account (after telling the server which
-        // messages were accepted): waits for the save's answer.
+        // Checks every message and, once the dialog shows Accept (it looks at the checks twice a second), presses it; the
+        // inbox then saves the account (after telling the server which messages were accepted): waits for the save's answer.
         static void AcceptAll(TestGame game, InboxRow[] rows)
         {
             foreach (InboxRow row in rows) row.RowButton.Tap();
-            UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton.GetComponent<UIButton>().Tap();
+            GameObject accept = UnityEngine.Object.FindObjectOfType<InboxDialog>().ConfirmButton;
+            TestGame.RunUntil(() => accept.activeSelf, 60);
+            accept.GetComponent<UIButton>().Tap();
             TestGame.RunUntil(() => !Account.IsSaving);
             game.Run(60);
         }
