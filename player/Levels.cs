@@ -888,6 +888,10 @@ namespace Player
             ui.TargetMarkers = Sprites(uiRoot, "TargetMarker");
             ui.MarkerStars = Sprites(uiRoot, "MarkerStar");
             ui.CounterBackground = Child(uiRoot, "CounterBackground").AddComponent<UIStateToggleBtn>();
+            // The board's, the perch's and the progress bar's art, which another campaign's downloaded art replaces.
+            ui.DefaultGameboard = Child(uiRoot, "DefaultGameboard").AddComponent<SimpleSprite>();
+            ui.DefaultPerch = Child(uiRoot, "DefaultPerch").AddComponent<SimpleSprite>();
+            ui.DefaultProgress = Child(uiRoot, "DefaultProgress").AddComponent<SimpleSprite>();
             // The boosters in a row along the screen's bottom (GameUIController puts their y on the row's): the hammer at
             // (420, 90), the wand at (520, 90).
             GameObject boosters = Child(uiRoot, "Boosters");
