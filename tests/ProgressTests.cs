@@ -117,6 +117,36 @@ namespace Tests
             finally { QuestController.CAMPAIGNS_UNLOCK_LEVEL = unlockLevel; }
         }
 
+        // In the free group the book's "aqua" unlocks at a tap: its art is downloaded, its map opens and its board wears the art.
+        [Fact]
+        public void AFreeCampaignIsDownloadedFromTheBookAndThemesItsBoard()
+        {
+            int unlockLevel = QuestController.CAMPAIGNS_UNLOCK_LEVEL;
+            try
+            {
+                QuestController.CAMPAIGNS_UNLOCK_LEVEL = 1;
+                using (TestGame game = AtMap())
+                {
+                    Account.Instance.PrivateData.AddToExperimentGroup("campaign_access", "free");
+                    Play(MilestoneAt(0, 0), new[] { 1, 2, 3 });
+                    Object.FindObjectOfType<QuestController>().CampaignButton.Tap();
+                    RunUntil(() => false, 60);
+                    Object.FindObjectsOfType<CampaignRow>().First(r => r.Data.Id == "aqua").RowButton.Tap();
+                    RunUntil(() => Object.FindObjectsOfType<MilestonePOI>().Any(poi => poi.Milestone?.Id == "aqua_001"), 5000);
+                    Assert.Equal("aqua", QuestController.CurrentCampaign.Id);
+                    PlayLevel("test_win", QuestController.CurrentCampaign.Quests[0].Milestones[0]);
+                    GameUIController ui = Object.FindObjectOfType<GameUIController>();
+                    RunUntil(() => ui.DefaultProgress.texture != null, 600);
+                    Assert.NotNull(ui.DefaultGameboard.texture);
+                }
+            }
+            finally
+            {
+                QuestController.CAMPAIGNS_UNLOCK_LEVEL = unlockLevel;
+                QuestController.CurrentCampaign = QuestUtils.GetCampaign("main");
+            }
+        }
+
         // Quest 1's gate needs 4 stars or 3 keys (diplomas); its first milestone was won with 1 star, then the second is
         // won with 1 or 3.
         [Theory]
