@@ -11,7 +11,7 @@ namespace Tests
     // Each test leaves no account in memory: its progress is not the next test's.
     public class ProgressTests : IDisposable
     {
-        public void Dispose() { Account.Reset(); }
+        public void Dispose() { Account.Reset(); BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.DEVELOPMENT; }   // as the admin test found it
 
         // A new account on the map, as a fresh process has it.
         static TestGame AtMap()
