@@ -187,6 +187,18 @@ namespace Tests
             }
         }
 
+        // A tablet's map shows the quests beside the player's, from the maps' hi-res bundles: quest 2's MOUNTAIN1 is
+        // downloaded and shown beside quest 1's map.
+        [Fact]
+        public void OnATabletTheMapDownloadsTheNextQuestsHiResMap()
+        {
+            using (TestGame.AtMap((1920, 1080)))
+            {
+                RunUntil(() => Object.FindObjectsOfType<QuestScrollMap>().Length == 2, 100000);   // the fetching dialog stays 2 s
+                Assert.Equal(new[] { "FOREST1(Clone)", "MOUNTAIN1(Clone)" }, Object.FindObjectsOfType<QuestScrollMap>().Select(m => m.name).OrderBy(n => n));
+            }
+        }
+
         // The next quest's map is an external one (in the map manifest) that the asset server doesn't have.
         [Fact]
         public void AMapDownloadThatFailsLeavesTheMapUsable()
