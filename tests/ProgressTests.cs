@@ -11,7 +11,7 @@ namespace Tests
     // Each test leaves no account in memory: its progress is not the next test's.
     public class ProgressTests : IDisposable
     {
-        public void Dispose() { Account.Reset(); }
+        public void Dispose() { Account.Reset(); BuildConfig.ActiveEnvironment = BuildConfig.BuildEnvironment.DEVELOPMENT; }   // as the admin test found it
 
         // A new account on the map, as a fresh process has it.
         static TestGame AtMap()
@@ -214,6 +214,18 @@ namespace Tests
                 Assert.Equal(new[] { 2, 2, 2, 0 }, new[] { MilestoneAt(0, 0), MilestoneAt(0, 1), MilestoneAt(1, 0), MilestoneAt(1, 1) }
                     .Select(m => QuestUtils.GetMilestoneResult(m).StarsEarned));
                 Assert.Equal("main_004", QuestUtils.GetLastActiveMilestone().Id);
+            }
+        }
+
+        // A tablet's map shows the quests beside the player's, from the maps' hi-res bundles: quest 2's MOUNTAIN1 is
+        // downloaded and shown beside quest 1's map.
+        [Fact]
+        public void OnATabletTheMapDownloadsTheNextQuestsHiResMap()
+        {
+            using (TestGame.AtMap((1920, 1080)))
+            {
+                RunUntil(() => Object.FindObjectsOfType<QuestScrollMap>().Length == 2, 100000);   // the fetching dialog stays 2 s
+                Assert.Equal(new[] { "FOREST1(Clone)", "MOUNTAIN1(Clone)" }, Object.FindObjectsOfType<QuestScrollMap>().Select(m => m.name).OrderBy(n => n));
             }
         }
 
