@@ -168,8 +168,12 @@ namespace Tests
                 try
                 {
                     RunUntil(() => Object.FindObjectsOfType<MilestonePOI>().Any(poi => poi.Milestone?.Id == "aqua_001"));
-                    for (int i = 0; i < 8 && (Object.FindObjectOfType<GuideBasicDialog>() != null || Object.FindObjectOfType<LevelInfoDialog>() == null); i++)
-                        Lines("wait 60\npress 320 480\nrelease\nwait 30\n");   // the campaign's greeting, then its milestone
+                    for (int i = 0; i < 8; i++)   // the campaign's greeting, then its milestone, each pressed once it shows
+                    {
+                        RunUntil(() => false, 60);
+                        if (Object.FindObjectOfType<GuideBasicDialog>() == null && Object.FindObjectOfType<LevelInfoDialog>() != null) break;
+                        Lines("press 320 480\nrelease\nwait 30\n");
+                    }
                     Press("DragonButton");
                     DragonSelectDialog select = Object.FindObjectOfType<DragonSelectDialog>();
                     for (int i = 0; i < 7 && select.DragonName.Text != "[#38B729]Emma"; i++) Press("NextArrow");
