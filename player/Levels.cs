@@ -205,14 +205,7 @@ namespace Player
             });
             Prefab<StarProgressGroup>("StarProgressGroup");
             Prefab<UIButton>("WhiteButton", b => b.SetSize(80f, 80f));   // the Wobblin's button: a tap tells of the Goo-hold
-            foreach (string name in s_wobblins)
-                Prefab<AnimatedFamiliar>("Wobblins/" + name, f =>
-                {
-                    f.RenderCamera = Child(f.gameObject, "RenderCamera").AddComponent<Camera>();
-                    f.GroundAnchor = Child(f.gameObject, "GroundAnchor").transform;
-                    f.OutlineSettings = new AnimatedFamiliar.SpriteOutlineSettings();
-                    f.gameObject.AddComponent<Animation>();
-                });
+            foreach (string name in s_wobblins) Familiar("Wobblins/" + name);
             // The quest's gate at its end: the diploma to earn, and its marker that opens the unlock dialog.
             Prefab<QuestEndPOI>("QuestEndPOI", e =>
             {
@@ -991,13 +984,7 @@ namespace Player
                     dragon.PowerEffects = Effects();
                     return dragon.gameObject;
                 };
-                Prefab<AnimatedFamiliar>("Dragons/Familiars/" + name, f =>
-                {
-                    f.RenderCamera = Child(f.gameObject, "RenderCamera").AddComponent<Camera>();
-                    f.GroundAnchor = Child(f.gameObject, "GroundAnchor").transform;
-                    f.OutlineSettings = new AnimatedFamiliar.SpriteOutlineSettings();
-                    f.gameObject.AddComponent<Animation>();
-                });
+                Familiar("Dragons/Familiars/" + name);
             }
             Prefab<VirtualAnimatedFamiliar>("Dragons/VirtualAnimatedFamiliar", v => v.FamiliarRenderer = v.gameObject.AddComponent<MeshRenderer>());
             Prefab<ObjectiveSpriteController>("ObjectiveSprite", o =>
@@ -1111,6 +1098,18 @@ namespace Player
                 t.PopPrefabs = Effects();
                 t.DragonPowerEffectPrefabs = Enumerable.Repeat(P("Sprite"), 6).ToArray();
                 set?.Invoke(t);
+            });
+        }
+
+        // An animated familiar (a dragon's or a Wobblin's), drawn by its own camera.
+        static void Familiar(string path)
+        {
+            Prefab<AnimatedFamiliar>(path, f =>
+            {
+                f.RenderCamera = Child(f.gameObject, "RenderCamera").AddComponent<Camera>();
+                f.GroundAnchor = Child(f.gameObject, "GroundAnchor").transform;
+                f.OutlineSettings = new AnimatedFamiliar.SpriteOutlineSettings();
+                f.gameObject.AddComponent<Animation>();
             });
         }
 
