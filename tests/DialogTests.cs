@@ -23,9 +23,6 @@ namespace Tests
             return AtMap();
         }
 
-        // The player's input lines, a line a frame.
-        static void Lines(string lines) { Player.Program.Run(new StringReader(lines), true, 2000); }
-
         // Once the named control shows and its dialog has popped in, the player's press and release on it.
         static void Press(string name)
         {

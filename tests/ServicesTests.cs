@@ -12,22 +12,11 @@ namespace Tests
 {
     public class ServicesTests
     {
-        // Launches, and a new user logs in as a guest from the Login screen.
-        static TestGame LoggedIn()
-        {
-            Account.Reset();
-            var game = new TestGame(buildLevels: true);
-            game.Run();
-            UnityEngine.Object.FindObjectOfType<LoginController>().Play();
-            game.Run();
-            return game;
-        }
-
         // A board's events reach the achievement tracker and the stat counter that GameController joins to them.
         [Fact]
         public void GameEventsUnlockAnAchievementAtItsThreshold()
         {
-            using (LoggedIn())
+            using (TestGame.AtMap())
             {
                 GameController board = TestGame.PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
                 AchievementRecord record = Account.Instance.PublicData.AchievementLog.GetRecord("bomb_maker");
@@ -45,7 +34,7 @@ namespace Tests
         [Fact]
         public void ABoardsAnalyticsEventsReachTheServer()
         {
-            using (LoggedIn())
+            using (TestGame.AtMap())
             {
                 GameController board = TestGame.PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
                 board.OnPlayerMove(board.Grid.GetAvailableMoves().First());
@@ -62,7 +51,7 @@ namespace Tests
         [Fact]
         public void AnExperimentKeepsAnAccountInItsGroup()
         {
-            using (LoggedIn())
+            using (TestGame.AtMap())
             {
                 var groups = Account.Instance.PrivateData.ExperimentGroups;
                 string other = groups["iAd"] == "control" ? "ad_tip" : "control";
@@ -79,7 +68,7 @@ namespace Tests
         public void ANewUserGetsTheDailyNotificationsScheduled()
         {
             LocalNotificationManager.Scheduled.Clear();
-            using (LoggedIn())
+            using (TestGame.AtMap())
             {
                 Assert.Equal(Enumerable.Range(1, 7), LocalNotificationManager.Scheduled.Select(n => n.Id).OrderBy(id => id));
                 Assert.InRange((LocalNotificationManager.Scheduled.First(n => n.Id == 7).FireAtUtc - DateTime.UtcNow).TotalDays, 6.9, 7.1);
@@ -127,7 +116,7 @@ namespace Tests
         [Fact]
         public void APlayerPastTheFirstQuestRegistersForPush()
         {
-            using (TestGame game = LoggedIn())
+            using (TestGame game = TestGame.AtMap())
             {
                 QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).Unlock();   // as the admin dialog opens a quest
                 Account.SaveLocal(true);
@@ -160,7 +149,7 @@ namespace Tests
         [Fact]
         public void TheMenuTurnsSoundAndMusicOffForGood()
         {
-            using (TestGame game = LoggedIn())
+            using (TestGame game = TestGame.AtMap())
             {
                 MenuDropdownController menu = UnityEngine.Object.FindObjectOfType<MenuDropdownController>();
                 UIScript.CurrentDialog.AnimateOut();   // the map's greeting

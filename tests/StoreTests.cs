@@ -2,23 +2,13 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Tests.TestGame;
 using Object = UnityEngine.Object;
 
 namespace Tests
 {
     public class StoreTests
     {
-        // A new player signed in, on the map; the app root's ProductPurchaser has the store's product list.
-        static TestGame SignedIn()
-        {
-            Account.Reset();
-            var game = new TestGame(buildLevels: true);
-            game.Run();
-            Object.FindObjectOfType<LoginController>().Play();
-            game.Run(300);
-            return game;
-        }
-
         static int Hammers { get { return Account.Instance.PrivateData.GetBoosterCount(BoosterType.HAMMER); } }
 
         // Offers runic hammers at the store's price, taps Buy, and answers what the dialog says then.
@@ -37,16 +27,10 @@ namespace Tests
             return said;
         }
 
-        // Runs frames until done (at most 3000).
-        static void Until(Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) Host.Frame(); }
-
-        // The player's input lines, a line a frame.
-        static void Lines(string lines) { Player.Program.Run(new System.IO.StringReader(lines), true, 200); }
-
         [Fact]
         public void AnUnpaidPurchaseGrantsNothingAndTheDialogSaysSo()
         {
-            using (TestGame game = SignedIn())
+            using (TestGame game = AtMap())
             {
                 int hammers = Hammers;
                 Assert.Equal("We were unable to complete your purchase. Please try again later.", BuyHammers(game));
@@ -59,22 +43,22 @@ namespace Tests
         [Fact]
         public void AGameLostOnMovesOffersMovesAndUnpaidGoesOnToItsResult()
         {
-            using (TestGame game = SignedIn())
+            using (TestGame game = AtMap())
             {
                 GameController board = null;
                 QuestUtils.GetLastActiveMilestone().Level.Objectives.ScoreRanks[0] = 100000;   // what falls never reaches it
                 GameController.JumpToFirstBoard();
-                Until(() => (board = Object.FindObjectOfType<GameController>()) != null && board.IsInitialized() && !board.IsProcessing());
+                RunUntil(() => (board = Object.FindObjectOfType<GameController>()) != null && board.IsInitialized() && !board.IsProcessing());
                 board.Constraints.MovesUsed = board.Constraints.MoveLimit - 1;
-                Lines("wait 3\npress 250 270\nwait 3\nmove 320 270\nwait 3\nrelease\n");
-                Until(() => GameObject.Find("PlayOnButton") != null);
-                Lines("wait 60\npress 320 405\nrelease\nwait 60\n");
+                Lines("wait 3\npress 250 270\nwait 3\nmove 320 270\nwait 3\nrelease\n", 200);
+                RunUntil(() => GameObject.Find("PlayOnButton") != null);
+                Lines("wait 60\npress 320 405\nrelease\nwait 60\n", 200);
                 ItemUnlockDialog dialog = Object.FindObjectOfType<ItemUnlockDialog>();
                 Assert.Equal(new[] { "5 Extra Moves", "$0.99" }, new[] { dialog.Title.Text, dialog.PriceText.Text });
-                Lines("press 320 380\nrelease\nwait 30\n");
+                Lines("press 320 380\nrelease\nwait 30\n", 200);
                 Assert.Equal("We were unable to complete your purchase. Please try again later.", dialog.Subtitle.Text);
-                Lines("press 320 380\nrelease\n");
-                Until(() => GameObject.Find("EndButton") != null);
+                Lines("press 320 380\nrelease\n", 200);
+                RunUntil(() => GameObject.Find("EndButton") != null);
                 Assert.True(board.IsGameOver());
                 Assert.Equal(0, board.Constraints.MovesPurchased);
             }
@@ -83,7 +67,7 @@ namespace Tests
         [Fact]
         public void APaidPurchaseThatTheServerRefusesGrantsNothing()
         {
-            using (TestGame game = SignedIn())
+            using (TestGame game = AtMap())
             {
                 int hammers = Hammers;
                 StoreStandIn.SimulatePaidForTests = true;
@@ -99,7 +83,7 @@ namespace Tests
         public void APendingReceiptIsSavedRetriedAndKeptWhenRefused()
         {
             var verified = new List<PendingReceipt>();
-            using (TestGame game = SignedIn())
+            using (TestGame game = AtMap())
             {
                 PendingReceipts.AddReceipt(new PendingReceipt("googleplay", "1000", "receipt"));
                 Assert.Contains("\"ProductId\":\"1000\"", PlayerPrefs.GetString("teamChaosPendingReceipts"));

@@ -44,6 +44,9 @@ namespace Tests
             return game;
         }
 
+        // The player's input lines, a line a frame, then the frames until the game is idle or quiet (maxFrames at most).
+        public static void Lines(string lines, int maxFrames = 2000) { Player.Program.Run(new StringReader(lines), true, maxFrames); }
+
         // Runs frames until done holds or maxFrames ran.
         public static void RunUntil(Func<bool> done, int maxFrames = 3000)
         {
