@@ -267,7 +267,8 @@ namespace Player
                 poi.Button.transform.localPosition = new Vector3(0f, 0f, 1f);   // behind the marker
             });
             // The quest admin dialog (the menu's Admin button): a POI a milestone, a quest a row; a tap completes those before it.
-            // It is laid out for the board's camera, two world units a screen pixel, so it brings one, drawn over the map's.
+            // It is laid out for the board's camera, two world units a screen pixel, so it brings one, drawn over the map's
+            // and the dialogs' (DialogManager's, depth 10).
             Dialog<QuestAdminDialog>(d =>
             {
                 d.QuestPOIPrefab = P("QuestPOI");
@@ -276,7 +277,7 @@ namespace Player
                 camera.tag = "MainCamera";
                 Camera view = camera.AddComponent<Camera>();
                 view.orthographicSize = Screen.height;
-                view.depth = 1f;
+                view.depth = 11f;
             });
             Prefab<MapTitle>("MapTitle", t =>
             {

@@ -1,5 +1,6 @@
 // Stand-in for Anbsoft EZ GUI's UITextField, IKeyFocusable and UIManager's keyboard focus and pointer (outside library;
 // Unity is not run here).
+using System.Linq;
 using UnityEngine;
 
 public interface IKeyFocusable
@@ -9,7 +10,9 @@ public interface IKeyFocusable
 }
 
 // Holds which control has the keyboard, and takes the host's pointer: a press goes to the nearest control under it
-// (on a layer of rayMask, within its width and height seen through the main camera), a release over that control taps it.
+// (on a layer of rayMask, within its width and height seen through the camera that draws it last: of the enabled cameras
+// that draw to the screen and whose culling mask holds its layer, the highest depth, the main camera first of equals), a
+// release over that control taps it.
 public class UIManager
 {
     public static readonly UIManager instance = new UIManager();
@@ -35,13 +38,15 @@ public class UIManager
 
     public AutoSpriteControlBase ControlAt(Vector3 screenPosition)
     {
-        Camera cam = Camera.main;
-        if (cam == null) return null;
+        Camera[] cameras = Object.FindObjectsOfType<Camera>().Where(k => k.enabled && k.targetTexture == null)
+            .OrderByDescending(k => k.depth).ThenBy(k => k.CompareTag("MainCamera") ? 0 : 1).ToArray();
         AutoSpriteControlBase hit = null;
         float nearest = float.MaxValue;
         foreach (AutoSpriteControlBase c in Object.FindObjectsOfType<AutoSpriteControlBase>())
         {
             if (!c.controlIsEnabled || c.IsHidden() || !c.enabled || (rayMask & (1 << c.gameObject.layer)) == 0 || c.width <= 0f || c.height <= 0f) continue;
+            Camera cam = cameras.FirstOrDefault(k => (k.cullingMask & (1 << c.gameObject.layer)) != 0);
+            if (cam == null) continue;
             Vector3 half = new Vector3(c.width / 2f, c.height / 2f, 0f);
             Vector3 min = cam.WorldToScreenPoint(c.transform.TransformPoint(-half));
             Vector3 max = cam.WorldToScreenPoint(c.transform.TransformPoint(half));

@@ -146,6 +146,11 @@ public class DialogManager : UIScript
 	{
 		OpenDialogs.Remove(dialog);
 		OpenDialogs.Add(dialog);
+		// The dialogs lie at the world's centre, at the scale of the level's camera, wherever that camera has moved.
+		if (Camera.main != null)
+		{
+			DialogCamera.orthographicSize = Camera.main.orthographicSize;
+		}
 		if (dialog.LimitsInput)
 		{
 			SetUIInputLayerMask(1 << LayerMask.NameToLayer(DIALOGS_LAYER));
