@@ -121,7 +121,8 @@ namespace Player
             Host.RunUntilIdle(30);
         }
 
-        // One input line: press X Y, move X Y, release, choose LABEL, wait N, pause, resume, turn. Returns the frames to wait.
+        // One input line: press X Y, move X Y, release, choose LABEL, wait N, pause, resume, turn, back. Returns the frames
+        // to wait.
         static int Apply(string line)
         {
             string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -138,6 +139,9 @@ namespace Player
                 case "release":
                     Input.SetPointer(false, Input.mousePosition);
                     UIManager.instance.PointerUp(Input.mousePosition);
+                    return 0;
+                case "back":   // the phone's back key, held for a frame
+                    Input.SetKey(KeyCode.Escape, true);
                     return 0;
                 case "turn":   // the device turned in the hand: width and height swap
                     (Screen.width, Screen.height) = (Screen.height, Screen.width);

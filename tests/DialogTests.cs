@@ -131,6 +131,29 @@ namespace Tests
             }
         }
 
+        // The phone's back key closes the open dialog: the level info goes without starting its level, and its milestone
+        // opens it again.
+        [Fact]
+        public void TheBackKeyClosesTheLevelInfoWithoutPlaying()
+        {
+            using (TestGame game = Map())
+            {
+                for (int i = 0; i < 8; i++)   // the greeting, then the milestone, each pressed once it shows
+                {
+                    RunUntil(() => false, 60);
+                    if (Object.FindObjectOfType<GuideBasicDialog>() == null && Object.FindObjectOfType<LevelInfoDialog>() != null) break;
+                    Lines(Object.FindObjectOfType<GuideBasicDialog>() != null ? "press 320 480\nrelease\n" : "press 200 480\nrelease\n");
+                }
+                // The app root takes a back press 500 ms of real time (DateTime) after it started or took the last one.
+                for (DateTime until = DateTime.Now.AddSeconds(2); DateTime.Now < until && Object.FindObjectOfType<LevelInfoDialog>() != null;) Lines("back\nwait 10\n");
+                RunUntil(() => false, 60);
+                Assert.Null(Object.FindObjectOfType<LevelInfoDialog>());
+                Lines("press 200 480\nrelease\nwait 60\n");
+                Assert.Equal("Level 1", Object.FindObjectOfType<LevelInfoDialog>().LevelId.Text);
+                Assert.DoesNotContain("Game", game.LevelsAsked);
+            }
+        }
+
         // Winning level 11 of "main" unlocks Emma, the green dragon, and the unlock dialog says so before the result.
         [Fact]
         public void WinningLevelElevenUnlocksTheGreenDragon()

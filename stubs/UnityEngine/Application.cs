@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public static string loadedLevelName { get; internal set; } = "";
         public static string persistentDataPath { get; internal set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "PersistentData");
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }   // the phone the game is built for
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static int targetFrameRate { get; set; } = -1;
         public static bool isEditor { get { return false; } }

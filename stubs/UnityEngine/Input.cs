@@ -42,9 +42,10 @@ namespace UnityEngine
             touches = down || s_wasDown ? new[] { new Touch { position = position, phase = phase } } : new Touch[0];
         }
 
-        // Called by the host each frame before the input of that frame: a touch that ended is gone.
+        // Called by the host each frame before the input of that frame: a touch that ended is gone, a key is let go.
         public static void NextFrame()
         {
+            s_keys.Clear();
             if (s_changedFrame == Host.FrameCount + 1) return;
             s_wasDown = s_down;
             if (!s_down) touches = new Touch[0];
