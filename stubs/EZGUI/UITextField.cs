@@ -23,8 +23,7 @@ public class UIManager
     {
         m_pressed = ControlAt(screenPosition);
         if (m_pressed == null) return;
-        var ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
-        m_pressed.OnInput(ref ptr);
+        Send(m_pressed, POINTER_INFO.INPUT_EVENT.PRESS);
     }
 
     public void PointerUp(Vector3 screenPosition)
@@ -32,8 +31,15 @@ public class UIManager
         AutoSpriteControlBase pressed = m_pressed;
         m_pressed = null;
         if (pressed == null) return;
-        var ptr = new POINTER_INFO { evt = ControlAt(screenPosition) == pressed ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE };
-        pressed.OnInput(ref ptr);
+        Send(pressed, ControlAt(screenPosition) == pressed ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE);
+    }
+
+    // The control's input, as UIManager's Update hands it on: an exception is logged, as Unity does, and play goes on.
+    static void Send(AutoSpriteControlBase control, POINTER_INFO.INPUT_EVENT evt)
+    {
+        var ptr = new POINTER_INFO { evt = evt };
+        try { control.OnInput(ref ptr); }
+        catch (System.Exception e) { Debug.LogException(e); }
     }
 
     public AutoSpriteControlBase ControlAt(Vector3 screenPosition)
