@@ -32,6 +32,17 @@ namespace Tests
             Lines($"press {p.x} {p.y}\nrelease\nwait 30\n");
         }
 
+        // The map's greeting, then the milestone at the given place, each pressed once it shows, until its level info is open.
+        static void OpenLevelInfo(string milestone)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                RunUntil(() => false, 60);
+                if (Object.FindObjectOfType<GuideBasicDialog>() == null && Object.FindObjectOfType<LevelInfoDialog>() != null) break;
+                Lines($"press {(Object.FindObjectOfType<GuideBasicDialog>() != null ? "320 480" : milestone)}\nrelease\nwait 30\n");
+            }
+        }
+
         static GameController Board() { return PlayLevel("test_board", QuestUtils.GetLastActiveMilestone()); }
 
         // Connect on the Login screen connects a new player to Facebook; a won game's result then shows the level's
@@ -138,12 +149,7 @@ namespace Tests
         {
             using (TestGame game = Map())
             {
-                for (int i = 0; i < 8; i++)   // the greeting, then the milestone, each pressed once it shows
-                {
-                    RunUntil(() => false, 60);
-                    if (Object.FindObjectOfType<GuideBasicDialog>() == null && Object.FindObjectOfType<LevelInfoDialog>() != null) break;
-                    Lines(Object.FindObjectOfType<GuideBasicDialog>() != null ? "press 320 480\nrelease\n" : "press 200 480\nrelease\n");
-                }
+                OpenLevelInfo("200 480");
                 // The app root takes a back press 500 ms of real time (DateTime) after it started or took the last one.
                 for (DateTime until = DateTime.Now.AddSeconds(2); DateTime.Now < until && Object.FindObjectOfType<LevelInfoDialog>() != null;) Lines("back\nwait 10\n");
                 RunUntil(() => false, 60);
@@ -188,12 +194,7 @@ namespace Tests
                 try
                 {
                     RunUntil(() => Object.FindObjectsOfType<MilestonePOI>().Any(poi => poi.Milestone?.Id == "aqua_001"));
-                    for (int i = 0; i < 8; i++)   // the campaign's greeting, then its milestone, each pressed once it shows
-                    {
-                        RunUntil(() => false, 60);
-                        if (Object.FindObjectOfType<GuideBasicDialog>() == null && Object.FindObjectOfType<LevelInfoDialog>() != null) break;
-                        Lines("press 320 480\nrelease\nwait 30\n");
-                    }
+                    OpenLevelInfo("320 480");
                     Press("DragonButton");
                     DragonSelectDialog select = Object.FindObjectOfType<DragonSelectDialog>();
                     for (int i = 0; i < 7 && select.DragonName.Text != "[#38B729]Emma"; i++) Press("NextArrow");
