@@ -93,6 +93,7 @@ namespace Player
                         familiars.AddComponent<AnimatedFamiliarManager>().VirtualAnimatedFamiliarPrefab = P("Dragons/VirtualAnimatedFamiliar");
                         script.LeftParentAnchor = Child(quests, "LeftParentAnchor");
                         script.LeaderboardAnchor = Child(script.LeftParentAnchor, "LeaderboardAnchor");
+                        script.LeaderboardAnchor.transform.localPosition = new Vector3(0f, 300f, 0f);   // the star leaderboard's title 145 px from the top
                         script.InviteFriendAnchor = Child(script.LeftParentAnchor, "InviteFriendAnchor");
                         script.SendAllAnchor = Child(script.LeftParentAnchor, "SendAllAnchor");
                         script.LivesButton = Button(script.LeftParentAnchor, "LivesButton", null, null, -250f, -280f);   // screen (70, 200)
@@ -367,7 +368,7 @@ namespace Player
             });
             Dialog<QuestCampaignsDialog>(d =>
             {
-                d.List = Child(d.gameObject, "List").AddComponent<UIScrollList>();
+                d.List = ScrollList(d.gameObject, -200f, 400f);   // four rows
                 d.CampaignRow = P("CampaignRow");
                 d.CloseButton = Button(d.gameObject, "CloseButton", null, null, 250f, 400f);
             });
@@ -568,7 +569,7 @@ namespace Player
             Dialog<InboxDialog>(d =>
             {
                 GameObject go = d.gameObject;
-                d.List = Child(go, "List").AddComponent<UIScrollList>();
+                d.List = ScrollList(go, -150f, 300f);   // three rows, above Accept
                 d.InboxRow = P("InboxRow");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
                 d.ConfirmButton = Button(go, "ConfirmButton", null, null, 0f, -380f).gameObject;
@@ -585,7 +586,7 @@ namespace Player
             Dialog<GiveLivesDialog>(d =>
             {
                 GameObject go = d.gameObject;
-                d.List = Child(go, "List").AddComponent<UIScrollList>();
+                d.List = ScrollList(go, -150f, 300f);   // three rows, above Send
                 d.RowPrefab = P("GiveLifeRow");
                 d.CloseButton = Button(go, "CloseButton", null, null, 250f, 400f);
                 d.ConfirmButton = Button(go, "ConfirmButton", null, null, 0f, -380f).gameObject;
@@ -616,7 +617,7 @@ namespace Player
             Prefab<MFSDialog>("Dialogs/MFSDialog", d =>
             {
                 GameObject go = d.gameObject;
-                d.List = Child(go, "List").AddComponent<UIScrollList>();
+                d.List = ScrollList(go, -150f, 300f);   // three rows, above Send
                 d.InputField = Child(go, "InputField").AddComponent<UITextField>();
                 Text(d.InputField.gameObject, "Text");
                 d.TallRowPrefab = d.ShortRowPrefab = P("MFSRow");
@@ -711,6 +712,15 @@ namespace Player
             bg = Child(row, "RowBg");
             bg.AddComponent<PackedSprite>();
             name = Text(container, "PlayerName");
+        }
+
+        // A scroll list whose viewable area, 600 wide and the given height, is centred at y: its rows start at the area's top.
+        static UIScrollList ScrollList(GameObject parent, float y, float height)
+        {
+            UIScrollList list = Child(parent, "List").AddComponent<UIScrollList>();
+            list.transform.localPosition = new Vector3(0f, y, 0f);
+            list.viewableArea = new Vector2(600f, height);
+            return list;
         }
 
         // A dialog that DialogManager opens: the prefab at "Dialogs/" + its class name.
@@ -1068,7 +1078,7 @@ namespace Player
                 l.TitleText = Text(l.gameObject, "Title");
                 l.SendAllLives = Child(l.gameObject, "SendAllLives");
                 l.InviteButton = Child(l.gameObject, "InviteButton");
-                l.List = Child(l.gameObject, "List").AddComponent<UIScrollList>();
+                l.List = ScrollList(l.gameObject, 0f, 840f);   // the module places it, its top 60 below the title
                 l.LeaderboardRow = P("LeaderboardRow");
                 l.ScrollArrowTop = Child(l.gameObject, "ScrollArrowTop");
                 l.ScrollArrowTop.AddComponent<UIButton>();

@@ -135,6 +135,7 @@ namespace Player
                     return 0;
                 case "move":
                     Input.SetPointer(true, new Vector3(Number(words[1]), Number(words[2]), 0f));
+                    UIManager.instance.PointerMove(Input.mousePosition);
                     return 0;
                 case "release":
                     Input.SetPointer(false, Input.mousePosition);

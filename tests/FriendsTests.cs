@@ -88,6 +88,21 @@ namespace Tests
             }
         }
 
+        // Four messages: the inbox's list shows three rows above Accept, a drag brings the fourth up, and Accept takes the
+        // first and fourth, checked.
+        [Fact]
+        public void TheInboxScrollsToRowsBelowItsListAndAcceptsThoseChecked()
+        {
+            using (TestGame game = TestGame.AtMap())
+            {
+                for (int i = 1; i <= 4; i++) Player.Program.Server.SendMessage(Account.Instance.Id, ServerMessage.MESSAGE_TYPE_CSR, "Hello " + i);
+                OpenInbox(game);
+                TestGame.Lines("press 320 430\nrelease\npress 320 330\nmove 320 380\nmove 320 430\nrelease\npress 320 230\nrelease\nwait 40\npress 320 100\nrelease\n", 100);
+                TestGame.RunUntil(() => !Account.IsSaving);
+                Assert.Equal(new[] { "Hello 2", "Hello 3" }, OpenInbox(game).Select(r => r.Description.Text).OrderBy(t => t));
+            }
+        }
+
         // The map's friends: each friend's name by the milestone it is at.
         static string[] FriendsOnTheMap(TestGame game)
         {

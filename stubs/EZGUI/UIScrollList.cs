@@ -8,16 +8,21 @@ public interface IUIListObject : IUIObject
     void SetList(UIScrollList list);
 }
 
-// A list of rows made from prefabs, kept under the list's object on its layer, one below the other from the list's
-// origin down, each as tall as the sprites and controls in it.
+// A list of rows made from prefabs, kept under the list's object on its layer, one below the other from the top of its
+// viewable area (centred on the list's object; with none, from the object) down, each as tall as the sprites and controls
+// in it. Only the rows within the viewable area show: a row wholly outside it is hidden, and a control takes a tap only
+// within it (UIManager). A drag on a row scrolls the rows (as far as the last row's bottom at the area's bottom), and
+// ScrollToItem brings a row to the area's top, as far as the rows go.
 public class UIScrollList : MonoBehaviour
 {
+    public Vector2 viewableArea;
     public float scrollWheelFactor = 100f;
     readonly List<IUIListObject> m_items = new List<IUIListObject>();
-    float m_end;   // the top of the next row: the bottom of the last
+    readonly List<float> m_tops = new List<float>();   // each row's top below the first's
+    float m_end;      // the top of the next row below the first's: the bottom of the last
+    float m_scroll;   // how far the rows are scrolled up
 
     public int Count { get { return m_items.Count; } }
-    public float ScrollPosition { get; private set; }
 
     // Makes a row from the prefab; a prefab without a list item gets a container first, so the row's scripts find it.
     public IUIListObject CreateItem(GameObject prefab)
@@ -36,10 +41,12 @@ public class UIScrollList : MonoBehaviour
             bottom = Mathf.Min(bottom, y - sprite.height / 2f);
         }
         Vector3 at = go.transform.localPosition;
-        go.transform.localPosition = new Vector3(at.x, m_end - top, at.z);
+        go.transform.localPosition = new Vector3(at.x, viewableArea.y / 2f + m_end + m_scroll - top, at.z);
+        m_tops.Add(m_end);
         m_end -= top - bottom;
         item.SetList(this);
         m_items.Add(item);
+        Clip();
         return item;
     }
 
@@ -53,8 +60,9 @@ public class UIScrollList : MonoBehaviour
             else item.gameObject.transform.SetParent(null);
         }
         m_items.Clear();
+        m_tops.Clear();
         m_end = 0f;
-        ScrollPosition = 0f;
+        m_scroll = 0f;
     }
 
     static void SetLayer(Transform t, int layer)
@@ -63,9 +71,38 @@ public class UIScrollList : MonoBehaviour
         foreach (Transform child in t) SetLayer(child, layer);
     }
 
+    // Moves the rows up by the distance (down if negative), no further than the ends of the rows allow.
+    public void ScrollBy(float distance)
+    {
+        float scroll = Mathf.Clamp(m_scroll + distance, 0f, Mathf.Max(0f, -m_end - viewableArea.y));
+        foreach (IUIListObject item in m_items) item.transform.localPosition += new Vector3(0f, scroll - m_scroll, 0f);
+        m_scroll = scroll;
+        Clip();
+    }
+
+    // Hides the sprites of each row wholly outside the viewable area, and shows the others'.
+    void Clip()
+    {
+        if (viewableArea.y <= 0f) return;
+        for (int i = 0; i < m_items.Count; i++)
+        {
+            float top = m_tops[i] + m_scroll, bottom = (i + 1 < m_tops.Count ? m_tops[i + 1] : m_end) + m_scroll;
+            bool hidden = bottom >= 0f || top <= -viewableArea.y;
+            foreach (SpriteRoot sprite in m_items[i].gameObject.GetComponentsInChildren<SpriteRoot>(true)) sprite.Hide(hidden);
+        }
+    }
+
+    // The list that the object's row belongs to, if any.
+    public static UIScrollList Of(Transform t)
+    {
+        for (; t != null; t = t.parent)
+            if (t.GetComponent<UIScrollList>() != null) return t.GetComponent<UIScrollList>();
+        return null;
+    }
+
     public void ScrollToItem(int index, float scrollTime)
     {
-        if (index >= 0 && index < m_items.Count) ScrollPosition = m_items.Count > 1 ? (float)index / (m_items.Count - 1) : 0f;
+        if (index >= 0 && index < m_items.Count) ScrollBy(-m_tops[index] - m_scroll);
     }
 
     public void ScrollToItem(IUIListObject item, float scrollTime) { ScrollToItem(m_items.IndexOf(item), scrollTime); }

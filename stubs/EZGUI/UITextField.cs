@@ -11,17 +11,22 @@ public interface IKeyFocusable
 
 // Holds which control has the keyboard, and takes the host's pointer: a press goes to the nearest control under it
 // (on a layer of rayMask, within its width and height seen through the camera that draws it last: of the enabled cameras
-// that draw to the screen and whose culling mask holds its layer, the highest depth, the main camera first of equals), a
-// release over that control taps it.
+// that draw to the screen and whose culling mask holds its layer, the highest depth, the main camera first of equals; in a
+// scroll list, within its viewable area too), a release over that control taps it. A move of a press on a scroll list's row
+// drags the list's rows along, and its release taps nothing.
 public class UIManager
 {
     public static readonly UIManager instance = new UIManager();
     IKeyFocusable m_focus;
     AutoSpriteControlBase m_pressed;
+    Vector3 m_pointer;
+    bool m_dragged;
 
     public void PointerDown(Vector3 screenPosition)
     {
         m_pressed = ControlAt(screenPosition);
+        m_pointer = screenPosition;
+        m_dragged = false;
         if (m_pressed == null) return;
         Send(m_pressed, POINTER_INFO.INPUT_EVENT.PRESS);
     }
@@ -31,7 +36,18 @@ public class UIManager
         AutoSpriteControlBase pressed = m_pressed;
         m_pressed = null;
         if (pressed == null) return;
-        Send(pressed, ControlAt(screenPosition) == pressed ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE);
+        Send(pressed, !m_dragged && ControlAt(screenPosition) == pressed ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE);
+    }
+
+    public void PointerMove(Vector3 screenPosition)
+    {
+        UIScrollList list = m_pressed == null ? null : UIScrollList.Of(m_pressed.transform);
+        if (list == null) return;
+        Camera cam = CameraOf(m_pressed.gameObject);
+        list.ScrollBy(list.transform.InverseTransformPoint(cam.ScreenToWorldPoint(screenPosition)).y
+            - list.transform.InverseTransformPoint(cam.ScreenToWorldPoint(m_pointer)).y);
+        m_pointer = screenPosition;
+        m_dragged = true;
     }
 
     // The control's input, as UIManager's Update hands it on: an exception is logged, as Unity does, and play goes on.
@@ -44,24 +60,34 @@ public class UIManager
 
     public AutoSpriteControlBase ControlAt(Vector3 screenPosition)
     {
-        Camera[] cameras = Object.FindObjectsOfType<Camera>().Where(k => k.enabled && k.targetTexture == null)
-            .OrderByDescending(k => k.depth).ThenBy(k => k.CompareTag("MainCamera") ? 0 : 1).ToArray();
         AutoSpriteControlBase hit = null;
         float nearest = float.MaxValue;
         foreach (AutoSpriteControlBase c in Object.FindObjectsOfType<AutoSpriteControlBase>())
         {
             if (!c.controlIsEnabled || c.IsHidden() || !c.enabled || (rayMask & (1 << c.gameObject.layer)) == 0 || c.width <= 0f || c.height <= 0f) continue;
-            Camera cam = cameras.FirstOrDefault(k => (k.cullingMask & (1 << c.gameObject.layer)) != 0);
-            if (cam == null) continue;
-            Vector3 half = new Vector3(c.width / 2f, c.height / 2f, 0f);
-            Vector3 min = cam.WorldToScreenPoint(c.transform.TransformPoint(-half));
-            Vector3 max = cam.WorldToScreenPoint(c.transform.TransformPoint(half));
-            if (screenPosition.x < Mathf.Min(min.x, max.x) || screenPosition.x > Mathf.Max(min.x, max.x)
-                || screenPosition.y < Mathf.Min(min.y, max.y) || screenPosition.y > Mathf.Max(min.y, max.y)) continue;
+            Camera cam = CameraOf(c.gameObject);
+            UIScrollList list = UIScrollList.Of(c.transform);
+            if (cam == null || !Within(cam, c.transform, new Vector2(c.width, c.height), screenPosition)
+                || list != null && list.viewableArea.y > 0f && !Within(cam, list.transform, list.viewableArea, screenPosition)) continue;
             float depth = c.transform.position.z;
             if (depth < nearest) { nearest = depth; hit = c; }
         }
         return hit;
+    }
+
+    // The camera that draws the object last.
+    static Camera CameraOf(GameObject go)
+    {
+        return Object.FindObjectsOfType<Camera>().Where(k => k.enabled && k.targetTexture == null && (k.cullingMask & (1 << go.layer)) != 0)
+            .OrderByDescending(k => k.depth).ThenBy(k => k.CompareTag("MainCamera") ? 0 : 1).FirstOrDefault();
+    }
+
+    // Whether the screen position falls within the size, centred on the transform, as the camera shows it.
+    static bool Within(Camera cam, Transform t, Vector2 size, Vector3 screenPosition)
+    {
+        Vector3 min = cam.WorldToScreenPoint(t.TransformPoint(-size / 2f)), max = cam.WorldToScreenPoint(t.TransformPoint(size / 2f));
+        return screenPosition.x >= Mathf.Min(min.x, max.x) && screenPosition.x <= Mathf.Max(min.x, max.x)
+            && screenPosition.y >= Mathf.Min(min.y, max.y) && screenPosition.y <= Mathf.Max(min.y, max.y);
     }
 
     // The layers whose controls take input.
