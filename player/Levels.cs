@@ -34,12 +34,14 @@ namespace Player
                         app.AddComponent<ProductPurchaser>();
                         app.AddComponent<OrientationMonitor>();   // tells the screens when a tablet turns (a phone stays upright)
                         app.AddComponent<AssetBundles>();
-                        // Push registration: GCM, which PushRegistrar asks first, and on an Amazon build ADM.
+                        // Push registration: GCM, which PushRegistrar asks first, and on an Amazon build ADM, the Amazon
+                        // device's, which has no GCM.
                         GcmManager gcm = app.AddComponent<GcmManager>();
                         gcm.SenderId = "dev-gcm-sender";
                         gcm.ApiKey = "dev-gcm-api-key";
-                        if (ClientSDK.Utils.Json.GetObjectFromJson<ChaosBuildSettings>(Resources.Load<TextAsset>("Config/ChaosBuildSettings").text).IsAmazonBuild)
-                            app.AddComponent<AdmManager>();
+                        bool amazon = ClientSDK.Utils.Json.GetObjectFromJson<ChaosBuildSettings>(Resources.Load<TextAsset>("Config/ChaosBuildSettings").text).IsAmazonBuild;
+                        if (amazon) app.AddComponent<AdmManager>();
+                        AndroidPlugins.PushManager.Gcm.Supported = !amazon;
                         app.AddComponent<PushRegistrar>();
                         // The admin flags a developer's scene sets (--debug): level skipping, the map menu's admin dialog.
                         app.AddComponent<AdminFlags>().Flags = Debug.isDebugBuild ? new[] { AdminFlags.LEVEL_SKIPPING } : new string[0];

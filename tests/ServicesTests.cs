@@ -116,6 +116,33 @@ namespace Tests
         [Fact]
         public void APlayerPastTheFirstQuestRegistersForPush()
         {
+            Assert.Equal(new[] { "googleplay:gcm-" + SystemInfo.deviceUniqueIdentifier }, DeviceIdsPastTheFirstQuest());
+        }
+
+        // An Amazon build (its build settings say so) runs on an Amazon device, which has no GCM: it registers with ADM.
+        [Fact]
+        public void OnAnAmazonBuildAPlayerPastTheFirstQuestRegistersWithADM()
+        {
+            string resources = Host.ResourcesPath, amazon = Path.Combine(Path.GetTempPath(), "da-amazon-" + Guid.NewGuid().ToString("N"));
+            foreach (string file in Directory.GetFiles(resources, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(amazon, Path.GetRelativePath(resources, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            File.WriteAllText(Path.Combine(amazon, "Config", "ChaosBuildSettings.json"), "{\"BuildVersion\": \"1.0.0\", \"IsAmazonBuild\": true}");
+            Host.ResourcesPath = amazon;
+            try { Assert.Equal(new[] { "amazon:adm-" + SystemInfo.deviceUniqueIdentifier }, DeviceIdsPastTheFirstQuest()); }
+            finally
+            {
+                Host.ResourcesPath = resources;
+                Directory.Delete(amazon, true);
+            }
+        }
+
+        // The account's device ids once a player past the first quest reaches the map.
+        static List<string> DeviceIdsPastTheFirstQuest()
+        {
             using (TestGame game = TestGame.AtMap())
             {
                 QuestUtils.GetQuestHistory(QuestUtils.GetQuest(1)).Unlock();   // as the admin dialog opens a quest
@@ -123,7 +150,7 @@ namespace Tests
                 Account.Reset();
                 Player.Program.Start(game.DataPath, false, false, 0);
                 TestGame.RunUntil(() => UnityEngine.Object.FindObjectOfType<LevelInfoDialog>() != null, 100000);   // on quest 2's map, downloaded
-                Assert.Equal(new[] { "googleplay:gcm-" + SystemInfo.deviceUniqueIdentifier }, Account.Instance.DeviceIds);
+                return Account.Instance.DeviceIds;
             }
         }
 

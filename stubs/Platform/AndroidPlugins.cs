@@ -1,7 +1,8 @@
 // Stand-ins for the Java side of the game's Android plugins (com.fentario.unity.plugins.push): the local notification
 // manager keeps what it is asked to show and schedule (and logs each scheduled one); the GCM and ADM push managers keep what
 // init gives them, and register the device: the registration id (the same for this device each time) goes back to the
-// object init named (OnRegistrationSucceeded), as the Java side's UnitySendMessage does.
+// object init named (OnRegistrationSucceeded), as the Java side's UnitySendMessage does; isSupported says whether the
+// device has the service (the player's table says GCM's is missing on an Amazon build's device).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -60,6 +61,7 @@ namespace AndroidPlugins
         public string ApiKey;
         public readonly List<string> SentMessages = new List<string>();
         public bool Registered;
+        public bool Supported = true;   // whether the device has this push service (an Amazon device has no GCM)
 
         internal object Call(string method, object[] a)
         {
@@ -85,7 +87,7 @@ namespace AndroidPlugins
                     Send("OnUnregistrationSucceeded", null);
                     return null;
                 case "isSupported":
-                    return true;
+                    return Supported;
                 case "isRegistered":
                     return Registered;
                 default:
