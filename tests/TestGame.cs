@@ -19,11 +19,11 @@ namespace Tests
         public readonly string DataPath;
         public readonly List<string> LevelsAsked = new List<string>();
 
-        public TestGame(bool buildLevels = false, string dataPath = null, bool debug = false, (int, int)? screen = null)
+        public TestGame(bool buildLevels = false, string dataPath = null, bool debug = false, (int, int)? screen = null, bool autoPlay = false)
         {
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "da-tests-" + Guid.NewGuid().ToString("N"));
             ReachabilityManager.Reset();
-            Player.Program.Start(DataPath, debug, false, 0, null, screen);
+            Player.Program.Start(DataPath, debug, autoPlay, 0, null, screen);
             Host.LevelBuilder = level =>
             {
                 LevelsAsked.Add(level);

@@ -365,8 +365,8 @@ public class MenuDropdownController : BaseScript
         }
         else if (Application.loadedLevelName == "Game")
         {
-            CenteredTitleText.Text = GameController.Milestone.Level.Description;
-            CenteredSubtitleText.Text = "Level " + GameController.Milestone.CampaignLevelNumber;
+            CenteredTitleText.Text = GameController.LevelConfig.Description;
+            CenteredSubtitleText.Text = GameController.Milestone == null ? string.Empty : "Level " + GameController.Milestone.CampaignLevelNumber;
 
             CenteredTitleText.SetCharacterSize(70);
             CenteredSubtitleText.SetCharacterSize(70);

@@ -122,7 +122,7 @@ public class GameResultDialog : BaseDialog<GameResultInputData, GameResultDialog
         if (_success)
         {
             StarsHolder.SetActive(true);
-            ResultLabel.Text = "LEVEL " + data.LevelConfig.Milestone.CampaignLevelNumber;         
+            ResultLabel.Text = "LEVEL " + (data.LevelConfig.Milestone == null ? data.LevelConfig.HumanId : data.LevelConfig.Milestone.CampaignLevelNumber.ToString());         
             WinBanner.gameObject.SetActive(true);
             LossBanner.gameObject.SetActive(false);
             ContinueText.Text = "NEXT";

@@ -767,7 +767,7 @@ public class GameController : UIScript
       }
       
       ProductId bonus = ProductId.NONE;
-      MilestoneResult ms = QuestUtils.GetMilestoneResult(Milestone);
+      MilestoneResult ms = Milestone == null ? null : QuestUtils.GetMilestoneResult(Milestone);
       var completionCount = ms == null ? 0 : ms.CompletionCount;
       var attemptCount = ms == null ? 0 : ms.AttemptCount;
       var purchaseMade = ms == null ? false : ms.PurchasesMade; 
