@@ -11,10 +11,10 @@ using Object = UnityEngine.Object;
 namespace Tests
 {
     // The dialogs of the map and the board, each control pressed as the player does: a press and a release at its place on
-    // the screen. Each test leaves no account in memory.
+    // the screen. Each test leaves no account in memory, nor its board's last game, which the next map would show.
     public class DialogTests : IDisposable
     {
-        public void Dispose() { Account.Reset(); }
+        public void Dispose() { Account.Reset(); QuestController.LastGame = null; }
 
         // A new player on the map, its dialogs closed by a tap anywhere, as a fresh process has them.
         static TestGame Map()
@@ -44,6 +44,17 @@ namespace Tests
         }
 
         static GameController Board() { return PlayLevel("test_board", QuestUtils.GetLastActiveMilestone()); }
+
+        // The board of level 13 of "main", from which its hammer shows (level 12 won), the account owning these hammers.
+        static GameController HammerBoard(int hammers)
+        {
+            foreach (Quest q in QuestUtils.GetCampaign("main").Quests.Take(4)) QuestUtils.GetQuestHistory(q).Unlock();
+            QuestUtils.GetMilestoneResult(QuestUtils.GetMilestone("main", 3, 0)).CompletionCount = 1;
+            Account.Instance.PrivateData.Boosters[BoosterType.HAMMER] = hammers;
+            return PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
+        }
+
+        static int Hammers() { return Account.Instance.PrivateData.GetBoosterCount(BoosterType.HAMMER); }
 
         // Connect on the Login screen connects a new player to Facebook; a won game's result then shows the level's
         // leaderboard (Invite, with no friend on it) and NEXT goes back to the map.
@@ -157,6 +168,58 @@ namespace Tests
                 Lines("press 200 480\nrelease\nwait 60\n");
                 Assert.Equal("Level 1", Object.FindObjectOfType<LevelInfoDialog>().LevelId.Text);
                 Assert.DoesNotContain("Game", game.LevelsAsked);
+            }
+        }
+
+        // The dragon at the bottom left, pressed once its power bar is full, uses its power: the bar is spent, tiles pop and
+        // no move is used.
+        [Fact]
+        public void TheDragonWithAFullPowerBarUsesItsPower()
+        {
+            using (Map())
+            {
+                GameController board = PlayLevel("test_win", QuestUtils.GetLastActiveMilestone());
+                board.FillDragonPower();
+                Tile[] tiles = board.Grid.GetCells().Select(c => c.Tile).ToArray();
+                Lines("press 120 90\nrelease\nwait 30\n");
+                RunUntil(() => !board.IsProcessing());
+                Assert.Equal(0, board.DragonPower);
+                Assert.Contains(tiles, t => t == null);
+                Assert.Equal(0, board.Constraints.MovesUsed);
+            }
+        }
+
+        // The hammer pressed, then a cell: the cell's tile is smashed and the account has one hammer fewer.
+        [Fact]
+        public void TheHammerSmashesTheTappedCellsTile()
+        {
+            using (Map())
+            {
+                GameController board = HammerBoard(2);
+                Tile tile = board.Grid.GetCell(1, 4).Tile;
+                Lines("press 420 90\nrelease\nwait 30\npress 180 550\nrelease\nwait 30\n");
+                RunUntil(() => !board.IsProcessing());
+                Assert.True(tile == null);
+                Assert.Equal(1, Hammers());
+            }
+        }
+
+        // With no hammer owned, the hammer offers them from the store; Buy goes to the store, which answers unpaid.
+        [Fact]
+        public void WithNoHammerTheHammerOffersThemAndUnpaidGrantsNone()
+        {
+            using (Map())
+            {
+                GameController board = HammerBoard(0);
+                Lines("press 420 90\nrelease\n");
+                RunUntil(() => Object.FindObjectOfType<ItemUnlockDialog>() != null);
+                ItemUnlockDialog offer = Object.FindObjectOfType<ItemUnlockDialog>();
+                Assert.Equal("Runic Hammer", offer?.Title.Text);
+                Lines("wait 60\npress 320 380\nrelease\nwait 60\n");
+                Assert.Equal("We were unable to complete your purchase. Please try again later.", offer.Subtitle.Text);
+                Lines("press 320 380\nrelease\nwait 30\n");
+                Assert.Equal(0, Hammers());
+                Assert.False(board.IsPaused());
             }
         }
 
