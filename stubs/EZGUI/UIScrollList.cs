@@ -95,9 +95,9 @@ public class UIScrollList : MonoBehaviour
     // The list that the object's row belongs to, if any.
     public static UIScrollList Of(Transform t)
     {
-        for (; t != null; t = t.parent)
-            if (t.GetComponent<UIScrollList>() != null) return t.GetComponent<UIScrollList>();
-        return null;
+        UIScrollList list = null;
+        for (; t != null && list == null; t = t.parent) list = t.GetComponent<UIScrollList>();
+        return list;
     }
 
     public void ScrollToItem(int index, float scrollTime)

@@ -43,7 +43,7 @@ public class UIManager
     {
         UIScrollList list = m_pressed == null ? null : UIScrollList.Of(m_pressed.transform);
         if (list == null) return;
-        Camera cam = CameraOf(m_pressed.gameObject);
+        Camera cam = CameraOf(Cameras(), m_pressed.gameObject);
         list.ScrollBy(list.transform.InverseTransformPoint(cam.ScreenToWorldPoint(screenPosition)).y
             - list.transform.InverseTransformPoint(cam.ScreenToWorldPoint(m_pointer)).y);
         m_pointer = screenPosition;
@@ -60,12 +60,13 @@ public class UIManager
 
     public AutoSpriteControlBase ControlAt(Vector3 screenPosition)
     {
+        Camera[] cameras = Cameras();
         AutoSpriteControlBase hit = null;
         float nearest = float.MaxValue;
         foreach (AutoSpriteControlBase c in Object.FindObjectsOfType<AutoSpriteControlBase>())
         {
             if (!c.controlIsEnabled || c.IsHidden() || !c.enabled || (rayMask & (1 << c.gameObject.layer)) == 0 || c.width <= 0f || c.height <= 0f) continue;
-            Camera cam = CameraOf(c.gameObject);
+            Camera cam = CameraOf(cameras, c.gameObject);
             UIScrollList list = UIScrollList.Of(c.transform);
             if (cam == null || !Within(cam, c.transform, new Vector2(c.width, c.height), screenPosition)
                 || list != null && list.viewableArea.y > 0f && !Within(cam, list.transform, list.viewableArea, screenPosition)) continue;
@@ -75,12 +76,15 @@ public class UIManager
         return hit;
     }
 
-    // The camera that draws the object last.
-    static Camera CameraOf(GameObject go)
+    // The enabled cameras that draw to the screen, the one drawn last first (the main camera first of equals).
+    static Camera[] Cameras()
     {
-        return Object.FindObjectsOfType<Camera>().Where(k => k.enabled && k.targetTexture == null && (k.cullingMask & (1 << go.layer)) != 0)
-            .OrderByDescending(k => k.depth).ThenBy(k => k.CompareTag("MainCamera") ? 0 : 1).FirstOrDefault();
+        return Object.FindObjectsOfType<Camera>().Where(k => k.enabled && k.targetTexture == null)
+            .OrderByDescending(k => k.depth).ThenBy(k => k.CompareTag("MainCamera") ? 0 : 1).ToArray();
     }
+
+    // Of those cameras, the one that draws the object last.
+    static Camera CameraOf(Camera[] cameras, GameObject go) { return cameras.FirstOrDefault(k => (k.cullingMask & (1 << go.layer)) != 0); }
 
     // Whether the screen position falls within the size, centred on the transform, as the camera shows it.
     static bool Within(Camera cam, Transform t, Vector2 size, Vector3 screenPosition)
