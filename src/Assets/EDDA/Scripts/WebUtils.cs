@@ -91,15 +91,15 @@ public class WebUtils {
 		using ( WWW loader = new WWW( picUrl ) )
 		{
 			yield return loader;
-			if ( loader.error == WWW_400_ERROR || loader.error == WWW_403_ERROR || loader.error == WWW_404_ERROR || loader.error == WWW_FB_TIMEOUT || loader.error == WWW_PIC_TIMEOUT ) {
-				callback (null, 0);
+			if ( loader.error == WWW_400_ERROR || loader.error == WWW_403_ERROR || loader.error == WWW_404_ERROR || loader.error == WWW_FB_TIMEOUT || loader.error == WWW_PIC_TIMEOUT || loader.error != null ) {
+				callback (null, index);
 			}
 			else if ( callback != null ) {
 				try {
 					callback(loader.texture, index);
 				}
 				catch (Exception) {
-					callback (null, 0);
+					callback (null, index);
 				}
 			}
 		}
