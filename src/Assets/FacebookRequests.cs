@@ -120,7 +120,7 @@ public class FacebookRequest : IMessage
         switch (Type)
         {
             case FacebookRequestType.DIPLOMAS_ASK:
-                FacebookRequests.Instance.SendDiplomaReward(DataCache.Find<Campaign>(CampaignId), SenderId);
+                FacebookRequests.Instance.SendDiplomaReward(DataCache.Find<Campaign>(CampaignId) ?? DataCache.Find<Campaign>("main"), SenderId);
                 break;
             case FacebookRequestType.LIVES_ASK:
                 FacebookRequests.Instance.SendMoreLivesReward(SenderId);
