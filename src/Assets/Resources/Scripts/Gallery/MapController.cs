@@ -851,6 +851,7 @@ public class MapController : ItemGallery<QuestScrollItem>
                 yield return null;
             }
             downloadDialog.AnimateOut();
+            DialogManager.Unlock();
 
             if (download.Value == null)
             {
