@@ -204,6 +204,7 @@ public class AssetBundles : BaseScript
 				yield return www;
 				if(www.error != null)
 				{
+					_bundleHash[bundleRelativePathAndName] = null;
 					DecrementReferenceCount(bundleRelativePathAndName);
 					FlagBadDownload(url);
 					yield break;
@@ -224,8 +225,8 @@ public class AssetBundles : BaseScript
 			else
 				ClearBadDownload(url);
 			
-			DecrementReferenceCount(bundleRelativePathAndName);
 		}
+		DecrementReferenceCount(bundleRelativePathAndName);
 		
 		yield return asset;
 	}
@@ -258,8 +259,8 @@ public class AssetBundles : BaseScript
 					// False doesn't destroy assets, which we don't want to do.
 					// This may require you to explicitly destroy textures, et al.
 					bundle.Unload(false);
-					_bundleHash.Remove(key);
 				}
+				_bundleHash.Remove(key);
 			}
 		}
 	}
@@ -281,6 +282,8 @@ public class AssetBundles : BaseScript
 			}
 			
 			bundle = _bundleHash[filename];
+			if(bundle == null)
+				DecrementReferenceCount(filename);
 		}
 		else
 		{
@@ -295,10 +298,12 @@ public class AssetBundles : BaseScript
 					bundle = request.assetBundle;
 					_bundleHash[filename] = bundle;
 				} else {
+					_bundleHash[filename] = null;
 					DecrementReferenceCount(filename);
 					Debug.LogWarning("Asset bundle could not be retrieved from text asset " + filename);
 				}
 			} else {
+				_bundleHash[filename] = null;
 				DecrementReferenceCount(filename);
 				Debug.LogWarning("Failed to load bundle " + filename);
 			}
