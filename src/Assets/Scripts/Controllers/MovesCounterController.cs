@@ -263,7 +263,7 @@ public class MovesCounterController : MonoBehaviour
         WobblinOnSpring.SetActive(true);        
             
         WobblinSpringHolder.transform.localScale = Vector3.zero;
-        WobblinSpringHolder.transform.localPosition = new Vector3(_originalWobblinHolderPos.x + 12, _originalWobblinHolderPos.x, _originalWobblinHolderPos.z);
+        WobblinSpringHolder.transform.localPosition = new Vector3(_originalWobblinHolderPos.x + 12, _originalWobblinHolderPos.y, _originalWobblinHolderPos.z);
         WobblinSpringHolder.SetActive(true);        
         StartCoroutine(iTween.ScaleTo(WobblinSpringHolder, iTween.Hash("name", "ScaleWobblinHolder", "scale", new Vector3(.85f, .85f, 1), "islocal", true, "time", .15f, "easetype", iTween.EaseType.spring)));
         StartCoroutine(iTween.RotateTo(WobblinOnSpring, iTween.Hash("name", "RotateWobblin", "z", 20, "time", 1f, "delay", .2f, "loopType", "pingPong", "easetype", iTween.EaseType.easeInOutSine)));
