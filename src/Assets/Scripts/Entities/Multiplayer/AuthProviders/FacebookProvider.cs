@@ -31,7 +31,7 @@ public partial class FacebookProvider : AuthProviderBase
     {
         if (FB.IsLoggedIn)
         {
-            return new ProviderCall { Success = false, Done = true };
+            return new ProviderCall { Success = true, Done = true };
         }		
         
         if (DragonAcademyController.InternetAvailability != DragonAcademyController.NetworkStatus.ONLINE)
