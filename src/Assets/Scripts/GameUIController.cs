@@ -561,7 +561,7 @@ public class GameUIController : UIScript
         {
             // Increment score
             float dt = Time.deltaTime;  // Frame time differential
-            int dScore = (int)(dt * _scoreRate);
+            int dScore = Mathf.Max(1, (int)(dt * _scoreRate));
             _displayedScore += dScore;
             _displayedScore = Mathf.Min(_displayedScore, actualScore);
 
