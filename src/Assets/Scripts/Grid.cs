@@ -514,7 +514,12 @@ public class Grid : BaseScript {
 
   public GridCell ScreenToGridCell(Vector3 screenPos)
   {
-    return GetCell(ScreenToGridPosition(screenPos));
+    GridPosition pos = ScreenToGridPosition(screenPos);
+    if (pos == null)
+    {
+      return null;
+    }
+    return GetCell(pos);
   }
 
   public GridPosition ScreenToGridPosition(Vector3 screenPos)
