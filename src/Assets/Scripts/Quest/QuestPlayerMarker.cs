@@ -193,7 +193,7 @@ public class QuestPlayerMarker : MonoBehaviour
         {
             _isScalingIntoView = true;
             gameObject.transform.localScale = new Vector3(.01f, .01f, 1);
-            StartCoroutine(iTween.ScaleTo(MarkerContainer, iTween.Hash(
+            StartCoroutine(iTween.ScaleTo(gameObject, iTween.Hash(
                 "name", "ScaleIntoView",
                 "scale", new Vector3(DOWN_SCALE, DOWN_SCALE, this.gameObject.transform.localScale.z),
                 "time", 1,
@@ -276,7 +276,7 @@ public class QuestPlayerMarker : MonoBehaviour
             iTween.StopByName("ScaleIntoView");
         }
 
-        StartCoroutine(iTween.ScaleTo(MarkerContainer, iTween.Hash(
+        StartCoroutine(iTween.ScaleTo(gameObject, iTween.Hash(
             "name", "ScaleDownMarker",
             "scale", new Vector3(DOWN_SCALE, DOWN_SCALE, MarkerContainer.transform.localScale.z),
             "time", SCALE_DURATION,
