@@ -39,9 +39,11 @@ public class StatCounter
         {
             case GameEventType.TILEMOVE:
                 MoveStats = new StatData();
+                ScopeStats[Scope.MOVE] = MoveStats;
                 break;
             case GameEventType.GAMESTART:
                 GameStats = new StatData();
+                ScopeStats[Scope.GAME] = GameStats;
                 break;
             case GameEventType.MILESTONECOMPLETE:
             case GameEventType.DRAGONPOWERSTARTING:
