@@ -74,6 +74,7 @@ public class MFSRow : RowBase<MFSEntry>
 			DefaultFBPic.SetActive(true);
 			ProfilePicContainer.SetActive(false);
 			
+			_pictureRetrieved = false;
 			_picUrl = entry.FriendData.Picture;
 			RetrievePicture();
 		}
