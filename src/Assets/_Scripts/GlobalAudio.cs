@@ -134,6 +134,7 @@ public class GlobalAudio : MonoBehaviour
             return;
         }
 
+        source.clip = clip;
         source.PlayOneShot(clip, SoundFxVolume);
     }
 
