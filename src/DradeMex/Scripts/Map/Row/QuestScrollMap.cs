@@ -100,7 +100,7 @@ public class QuestScrollMap : QuestScrollItem
             poi.Quest = quest;
             poi.Milestone = milestone;
 
-            bool isUnlocked = (questHistory.IsUnlocked && !(milestone.MilestoneIndex > lastActiveMilestone.MilestoneIndex));
+            bool isUnlocked = (questHistory != null && questHistory.IsUnlocked && !(milestone.MilestoneIndex > lastActiveMilestone.MilestoneIndex));
             poi.SetLocked(!isUnlocked);
             poi.PositionFBPics(!isUnlocked);
            
