@@ -103,6 +103,24 @@ namespace Tests
             }
         }
 
+        // With messages, the inbox lists an invite row after them: Select All checks the messages and stays checked, so
+        // pressed again it unchecks them.
+        [Fact]
+        public void SelectAllInTheInboxChecksEveryMessageAndPressedAgainUnchecksThem()
+        {
+            using (TestGame game = TestGame.AtMap())
+            {
+                for (int i = 1; i <= 2; i++) Player.Program.Server.SendMessage(Account.Instance.Id, ServerMessage.MESSAGE_TYPE_CSR, "Hello " + i);
+                InboxRow[] rows = OpenInbox(game);
+                InboxDialog inbox = UnityEngine.Object.FindObjectOfType<InboxDialog>();
+                inbox.SelectAllButton.Tap();
+                game.Run(60);   // past the dialog's look at the checks
+                Assert.Equal("Checked", inbox.SelectAllToggle.StateName);
+                inbox.SelectAllButton.Tap();
+                Assert.All(rows, r => Assert.Equal("Unchecked", r.Checkbox.GetComponent<UIStateToggleBtn>().StateName));
+            }
+        }
+
         // The map's friends: each friend's name by the milestone it is at.
         static string[] FriendsOnTheMap(TestGame game)
         {

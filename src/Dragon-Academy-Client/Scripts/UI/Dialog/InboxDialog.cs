@@ -341,12 +341,18 @@ public class InboxDialog : BaseDialog<InboxDialogInputData, int>
 		int count = List.Count;
 		int checkedCount = 0;
 		int uncheckedCount = 0;
+		int emptyCount = 0;
 		for (int i = 0; i < count; i++)
 		{
 			IUIListObject item = List.GetItem(i);
-			GameObject checkbox = ((IUIObject)item).gameObject.GetComponent<InboxRow>().Checkbox;
+			InboxRow row = ((IUIObject)item).gameObject.GetComponent<InboxRow>();
+			if (row.Data == null)
+			{
+				emptyCount++;
+			}
+			GameObject checkbox = row.Checkbox;
 			string stateName = checkbox.GetComponent<UIStateToggleBtn>().StateName;
-			if (stateName == "Checked")
+			if (stateName == "Checked" && row.Data != null)
 			{
 				checkedCount++;
 			}
@@ -354,7 +360,7 @@ public class InboxDialog : BaseDialog<InboxDialogInputData, int>
 			{
 				uncheckedCount++;
 			}
-			if (checkedCount == List.Count)
+			if (checkedCount == List.Count - emptyCount)
 			{
 				SelectAllToggle.SetToggleState("Checked");
 				SelectAllButton.SetInputDelegate(OnUnselectAllPressed);
