@@ -34,6 +34,14 @@ public class InboxRow : RowBase<IMessage>
 
 	private bool _pictureRetrieved;
 
+	private bool _layoutShifted;
+
+	private float _originalNameX;
+
+	private float _originalDescriptionX;
+
+	private float _originalDescriptionMaxWidth;
+
 	private Vector3 _originalToggleScale;
 
 	public override void Awake()
@@ -84,13 +92,27 @@ public class InboxRow : RowBase<IMessage>
 		Container.SetActive(true);
 		Checkbox.GetComponent<UIStateToggleBtn>().SetToggleState("Unchecked");
 		DefaultFBPic.SetActive(true);
+		PictureFrame.SetActive(true);
+		if (_layoutShifted)
+		{
+			Vector3 namePosition = PlayerName.transform.localPosition;
+			namePosition.x = _originalNameX;
+			PlayerName.transform.localPosition = namePosition;
+			Vector3 descriptionPosition = Description.transform.localPosition;
+			descriptionPosition.x = _originalDescriptionX;
+			Description.transform.localPosition = descriptionPosition;
+			Description.maxWidth = _originalDescriptionMaxWidth;
+			_layoutShifted = false;
+		}
 		ProfilePicContainer.SetActive(false);
+		_pictureRetrieved = false;
 		RetrievePicture();
 		PlayerName.Text = message.Title;
 		Description.Text = message.Message;
 		string icon = message.Icon;
 		if (!string.IsNullOrEmpty(icon))
 		{
+			SentIcons.SetActive(true);
 			SentIcons.GetComponent<UIStateToggleBtn>().SetToggleState(message.Icon);
 			SentIcons.GetComponent<UIStateToggleBtn>().EnableToggleState(false);
 		}
@@ -133,6 +155,13 @@ public class InboxRow : RowBase<IMessage>
 			}
 			DefaultFBPic.SetActive(false);
 			PictureFrame.SetActive(false);
+			if (!_layoutShifted)
+			{
+				_originalNameX = PlayerName.transform.localPosition.x;
+				_originalDescriptionX = Description.transform.localPosition.x;
+				_originalDescriptionMaxWidth = Description.maxWidth;
+				_layoutShifted = true;
+			}
 			Vector3 localPosition = PlayerName.transform.localPosition;
 			localPosition.x = -125f;
 			PlayerName.transform.localPosition = localPosition;
