@@ -26,6 +26,7 @@ public class PulseAnimator : MonoBehaviour
     public void InitPulse(Vector3 startingScale) 
     {
         _originalScale = startingScale;
+        _intervalCount = 0;
         StopCoroutine("StartPulse");
         //dont kick off if not active!
         if(gameObject.activeSelf)
