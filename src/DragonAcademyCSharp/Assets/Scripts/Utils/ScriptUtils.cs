@@ -23,7 +23,7 @@ public static class ScriptUtils
 	private static IEnumerator Fade(SpriteRoot obj, float duration, float start, float end,
 		EZAnimation.EASING_TYPE easing = EZAnimation.EASING_TYPE.Linear)
 	{
-		FadeSpriteAlpha.Do(obj, EZAnimation.ANIM_MODE.By, new Color(0.5f, 0.5f, 0.5f, start),
+		FadeSpriteAlpha.Do(obj, EZAnimation.ANIM_MODE.FromTo, new Color(0.5f, 0.5f, 0.5f, start),
 				new Color(0.5f, 0.5f, 0.5f, end), EZAnimation.GetInterpolator(easing), duration, 0f, null, null);
 		yield return new WaitForSeconds(duration);
 	}
