@@ -19,6 +19,24 @@ namespace Tests
             }
         }
 
+        // A downloaded data file kept from an earlier run that can't be read leaves that data empty, and the launch still
+        // loads the rest and asks for login.
+        [Fact]
+        public void AStoredDownloadThatCantBeReadStillLetsTheLaunchLoad()
+        {
+            using (var game = new TestGame(buildLevels: true))
+            {
+                game.Run();
+                ClientSDK.Utils.LocalStorage.Instance.StoreString("download_products", "not gzip");
+                using (var again = new TestGame(buildLevels: true, dataPath: game.DataPath))
+                {
+                    again.Run();
+                    Assert.Equal(new[] { "Launch", "Transition", "Login" }, again.LevelsAsked);
+                    Assert.True(StaticData.HasData);
+                }
+            }
+        }
+
         // The debug build's launch offers the modes; Playthrough, after the login, goes through Home into the levels' boards,
         // which start with no milestone and no error, the score bar showing the first star's target; the board's menu opens.
         [Fact]

@@ -236,17 +236,17 @@ public partial class StaticData : BaseScript
 
 		if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.EDITOR) {
 			levels			= LoadLevelsFromFileSystem();
-			products		= new List<Product>(GetDataFile<Product[]>("products", "Products"));
+			products		= new List<Product>(GetDataFile<Product[]>("products", "Products") ?? new Product[0]);
 			campaigns		= GetDataFiles<Campaign>("campaign", "Campaigns", true);
 		}
 		else if (DragonAcademyController.Mode == DragonAcademyController.ConfigMode.QUEST) {
 			bguides			= GetDataFiles<BoardGuideConfig>("bguide", "BoardGuides");
 			offers			= GetDataFiles<OfferConfig>("offer", "Offers");
 			campaigns		= GetDataFiles<Campaign>("campaign", "Campaigns", true);
-			products		= new List<Product>(GetDataFile<Product[]>("products", "Products"));
-			cogPuzzles		= new List<CogsPuzzle>(GetDataFile<CogsPuzzle[]>("puzzles", "COGS"));
-			motds			= new List<MOTD>(GetDataFile<MOTD[]>("motds", "MOTDs"));
-			achievements	= new List<AchievementSpec>(GetDataFile<AchievementSpec[]>("achievements", "Achievements"));
+			products		= new List<Product>(GetDataFile<Product[]>("products", "Products") ?? new Product[0]);
+			cogPuzzles		= new List<CogsPuzzle>(GetDataFile<CogsPuzzle[]>("puzzles", "COGS") ?? new CogsPuzzle[0]);
+			motds			= new List<MOTD>(GetDataFile<MOTD[]>("motds", "MOTDs") ?? new MOTD[0]);
+			achievements	= new List<AchievementSpec>(GetDataFile<AchievementSpec[]>("achievements", "Achievements") ?? new AchievementSpec[0]);
 			bonusIAP		= GetDataFile<BonusIAPData[]>("iap_bonus_experiment", "BonusIAPExperiment");
 
 			timedEvents		= GetDataFiles<TimedEvent>("timed_event", "TimedEvents");
