@@ -34,6 +34,25 @@ namespace Tests
             }
         }
 
+        // Skipped while its pages play (the sounds turned down to 0.75), the story goes to the map with the player's sound
+        // volume back, as the story's end leaves it.
+        [Fact]
+        public void ASkippedStoryGoesToTheMapWithTheSoundVolumeBack()
+        {
+            using (TestGame game = TestGame.AtMap())
+            {
+                float volume = GlobalAudio.Instance.SoundFxVolume;
+                DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowSettingsDialog());
+                game.Run(60);
+                game.LevelsAsked.Clear();
+                GameObject.Find("StoryButton").GetComponent<UIButton>().Tap();
+                RunUntil(() => GameObject.Find("SkipButton")?.activeInHierarchy == true);
+                GameObject.Find("SkipButton").GetComponent<UIButton>().Tap();
+                RunUntil(() => game.LevelsAsked.Contains("Quests"));
+                Assert.Equal(volume, GlobalAudio.Instance.SoundFxVolume);
+            }
+        }
+
         // The first board's guide (src/Resources/BoardGuides) shows the swap of (2, 0) and (3, 0); the valid swap of (3, 1)
         // and (4, 1) is not taken, the guided one is, and the guide goes on to its next step.
         [Fact]

@@ -15,6 +15,7 @@ public class StoryBoard : MonoBehaviour
     public string Music;
     public string SceneToLoad;
 	public UIButton SkipButton;
+	private float? prevFxVolume;
 
 	
     public System.Collections.IEnumerator Start()
@@ -32,6 +33,7 @@ public class StoryBoard : MonoBehaviour
         yield return new WaitForSeconds(1);
 
         float prevVolume = GlobalAudio.Instance.SoundFxVolume;
+        prevFxVolume = prevVolume;
         GlobalAudio.Instance.SoundFxVolume = .75f;
         foreach (GameObject prefab in PagePrefabs)
         {
@@ -47,6 +49,7 @@ public class StoryBoard : MonoBehaviour
             Destroy(page.gameObject);
         }
         GlobalAudio.Instance.SoundFxVolume = prevVolume;
+        prevFxVolume = null;
 		
 		Account.Instance.PrivateData.HasViewedStory = true;
 		Account.SaveLocal(false);
@@ -69,6 +72,9 @@ public class StoryBoard : MonoBehaviour
 	public void OnSkip()
 	{
 		Analytics.TrackClick("skip_story");
+		StopAllCoroutines();
+		if (prevFxVolume.HasValue)
+			GlobalAudio.Instance.SoundFxVolume = prevFxVolume.Value;
 		SkipButton.gameObject.SetActive(false);
 		
 		GoToNextScene();
