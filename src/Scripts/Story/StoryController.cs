@@ -93,6 +93,7 @@ public class StoryController : BaseScript {
 
 	public void Skip()
 	{
+		GlobalAudio.Instance.MusicVolume = 1.0f;
 		Continue ();
 	}
 
