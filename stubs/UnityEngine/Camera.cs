@@ -18,6 +18,7 @@ namespace UnityEngine
         // The game's cameras are all orthographic; the conversions below are orthographic whatever this says.
         [field: SerializeField] public bool orthographic { get; set; } = true;
         [field: SerializeField] public float orthographicSize { get; set; } = 5f;
+        [field: SerializeField] public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         [field: SerializeField] public int cullingMask { get; set; } = -1;
         [field: SerializeField] public float depth { get; set; }
         [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
@@ -56,6 +57,13 @@ namespace UnityEngine
             Vector3 v = WorldToViewportPoint(p);
             return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         }
+    }
+
+    // What a camera clears before it draws: Depth keeps what the cameras drawn before it drew.
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        Depth = 3,
     }
 
     public struct Plane
