@@ -14,7 +14,7 @@ public class TimeSlicer
 
     public bool CheckAndReset()
     {
-        _currentAllotment -= Time.realtimeSinceStartup - _start;
+        _currentAllotment = _allotment - (Time.realtimeSinceStartup - _start);
         bool needsReset = _currentAllotment <= 0;
         if(needsReset)
         {
