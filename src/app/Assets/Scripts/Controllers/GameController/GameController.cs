@@ -2281,7 +2281,7 @@ public class GameController : UIScript
             yield return null;
          }
          
-         if (IsDragonPowerAvailable)
+         if (IsDragonPowerAvailable && Dragon.CanExecutePower(Grid))
          {
             StartCoroutine(ExecuteDragonPower());
          }
