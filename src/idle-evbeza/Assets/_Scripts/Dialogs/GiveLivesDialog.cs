@@ -65,7 +65,7 @@ public class GiveLivesDialog : BaseDialog<bool, int> {
 		Account[] friends = ChaosSocial.Instance.Friends.Where(x => x.FriendData.ContainsKey("facebook")).ToArray();
 		Account[] allowed = friends.Where(x => FacebookRequests.Instance.CanSend(FacebookRequestType.LIVES_REWARD, x.FriendData["facebook"].Uid)).ToArray();
 		
-		var selected = friends.Select(x => x.FriendData["facebook"]).ToList();
+		var selected = allowed.Select(x => x.FriendData["facebook"]).ToList();
 		selected.RemoveAll(x => String.IsNullOrEmpty(x.Uid) || String.IsNullOrEmpty(x.Name));
 
 		List<string> uids = new List<string>();
