@@ -613,15 +613,15 @@ public class QuestController : UIScript {
 	
 	private void OnOrientationChanged(ScreenOrientation orientation) {
 		bool isConnectedToFacebook = ChaosSocial.Instance.IsConnected(ProviderType.FACEBOOK);
-		bool isPortraitHome = orientation == ScreenOrientation.LandscapeLeft;
+		bool isLandscape = orientation == ScreenOrientation.LandscapeLeft;
 		bool itemsToShow = false;
 		if(_leaderboardModule != null){
 			LeaderboardModule leaderboard = _leaderboardModule.GetComponent<LeaderboardModule>();
 			itemsToShow = leaderboard.HasItemsToShow();
 		}
 
-		LeftParentAnchor.transform.localPosition = new Vector3((isPortraitHome && itemsToShow) ? EXPANDED_LEFT_HUD_X : 0, 0, 0);					
-		if (isPortraitHome && itemsToShow && _leaderboardTray != null
+		LeftParentAnchor.transform.localPosition = new Vector3((isLandscape && itemsToShow) ? EXPANDED_LEFT_HUD_X : 0, 0, 0);					
+		if (isLandscape && itemsToShow && _leaderboardTray != null
 			&& (isConnectedToFacebook || AdminFlags.IsSet("adminFlagFakeFacebookFriends"))) {
 			_leaderboardTray.SetActive(true);
 			_leaderboardModule.SetActive(true);

@@ -165,7 +165,7 @@ public class FacebookRequests : UIScript
     #endregion
 
     #region Fields
-    private List<FacebookRequest> s_requests;
+    private List<FacebookRequest> _requests;
     private List<string> _deleted;
     private Dictionary<string, RequestRecord> _recorded;
     private static FacebookRequests s_instance;
@@ -176,7 +176,7 @@ public class FacebookRequests : UIScript
     #region Properties
     public FacebookRequest[] PendingRequests
     {
-        get { return s_requests.ToArray(); }
+        get { return _requests.ToArray(); }
     }
 
     public static FacebookRequests Instance
@@ -193,7 +193,7 @@ public class FacebookRequests : UIScript
     public void Awake()
     {
         s_instance = this;
-        s_requests = new List<FacebookRequest>();
+        _requests = new List<FacebookRequest>();
         _deleted = new List<string>();
         if (LocalStorage.Instance.HasKey(DeletedKey))
         {
@@ -471,7 +471,7 @@ public class FacebookRequests : UIScript
     {
         if (FB.IsLoggedIn)
         {
-            s_requests.Remove(request);
+            _requests.Remove(request);
             string requestId = request.Id;
             if (!requestId.EndsWith(request.RecipientId))
             {
@@ -508,7 +508,7 @@ public class FacebookRequests : UIScript
         Dictionary<string, object> info = Json.GetObjectFromJson<Dictionary<string, object>>(response.Text);
         if (info != null &&  info.ContainsKey("data"))
         {
-            s_requests = new List<FacebookRequest>();
+            _requests = new List<FacebookRequest>();
             List<FacebookRequest> requests = new List<FacebookRequest>();
             foreach (object obj in (info["data"] as Array))
             {
@@ -566,7 +566,7 @@ public class FacebookRequests : UIScript
             
             List<FacebookRequest> invalidated = new List<FacebookRequest>();
             invalidated = new List<FacebookRequest>();
-            int diplomas = 0;
+            int lifeRewards = 0;
             foreach (FacebookRequest request in requests)
             {
                 if (_deleted.Contains(request.Id))                        { invalidated.Add(request); } 
@@ -575,7 +575,7 @@ public class FacebookRequests : UIScript
                 
                 else if (request.Type == FacebookRequestType.LIVES_REWARD)
                 {                                                           
-                    if (++diplomas > 5)                                   { invalidated.Add(request); }
+                    if (++lifeRewards > 5)                                   { invalidated.Add(request); }
                 }
                 else if (request.Type == FacebookRequestType.DIPLOMAS_REWARD)
                 {
@@ -614,11 +614,11 @@ public class FacebookRequests : UIScript
                 DeleteRequest(request);
             }
             
-            s_requests = requests.GetRange(0, requests.Count);
+            _requests = requests.GetRange(0, requests.Count);
 
             if (OnMessagesReceived != null)
             {
-                OnMessagesReceived(s_requests.ToArray());
+                OnMessagesReceived(_requests.ToArray());
             }
         }
 

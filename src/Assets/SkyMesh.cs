@@ -20,7 +20,7 @@ public class SkyMesh : MonoBehaviour
         MeshRenderer skyRenderer = gameObject.AddComponent<MeshRenderer>();
         skyRenderer.sharedMaterial = SkyMaterial;
         
-        MeshFilter skyMesh = gameObject.AddComponent<MeshFilter>();
+        MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
         List<Vector3> verts = new List<Vector3>();
         for (int h = 0; h <= HoriztonalSlices; h++)
         {
@@ -62,7 +62,7 @@ public class SkyMesh : MonoBehaviour
         skyboxMesh.colors = colors.ToArray();
         skyboxMesh.triangles = tris.ToArray();
         skyboxMesh.RecalculateNormals();
-        skyMesh.mesh = skyboxMesh;
+        meshFilter.mesh = skyboxMesh;
     }
     #endregion
 }

@@ -57,14 +57,14 @@ public class CampaignHistory {
 
         // unlock gates of quests whose following quest is already unlocked.
         questHistories.Reverse();
-        QuestHistory questHistoryA = null;
+        QuestHistory nextHistory = null;
         foreach(QuestHistory questHistory in questHistories) {
             if(!questHistory.IsGateUnlocked) {
-                if(questHistoryA != null && questHistoryA.IsUnlocked) {
+                if(nextHistory != null && nextHistory.IsUnlocked) {
                     questHistory.UnlockGate( QuestGateState.DATA_CONFLICT );
                 }
             }
-            questHistoryA = questHistory;
+            nextHistory = questHistory;
         }
         
         

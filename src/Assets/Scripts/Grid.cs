@@ -984,14 +984,14 @@ public class Grid : BaseScript {
         int needed = objective.Target - objective.Current;
         if (needed > 0)
         {
-          int count1 = GetTileCount(objective.Type, objective.Faction);
-          if (count1 == 0)
+          int onBoardCount = GetTileCount(objective.Type, objective.Faction);
+          if (onBoardCount == 0)
           {
             tileSequence.Add(new TileConfig(TileType.CHARM, objective.Faction));
             break; // only add one charm per refill
           } else
           {
-            if ((needed - count1) > 0 && Utils.Random.Next(1000) < 25)
+            if ((needed - onBoardCount) > 0 && Utils.Random.Next(1000) < 25)
             {
               tileSequence.Add(new TileConfig(TileType.CHARM, objective.Faction));
               break; // only add one charm per refill

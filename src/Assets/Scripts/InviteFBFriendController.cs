@@ -21,13 +21,13 @@ public class InviteFBFriendController : MonoBehaviour
     {
         DefaultFBPic.SetActive(true);
 
-        List<FriendEntry> appFriends = ChaosSocial.Instance.GetNonAppFriendsFromProvider(ProviderType.FACEBOOK);
-        if(appFriends.Count > 0 || TESTING_INVITE_BUTTON)
+        List<FriendEntry> nonAppFriends = ChaosSocial.Instance.GetNonAppFriendsFromProvider(ProviderType.FACEBOOK);
+        if(nonAppFriends.Count > 0 || TESTING_INVITE_BUTTON)
         {
             if(!TESTING_INVITE_BUTTON)
             {
-                int randomNumber = UnityEngine.Random.Range(0, appFriends.Count);
-                _friendEntry = appFriends[randomNumber];
+                int randomNumber = UnityEngine.Random.Range(0, nonAppFriends.Count);
+                _friendEntry = nonAppFriends[randomNumber];
 
                 _fbPic = string.Empty;
                 Texture2D texture = WebUtils.GetFBPicTexture(_friendEntry.Uid);

@@ -432,9 +432,9 @@ public class ChaosSocial : BaseScript
 
         if (providers.Count == 0)
         {
-            var renrevels = AddProvider(ProviderType.RENREVEL) as RenrevelProvider;
-            renrevels.Uid = Guid.NewGuid().ToString();
-            providers.Add(renrevels.ProviderEntry);
+            var renrevelProvider = AddProvider(ProviderType.RENREVEL) as RenrevelProvider;
+            renrevelProvider.Uid = Guid.NewGuid().ToString();
+            providers.Add(renrevelProvider.ProviderEntry);
         }
 
         return Account.New(providers);

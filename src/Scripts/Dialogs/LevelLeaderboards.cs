@@ -32,10 +32,10 @@ public class LevelLeaderboards : BaseScript
        
         if (connected || AdminFlags.IsSet("adminFlagFakeFacebookFriends"))
         {
-            List<Account> testFriends = new List<Account>();
+            List<Account> friends = new List<Account>();
             if (AdminFlags.IsSet("adminFlagFakeFacebookFriends"))
             {
-                testFriends = WebUtils.PopulateTestFriends(testFriends, milestone, false, false);
+                friends = WebUtils.PopulateTestFriends(friends, milestone, false, false);
             }
 
 	        if (ChaosSocial.Instance.Friends != null)
@@ -44,12 +44,12 @@ public class LevelLeaderboards : BaseScript
 	            {
                     if (friend.PublicData != null && friend.FriendData.ContainsKey("facebook")) 
                     {
-                        testFriends.Add(friend);
+                        friends.Add(friend);
                     }
 	            }
 	        }
 
-            List<LeaderboardModule.LeaderboardRecord> list = LeaderboardModule.CreateLeaderboardListByScore(testFriends, milestone, SLOT_COUNT);
+            List<LeaderboardModule.LeaderboardRecord> list = LeaderboardModule.CreateLeaderboardListByScore(friends, milestone, SLOT_COUNT);
 
             MilestoneResult results = QuestUtils.GetMilestoneResult(milestone);
             bool won = (results != null && results.HighScore > 0);

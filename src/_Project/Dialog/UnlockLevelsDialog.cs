@@ -63,7 +63,7 @@ public class UnlockLevelsDialog : BaseDialog<UnlockLevelsInputData,UnlockLevelsD
     public override void Configure(UnlockLevelsInputData data)
     {
         QuestHistory history = QuestUtils.GetQuestHistory(data.Quest);
-        bool isLastestQuest = QuestUtils.GetLastUnlockedQuest() == data.Quest;
+        bool isLatestQuest = QuestUtils.GetLastUnlockedQuest() == data.Quest;
 
         int stars = history.StarsEarned;
         int requirement = data.Quest.StarRequirement;
@@ -71,7 +71,7 @@ public class UnlockLevelsDialog : BaseDialog<UnlockLevelsInputData,UnlockLevelsD
 
         // User is seeing an unlock dialog that does not match the current quest.
         // This happens when the quests cascade faster than the dialogs are closed.
-        if (isLastestQuest == false)
+        if (isLatestQuest == false)
         {
             // Don't allow unlocking previous quests
             FBSection.SetActive(false);
@@ -91,17 +91,17 @@ public class UnlockLevelsDialog : BaseDialog<UnlockLevelsInputData,UnlockLevelsD
         }
 
 
-        string title = isLastestQuest ? "Unlock More Levels" : (_hasRemainingStars ? "Earn More Stars" : "Beat Your Scores!");
+        string title = isLatestQuest ? "Unlock More Levels" : (_hasRemainingStars ? "Earn More Stars" : "Beat Your Scores!");
         DialogTitleText.text = title;
         ButtonDiplomaIcon.SetToggleState(QuestController.CurrentCampaign.DiplomaName);
         ButtonDiplomaIcon.EnableToggleState(false);
         PlaqueDiplomaIcon.SetToggleState(QuestController.CurrentCampaign.DiplomaName);
         PlaqueDiplomaIcon.EnableToggleState(false);
     
-        OrText1.SetActive(isLastestQuest);
-        OrText2.SetActive(isLastestQuest);
-        Box1.SetActive(isLastestQuest);
-        Box2.SetActive(isLastestQuest);
+        OrText1.SetActive(isLatestQuest);
+        OrText2.SetActive(isLatestQuest);
+        Box1.SetActive(isLatestQuest);
+        Box2.SetActive(isLatestQuest);
 
         _remainingStars = requirement - stars;
         string playButtonIntroText = string.Empty;

@@ -150,9 +150,9 @@ public class RuntimeTexturePicker : MonoBehaviour
 			Vector2 pixelDims = s.pixelDimensions * scaleMod;
 			Vector2 ll = s.lowerLeftPixel * scaleMod;
 			
-			Texture currentMat = mr.sharedMaterial.mainTexture;
-			if(currentMat is Texture2D) {
-				s.SetTexture(currentMat as Texture2D);
+			Texture currentTexture = mr.sharedMaterial.mainTexture;
+			if(currentTexture is Texture2D) {
+				s.SetTexture(currentTexture as Texture2D);
 				s.SetPixelDimensions(pixelDims);
 				s.SetLowerLeftPixel(ll);
 			}

@@ -578,9 +578,9 @@ public partial class Analytics : MonoBehaviour
 		}
 		if (constraints.HasTimeConstraint)
 		{
-			string movesAddedKey = StatCounter.CreateKey(GameEventType.TIMEADDED, "COUNT");
-			int movesAddedCount = gameStats.Get(movesAddedKey);
-			properties["time_added"] = movesAddedCount;
+			string timeAddedKey = StatCounter.CreateKey(GameEventType.TIMEADDED, "COUNT");
+			int timeAddedCount = gameStats.Get(timeAddedKey);
+			properties["time_added"] = timeAddedCount;
 		}
 		foreach(ProductId productId in Enum.GetValues(typeof(ProductId)))
 		{

@@ -86,9 +86,9 @@ public abstract class ItemGallery<T> : MonoBehaviour where T : MonoBehaviour {
             item.transform.position = Container.transform.position;
         } else {
             var first_item = _loadedItems[0];
-            Vector2 dimensions_last = GetItemDimensions(first_item);
+            Vector2 dimensions_first = GetItemDimensions(first_item);
             Vector2 dimensions_new = GetItemDimensions(item);
-            float min_distance_2d = dimensions_last.x * 0.5f + dimensions_new.x * 0.5f;
+            float min_distance_2d = dimensions_first.x * 0.5f + dimensions_new.x * 0.5f;
             item.transform.position = first_item.transform.position + new Vector3(-min_distance_2d, 0.0f, 0.0f);
         }
         _loadedItems.Insert(0, item);

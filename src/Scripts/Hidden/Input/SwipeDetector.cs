@@ -128,12 +128,12 @@ public class SwipeDetector : MonoBehaviour
     {
         if (IsBlocked()) { return; }
 
-        float currentX = _startPos.x - pos.x;
-        float currentY = _startPos.y - pos.y;
+        float deltaX = _startPos.x - pos.x;
+        float deltaY = _startPos.y - pos.y;
 
-        if (_tracking && Mathf.Abs(currentX) > SwipeDistance && Mathf.Abs(currentX) > Mathf.Abs(currentY))
+        if (_tracking && Mathf.Abs(deltaX) > SwipeDistance && Mathf.Abs(deltaX) > Mathf.Abs(deltaY))
         {
-            Swipe((Mathf.Sign(currentX) > 0) ? SwipeDirection.Left : SwipeDirection.Right);
+            Swipe((Mathf.Sign(deltaX) > 0) ? SwipeDirection.Left : SwipeDirection.Right);
             _tracking = false;
         }
     }

@@ -6,7 +6,7 @@ public class AndroidLocalNotificationManager : MonoBehaviour
 	private AndroidJavaClass _ajc;
 	private AndroidJavaObject _ca;
 	
-	private static DateTime _1970101 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+	private static DateTime _unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 	
 	private static AndroidLocalNotificationManager _instance;
 	
@@ -27,7 +27,7 @@ public class AndroidLocalNotificationManager : MonoBehaviour
 	
 	public void Schedule(int notificationId, string title, string message, DateTime time)
 	{
-		_ajc.CallStatic("schedule", _ca, notificationId, title, message, (long)(time.ToUniversalTime() - _1970101).TotalMilliseconds);
+		_ajc.CallStatic("schedule", _ca, notificationId, title, message, (long)(time.ToUniversalTime() - _unixEpoch).TotalMilliseconds);
 	}
 	
 	public void Cancel(int notificationId)

@@ -61,13 +61,13 @@ public class PushRegistrar : BaseScript
         if (GcmManager.Instance.IsSupported())
         {
             GcmManager.RegistrationFailed += OnRemoteRegistrationFailed;
-            GcmManager.RegistrationSucceeded += OnRemoteRegistraionSucceeded;
+            GcmManager.RegistrationSucceeded += OnRemoteRegistrationSucceeded;
             GcmManager.MessageReceived += OnRemoteNotificationReceived;
         }
         else if (AdmManager.Instance.IsSupported())
         {
             AdmManager.RegistrationFailed += OnRemoteRegistrationFailed;
-            AdmManager.RegistrationSucceeded += OnRemoteRegistraionSucceeded;
+            AdmManager.RegistrationSucceeded += OnRemoteRegistrationSucceeded;
             AdmManager.MessageReceived += OnRemoteNotificationReceived;
         }
     }
@@ -77,13 +77,13 @@ public class PushRegistrar : BaseScript
         if (GcmManager.Instance.IsSupported())
         {
             GcmManager.RegistrationFailed -= OnRemoteRegistrationFailed;
-            GcmManager.RegistrationSucceeded -= OnRemoteRegistraionSucceeded;
+            GcmManager.RegistrationSucceeded -= OnRemoteRegistrationSucceeded;
             GcmManager.MessageReceived -= OnRemoteNotificationReceived;
         }
         else if (AdmManager.Instance.IsSupported())
         {
             AdmManager.RegistrationFailed -= OnRemoteRegistrationFailed;
-            AdmManager.RegistrationSucceeded -= OnRemoteRegistraionSucceeded;
+            AdmManager.RegistrationSucceeded -= OnRemoteRegistrationSucceeded;
             AdmManager.MessageReceived -= OnRemoteNotificationReceived;
         }
     }
@@ -111,7 +111,7 @@ public class PushRegistrar : BaseScript
         ClientSDK.Utils.Logger.LogError("OnRemoteRegistrationFailed: " + error);
     }
 
-    private void OnRemoteRegistraionSucceeded(string deviceId)
+    private void OnRemoteRegistrationSucceeded(string deviceId)
     {
         if (string.IsNullOrEmpty(deviceId)) //older messaging model
         {

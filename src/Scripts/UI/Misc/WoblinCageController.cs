@@ -8,14 +8,14 @@ public class WoblinCageController : MonoBehaviour {
 	public GameObject CageLayer3;
 	public GameObject CageLayer4;
 	
-	private Color _faction01Color;
+	private Color _factionColor;
 		
 	public void Start () {
 	}
 	
 	public void SetFactionColor(Color factionColor)
 	{
-		_faction01Color = factionColor;
+		_factionColor = factionColor;
 	}
 			
 	public void BuildWoblinCage(float crystalScaleRatio)
@@ -40,19 +40,19 @@ public class WoblinCageController : MonoBehaviour {
 		MeshRenderer meshRendererForCrystal = (MeshRenderer)CageLayer1.gameObject.GetComponent(typeof(MeshRenderer));
 		Material materialForCrystal = meshRendererForCrystal.material;	
 		materialForCrystal.SetTextureScale("_Mask", new Vector2(1.0f, crystalScaleRatio));//fill bottom to top
-		Color newMatColorForCrystal = new Color(_faction01Color.r, _faction01Color.g, _faction01Color.b, 0.4f);
+		Color newMatColorForCrystal = new Color(_factionColor.r, _factionColor.g, _factionColor.b, 0.4f);
 		materialForCrystal.SetColor("_Color", newMatColorForCrystal);
 		
 		meshRendererForCrystal = (MeshRenderer)CageLayer2.gameObject.GetComponent(typeof(MeshRenderer));
 		materialForCrystal = meshRendererForCrystal.material;	
 		materialForCrystal.SetTextureScale("_Mask", new Vector2(1.0f, crystalScaleRatio));//fill bottom to top
-		newMatColorForCrystal = new Color(_faction01Color.r, _faction01Color.g, _faction01Color.b, 0.3f);
+		newMatColorForCrystal = new Color(_factionColor.r, _factionColor.g, _factionColor.b, 0.3f);
 		materialForCrystal.SetColor("_Color", newMatColorForCrystal);
 
 		meshRendererForCrystal = (MeshRenderer)CageLayer3.gameObject.GetComponent(typeof(MeshRenderer));
 		materialForCrystal = meshRendererForCrystal.material;	
 		materialForCrystal.SetTextureScale("_Mask", new Vector2(1.0f, crystalScaleRatio));//fill bottom to top
-		newMatColorForCrystal = new Color(_faction01Color.r, _faction01Color.g, _faction01Color.b, 1.0f);
+		newMatColorForCrystal = new Color(_factionColor.r, _factionColor.g, _factionColor.b, 1.0f);
 		materialForCrystal.SetColor("_Color", newMatColorForCrystal);
 		
 		meshRendererForCrystal = (MeshRenderer)CageLayer4.gameObject.GetComponent(typeof(MeshRenderer));

@@ -86,7 +86,7 @@ public class DragonSelectDialog : BaseDialog<string, DragonSelectOutputData>
         selectionDotsHolder.transform.parent = Frame.transform;
 
         int dialogCountIndex = 0;
-        var okyes = new List<string>();
+        var orderedDragonIds = new List<string>();
         foreach (KeyValuePair<string, DragonMetadata> pair in dragonMetadatas)
         {
             if (
@@ -128,11 +128,11 @@ public class DragonSelectDialog : BaseDialog<string, DragonSelectOutputData>
                 0,
                 -3);
             _selectionDots.Add(selectionDot);
-            okyes.Add(dragonId);
+            orderedDragonIds.Add(dragonId);
 
             ++dialogCountIndex;
         }
-        DragonIdsOrderedForDialog = okyes.ToArray();
+        DragonIdsOrderedForDialog = orderedDragonIds.ToArray();
         selectionDotsHolder.transform.localPosition = new Vector3(
             dotPadding * dialogCountIndex / 2f - 15,
             -390,
@@ -202,9 +202,9 @@ public class DragonSelectDialog : BaseDialog<string, DragonSelectOutputData>
         Invoke("ReenableMove", _moveLockTime);
 
         int dialogCount = DragonIdsOrderedForDialog.Length;
-        int newId = _currentDialogIndex - 1;
-        if (newId < 0) { newId = dialogCount - 1; }
-        _currentDialogIndex = newId;
+        int newIndex = _currentDialogIndex - 1;
+        if (newIndex < 0) { newIndex = dialogCount - 1; }
+        _currentDialogIndex = newIndex;
 
         DragonSelectEvent.FireEvent(new DragonSelectEvent(
             DragonSelectEventType.NEXT_PRESSED,
@@ -221,9 +221,9 @@ public class DragonSelectDialog : BaseDialog<string, DragonSelectOutputData>
         Invoke("ReenableMove", _moveLockTime);
 
         int dialogCount = DragonIdsOrderedForDialog.Length;
-        int newId = _currentDialogIndex + 1;
-        if (newId > dialogCount - 1) { newId = 0; }
-        _currentDialogIndex = newId;
+        int newIndex = _currentDialogIndex + 1;
+        if (newIndex > dialogCount - 1) { newIndex = 0; }
+        _currentDialogIndex = newIndex;
 
         DragonSelectEvent.FireEvent(new DragonSelectEvent(
             DragonSelectEventType.PREVIOUS_PRESSED,

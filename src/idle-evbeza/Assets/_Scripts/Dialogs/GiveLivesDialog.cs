@@ -160,8 +160,8 @@ public class GiveLivesDialog : BaseDialog<bool, int> {
 					continue;
 				}
 				GameObject checkBox = row.Checkbox;
-				string isChecked = checkBox.GetComponent<UIStateToggleBtn>().StateName;
-				if(isChecked == "Checked") {
+				string stateName = checkBox.GetComponent<UIStateToggleBtn>().StateName;
+				if(stateName == "Checked") {
 					uids.Add(row.Data.Uid);
 				}
 

@@ -46,17 +46,17 @@ public class Constraints
     {
         get
         {
-            string label = string.Empty;
+            string separator = string.Empty;
             string suffix = " within ";
             if(HasMoveConstraint)
             {
-                suffix += label + MoveLimit + " moves";
-                label = " and ";
+                suffix += separator + MoveLimit + " moves";
+                separator = " and ";
             }
 
             if(HasTimeConstraint)
             {
-                suffix += label + TimeLimit + " seconds";
+                suffix += separator + TimeLimit + " seconds";
             }
 
             return suffix;

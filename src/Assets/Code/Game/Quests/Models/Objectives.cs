@@ -74,9 +74,9 @@ public class Objectives
                 }
             }
 
-            foreach (var celObjective in CellFeatureObjectives)
+            foreach (var cellObjective in CellFeatureObjectives)
             {
-                if (!celObjective.IsComplete)
+                if (!cellObjective.IsComplete)
                 {
                     return false;
                 }
@@ -102,9 +102,9 @@ public class Objectives
                 }
             }
 
-            foreach (var celObjective in CellFeatureObjectives)
+            foreach (var cellObjective in CellFeatureObjectives)
             {
-                if (!celObjective.IsComplete)
+                if (!cellObjective.IsComplete)
                 {
                     return false;
                 }

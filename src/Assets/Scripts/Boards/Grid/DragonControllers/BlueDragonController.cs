@@ -46,16 +46,16 @@ public class BlueDragonController : DragonController
         List<IEnumerator> dirOps = new List<IEnumerator>();
 
         GridDirection dir = (GridDirection)Utils.Random.Next(4);
-        dirOps.Add(ThunderStrike2(cell, faction, dir, powerLevel));
+        dirOps.Add(ThunderStrikeLine(cell, faction, dir, powerLevel));
         dir = Grid.GetOppositeDirection(dir);
-        dirOps.Add(ThunderStrike2(cell, faction, dir, powerLevel));
+        dirOps.Add(ThunderStrikeLine(cell, faction, dir, powerLevel));
 
         ops.Add(ParallelMerge(dirOps, 0f, 0f));
 
         yield return StartAndWaitForParallelExecution(ops, 0f, 0.1f);
     }
 
-    private IEnumerator ThunderStrike2(GridCell cell, GameFaction faction, GridDirection direction, int powerLevel)
+    private IEnumerator ThunderStrikeLine(GridCell cell, GameFaction faction, GridDirection direction, int powerLevel)
     {
         List<IEnumerator> ops = new List<IEnumerator>();
 
@@ -71,16 +71,16 @@ public class BlueDragonController : DragonController
                 GridDirection newDir = Grid.GetOppositeDirection(direction);
                 newDir = Grid.GetNextDirection(newDir, Winding.CCW);
 
-                cellOps.Add(ThunderStrike2(curCell, faction, newDir, powerLevel));
+                cellOps.Add(ThunderStrikeLine(curCell, faction, newDir, powerLevel));
                 newDir = Grid.GetNextDirection(newDir, Winding.CCW);
                 newDir = Grid.GetNextDirection(newDir, Winding.CCW);
-                cellOps.Add(ThunderStrike2(curCell, faction, newDir, powerLevel));
+                cellOps.Add(ThunderStrikeLine(curCell, faction, newDir, powerLevel));
 
                 ops.Add(ParallelMerge(cellOps, 0f, 0f));
             }
             else
             {
-                ops.Add(ThunderStrike2(curCell, faction, direction, powerLevel));
+                ops.Add(ThunderStrikeLine(curCell, faction, direction, powerLevel));
             }
         }
 

@@ -39,17 +39,17 @@ public class PurpleDragonController : DragonController
             });
 
             // pick a cell with the top-most row
-            int minTile = matchingCells[0].GridPosition.Y;
-            List<GridCell> cellsWithMinTile = new List<GridCell>();
+            int topRow = matchingCells[0].GridPosition.Y;
+            List<GridCell> topRowCells = new List<GridCell>();
             foreach (GridCell cell in matchingCells)
             {
-                if (cell.GridPosition.Y == minTile)
+                if (cell.GridPosition.Y == topRow)
                 {
-                    cellsWithMinTile.Add(cell);
+                    topRowCells.Add(cell);
                 }
             }
 
-            GridCell target = cellsWithMinTile[Utils.Random.Next(cellsWithMinTile.Count)];
+            GridCell target = topRowCells[Utils.Random.Next(topRowCells.Count)];
 
             // create a beam that hits cell
             this.StartCoroutine(this.CreateLineEffect(grid, target));
