@@ -115,24 +115,24 @@ public class InboxDialog : BaseDialog<InboxDialogInputData, int>
 					continue;
 				}
 			}
-			IUIListObject obj2 = List.CreateItem(InboxRow);
-			InboxRow row2 = ((IUIObject)obj2).gameObject.GetComponent<InboxRow>();
-			PackedSprite sprite2 = row2.RowBg.GetComponent<PackedSprite>();
-			if (sprite2 != null)
+			IUIListObject requestObj = List.CreateItem(InboxRow);
+			InboxRow requestRow = ((IUIObject)requestObj).gameObject.GetComponent<InboxRow>();
+			PackedSprite requestSprite = requestRow.RowBg.GetComponent<PackedSprite>();
+			if (requestSprite != null)
 			{
-				row2.RowBg.SetActive(true);
+				requestRow.RowBg.SetActive(true);
 				if (requests[j].Type == FacebookRequestType.DIPLOMAS_REWARD || requests[j].Type == FacebookRequestType.LIVES_REWARD)
 				{
-					sprite2.SetColor(new Color(0.6745098f, 0.92156863f, 0.35686275f));
+					requestSprite.SetColor(new Color(0.6745098f, 0.92156863f, 0.35686275f));
 				}
 			}
 			else
 			{
-				row2.RowBg.SetActive(false);
+				requestRow.RowBg.SetActive(false);
 			}
-			row2.SetRowIndex(showing.Count);
-			row2.SetIsFacebookConnected(true);
-			row2.Load(requests[j]);
+			requestRow.SetRowIndex(showing.Count);
+			requestRow.SetIsFacebookConnected(true);
+			requestRow.Load(requests[j]);
 			showing.Add(requests[j]);
 			if (slicer.CheckAndReset())
 			{
@@ -187,9 +187,9 @@ public class InboxDialog : BaseDialog<InboxDialogInputData, int>
 	private bool HasAlreadySentDiploma(string campaignId, string senderId)
 	{
 		string[] contributors = new string[0];
-		if (LocalStorage.Instance.HasKey(campaignId + "_" + "diplomaContributorsFBRequestsLog"))
+		if (LocalStorage.Instance.HasKey(campaignId + "_" + DIPLOMA_CONTRIBUTORS_KEY))
 		{
-			contributors = LocalStorage.Instance.LoadObject<string[]>(campaignId + "_" + "diplomaContributorsFBRequestsLog");
+			contributors = LocalStorage.Instance.LoadObject<string[]>(campaignId + "_" + DIPLOMA_CONTRIBUTORS_KEY);
 			if (contributors == null)
 			{
 				contributors = new string[0];
@@ -307,14 +307,14 @@ public class InboxDialog : BaseDialog<InboxDialogInputData, int>
 			for (int i = 0; i < List.Count; i++)
 			{
 				IUIListObject item = List.GetItem(i);
-				InboxRow component = ((IUIObject)item).gameObject.GetComponent<InboxRow>();
-				if (component.Data != null)
+				InboxRow row = ((IUIObject)item).gameObject.GetComponent<InboxRow>();
+				if (row.Data != null)
 				{
-					GameObject checkbox = component.Checkbox;
+					GameObject checkbox = row.Checkbox;
 					string stateName = checkbox.GetComponent<UIStateToggleBtn>().StateName;
-					if (stateName == "Checked" && component.Data.Process())
+					if (stateName == "Checked" && row.Data.Process())
 					{
-						component.Data.Delete();
+						row.Data.Delete();
 					}
 				}
 			}

@@ -137,12 +137,12 @@ public class InboxRow : RowBase<IMessage>
 				{
 					if (friend.FriendData.ContainsKey("facebook") && (friend.FriendData["facebook"].Uid == facebookRequest.SenderId || friend.FriendData["facebook"].Uid == facebookRequest.RecipientId))
 					{
-						string text = friend.FriendData["facebook"].Picture;
-						if (text == string.Empty || text == null)
+						string pictureUrl = friend.FriendData["facebook"].Picture;
+						if (pictureUrl == string.Empty || pictureUrl == null)
 						{
-							text = "http://graph.facebook.com/DragonAcademy/picture?type=large";
+							pictureUrl = "http://graph.facebook.com/DragonAcademy/picture?type=large";
 						}
-						StartCoroutine(WebUtils.GetPicFromUrl(text, SetPic));
+						StartCoroutine(WebUtils.GetPicFromUrl(pictureUrl, SetPic));
 					}
 				}
 			}
@@ -163,12 +163,12 @@ public class InboxRow : RowBase<IMessage>
 				_layoutShifted = true;
 			}
 			Vector3 localPosition = PlayerName.transform.localPosition;
-			localPosition.x = -125f;
+			localPosition.x = CSR_OFFSET_X;
 			PlayerName.transform.localPosition = localPosition;
 			localPosition = Description.transform.localPosition;
-			localPosition.x = -125f;
+			localPosition.x = CSR_OFFSET_X;
 			Description.transform.localPosition = localPosition;
-			Description.maxWidth = 1080f;
+			Description.maxWidth = CSR_MAX_WIDTH;
 		}
 	}
 
@@ -176,10 +176,10 @@ public class InboxRow : RowBase<IMessage>
 	{
 		if (texture != null)
 		{
-			SimpleSprite component = ProfilePicContainer.GetComponent<SimpleSprite>();
-			component.SetTexture(texture);
-			component.SetPixelDimensions(new Vector2((float)texture.width, (float)texture.height));
-			component.SetLowerLeftPixel(new Vector2(0f, (float)(texture.height - 1)));
+			SimpleSprite sprite = ProfilePicContainer.GetComponent<SimpleSprite>();
+			sprite.SetTexture(texture);
+			sprite.SetPixelDimensions(new Vector2(texture.width, texture.height));
+			sprite.SetLowerLeftPixel(new Vector2(0f, texture.height - 1));
 			ColorUtils.SetAlpha(ProfilePicContainer.renderer.material, 0f);
 			ProfilePicContainer.SetActive(true);
 			StartCoroutine(iTween.ValueTo(ProfilePicContainer, iTween.Hash("name", "FadeInPic", "from", 0, "to", 1, "time", 0.45f, "easetype", iTween.EaseType.easeInExpo, "onUpdateTarget", base.gameObject, "onupdate", "FadeInFBPic")));
