@@ -345,7 +345,6 @@ public class FacebookRequests : UIScript
             batches = batches.Count > 1 ? batches.GetRange(1, batches.Count - 1) : null;
                 
             string meta = GenerateRequestMetadata(requestType, campaignId);
-            string t = title;
             FacebookDelegate d = (FBResult response) =>
             {
                 if (!string.IsNullOrEmpty(response.Error))
@@ -368,7 +367,7 @@ public class FacebookRequests : UIScript
                     callback();
                 }
             };
-            FB.AppRequest(message, batch, string.Empty, null, null, meta, t, d);
+            FB.AppRequest(message, batch, string.Empty, null, null, meta, title, d);
         }
     }
 
@@ -390,7 +389,7 @@ public class FacebookRequests : UIScript
         
         MFSDialogInput input = new MFSDialogInput() { Title = title, PreselectedUids = preselected, RequestType = requestType };
         IAsyncRoutine<List<string>> mfs = this.ShowModalDialog<MFSDialogInput, List<string>>(MFSDialogPrefab, input, false, true, true, 0.3f);
-        yield return StartCoroutine((IEnumerator)mfs);
+        yield return StartCoroutine(mfs);
         CurrentDialog = null;
 
         if (mfs.Value != null && mfs.Value.Count > 0)
@@ -565,7 +564,6 @@ public class FacebookRequests : UIScript
             }
             
             List<FacebookRequest> invalidated = new List<FacebookRequest>();
-            invalidated = new List<FacebookRequest>();
             int lifeRewards = 0;
             foreach (FacebookRequest request in requests)
             {

@@ -51,8 +51,6 @@ public class OrientationMonitor : MonoBehaviour
 
     private bool LandscapeAllowed()
     {
-        bool allowed = false;
-        allowed = (Screen.width >= 1080 && Screen.height >= 1080);
-        return allowed;
+        return (Screen.width >= 1080 && Screen.height >= 1080);
     }
 }

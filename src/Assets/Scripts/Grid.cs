@@ -397,8 +397,7 @@ public class Grid : BaseScript {
   public void SwapCellTiles(GridCell cell1, GridCell cell2)
   {
     Tile tmp = cell1.Tile;
-    Tile tile = cell2.Tile;
-    cell1.Tile = tile;
+    cell1.Tile = cell2.Tile;
     cell2.Tile = tmp; 
   }
 
@@ -928,21 +927,20 @@ public class Grid : BaseScript {
 
     if (Game.EnableTimeBonuses && (Game.Constraints != null) && Game.Constraints.HasTimeConstraint && !Game.IsPaused())
     {
-      BasicTile basicTile = (BasicTile) tile;
-      basicTile.ConstraintBonus = 0;
+      tile.ConstraintBonus = 0;
       int roll = Utils.Random.Next(1000);
       if (roll <= 3)
       {
-        basicTile.ConstraintBonus = 10;
+        tile.ConstraintBonus = 10;
       } else if (roll <= 9) 
       {
-        basicTile.ConstraintBonus = 5;
+        tile.ConstraintBonus = 5;
       } else if (roll <= 18) 
       {
-        basicTile.ConstraintBonus = 3;
+        tile.ConstraintBonus = 3;
       } else
       {
-        basicTile.ConstraintBonus = 0;
+        tile.ConstraintBonus = 0;
       }
     }
     

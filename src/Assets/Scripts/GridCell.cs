@@ -95,10 +95,10 @@ public class GridCell : BaseScript, Poolable
     GridPosition = null;
     Grid = null;
 
-    ObjectPool _parentPool = ObjectPool.GetInstance("BoardObjects");
+    ObjectPool pool = ObjectPool.GetInstance("BoardObjects");
     if (_backgroundObject != null)
     {
-      if (!_parentPool.ReturnToPool(_backgroundObject))
+      if (!pool.ReturnToPool(_backgroundObject))
       {
         Destroy(_backgroundObject.gameObject);
       }
@@ -141,7 +141,7 @@ public class GridCell : BaseScript, Poolable
     _gooLevel = 0;
     if (_gooTopSprite != null)
     {
-      if (!_parentPool.ReturnToPool(_gooTopSprite.gameObject))
+      if (!pool.ReturnToPool(_gooTopSprite.gameObject))
       {
         Destroy(_gooTopSprite.gameObject);
       }
@@ -149,7 +149,7 @@ public class GridCell : BaseScript, Poolable
     }
     if (_gooBottomSprite != null)
     {
-      if (!_parentPool.ReturnToPool(_gooBottomSprite.gameObject))
+      if (!pool.ReturnToPool(_gooBottomSprite.gameObject))
       {
         Destroy(_gooBottomSprite.gameObject);
       }
@@ -198,8 +198,8 @@ public class GridCell : BaseScript, Poolable
       Tile.Dispose();
     }
     Reset();
-    ObjectPool _parentPool = ObjectPool.GetInstance("BoardObjects");
-    if (!_parentPool.ReturnToPool(this.gameObject))
+    ObjectPool pool = ObjectPool.GetInstance("BoardObjects");
+    if (!pool.ReturnToPool(this.gameObject))
     {
       Destroy(this.gameObject);
     }
@@ -207,9 +207,9 @@ public class GridCell : BaseScript, Poolable
 
   public void UpdateBackground()
   {
-    ObjectPool _parentPool = ObjectPool.GetInstance("BoardObjects");
+    ObjectPool pool = ObjectPool.GetInstance("BoardObjects");
     
-    if (_backgroundObject != null && !_parentPool.ReturnToPool(_backgroundObject))
+    if (_backgroundObject != null && !pool.ReturnToPool(_backgroundObject))
     {
       Destroy(_backgroundObject);
     }
@@ -217,12 +217,12 @@ public class GridCell : BaseScript, Poolable
     
     if (!_isEnabled)
     {
-      _backgroundObject = _parentPool.Instantiate(DisabledBackgroundSpritePrefab.name, transform);
+      _backgroundObject = pool.Instantiate(DisabledBackgroundSpritePrefab.name, transform);
       _backgroundObject.transform.position = CenterWorldPosition(RenderOrder.TILE);
     }
     else
     {
-      GridCellBackground obj = _parentPool.Instantiate<GridCellBackground>(BackgroundSpritePrefab.name, transform);
+      GridCellBackground obj = pool.Instantiate<GridCellBackground>(BackgroundSpritePrefab.name, transform);
       obj.transform.localScale = Vector3.one;
       obj.transform.position = CenterWorldPosition(RenderOrder.BACKGROUND);
       _backgroundObject = obj.gameObject;
@@ -419,14 +419,14 @@ public class GridCell : BaseScript, Poolable
     }
     else
     {
-      ObjectPool _parentPool = ObjectPool.GetInstance("BoardObjects");
-      if (_gooTopSprite != null && !_parentPool.ReturnToPool(_gooTopSprite.gameObject))
+      ObjectPool pool = ObjectPool.GetInstance("BoardObjects");
+      if (_gooTopSprite != null && !pool.ReturnToPool(_gooTopSprite.gameObject))
       {
         Destroy(_gooTopSprite.gameObject);
       }
       _gooTopSprite = null;
 
-      if (_gooBottomSprite != null && !_parentPool.ReturnToPool(_gooBottomSprite.gameObject))
+      if (_gooBottomSprite != null && !pool.ReturnToPool(_gooBottomSprite.gameObject))
       {
         Destroy(_gooBottomSprite.gameObject);
       }

@@ -303,8 +303,7 @@ public class LeaderboardModule : BaseScript
         if (slotsAdded > 0)
         {
             _hasItemsToShow = true;
-            float startingY = INVITE_STARTING_Y;
-            InviteButton.transform.localPosition = new Vector3(InviteButton.transform.localPosition.x, startingY + (-System.Math.Min(3, slotsAdded)*110), InviteButton.transform.localPosition.z);
+            InviteButton.transform.localPosition = new Vector3(InviteButton.transform.localPosition.x, INVITE_STARTING_Y + (-System.Math.Min(3, slotsAdded)*110), InviteButton.transform.localPosition.z);
         }
         else
         {

@@ -507,8 +507,8 @@ public abstract class Tile : BaseScript, Poolable
                 float runTime = 0.5f / Cell.Grid.TileMoveSpeed;
                 float endTime = startTime + runTime;
 				
-				var randomDirectionIndex = UnityEngine.Random.Range(0f, 1f);
-				gameObject.transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, randomDirectionIndex > 0.5f ? 45 : -45));
+				var randomTilt = UnityEngine.Random.Range(0f, 1f);
+				gameObject.transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, randomTilt > 0.5f ? 45 : -45));
 				StartCoroutine(iTween.RotateTo(gameObject, iTween.Hash("name", "TurnPortalTile", "z", 0, "time", 0.25f, "easetype", iTween.EaseType.easeOutSine)));
 				
                 while (Time.time <= endTime)

@@ -274,7 +274,7 @@ public class LevelInfoDialog : BaseDialog<LevelInfoInputData, LevelInfoOutputDat
     {
         if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
         {
-            BoosterPanel panel = (BoosterPanel)((IEZDragDrop)ptr.targetObj).Data;
+            BoosterPanel panel = (BoosterPanel)ptr.targetObj.Data;
 
             if(panel.State == BoosterPanel.PanelState.INACTIVE)
             {

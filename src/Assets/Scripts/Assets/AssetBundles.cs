@@ -14,9 +14,7 @@ public class AssetBundles : BaseScript
 		{
 			get
 			{
-				string platform = "Android";
-				
-				return platform;
+				return "Android";
 			}
 		}
 		public bool BundlesPresent;

@@ -228,8 +228,8 @@ public class QuestPlayerMarker : MonoBehaviour
         StartCoroutine(iTween.ScaleTo(gameObject, iTween.Hash(
             "name", "ScaleUpMarker",
             "scale", new Vector3(UP_SCALE, UP_SCALE, MarkerContainer.transform.localScale.z),
-            "time", (float)SCALE_DURATION,
-            "delay", (float)0.3,
+            "time", SCALE_DURATION,
+            "delay", 0.3f,
             "onCompleteTarget", gameObject,
             "oncomplete", "OnScaleUpComplete",
             "easetype", iTween.EaseType.easeOutElastic)));

@@ -34,7 +34,7 @@ public class ExternalMapUtils : MonoBehaviour
 	      if( s_instance == null )
 	      {
 	        GameObject follower = new GameObject( "External Map Utils" );
-	        s_instance = follower.AddComponent<ExternalMapUtils>() as ExternalMapUtils;
+	        s_instance = follower.AddComponent<ExternalMapUtils>();
 	      }
 	    }
 	    return s_instance;

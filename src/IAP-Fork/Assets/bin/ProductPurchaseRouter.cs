@@ -9,23 +9,19 @@ public class ProductPurchaseRouter
 	
 	public static ProductIdGenerator GenerateProductId_iPhone = productId =>
 	{
-		string id = "10." + productId;
-		return id;
+		return "10." + productId;
 	};
 	public static ProductIdGenerator GenerateProductId_Android = productId =>
 	{
-		string id = "10." + productId;
-		return id;
+		return "10." + productId;
 	};
 	public static ProductIdGenerator GenerateProductId_Amazon = productId =>
 	{
-		string id = "10." + productId;
-		return id;
+		return "10." + productId;
 	};
 	public static ProductIdGenerator GenerateProductId_Facebook = productId =>
 	{
-		string id = "10." + productId;
-		return id;
+		return "10." + productId;
 	};
 	
 	public ProductPurchaseRouter( IPurchaser purchaser, string productId )

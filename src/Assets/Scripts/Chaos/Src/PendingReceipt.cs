@@ -121,7 +121,7 @@ public class PendingReceipts
 
 public class PendingReceipt
 {
-  public PendingReceipt() { var empty = string.Empty; this.Receipt = empty; empty = empty; this.ProductId = empty; empty = empty; this.StoreType = empty; Id = empty; Attempts = 0; }
+  public PendingReceipt() { this.Receipt = string.Empty; this.ProductId = string.Empty; this.StoreType = string.Empty; Id = string.Empty; Attempts = 0; }
   public PendingReceipt(string storeType, string productId, string receipt)
   {
     this.Id = Guid.NewGuid().ToString();

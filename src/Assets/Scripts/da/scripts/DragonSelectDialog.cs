@@ -289,9 +289,8 @@ public class DragonSelectDialog : BaseDialog<string, DragonSelectOutputData>
 
     private void ResetDots()
     {
-        var dragonIdArray = DragonIdsOrderedForDialog;
         int i = 0;
-        foreach (string dragonId in dragonIdArray)
+        foreach (string dragonId in DragonIdsOrderedForDialog)
         {
             GameObject dot = _selectionDots[i];
             dot.GetComponent<UIStateToggleBtn>().SetToggleState(i == _currentDialogIndex ? "Selected" : "Unselected");

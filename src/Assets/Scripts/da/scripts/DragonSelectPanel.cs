@@ -153,8 +153,7 @@ public class DragonSelectPanel : BaseScript
 
     public void SetLabelText(string label)
     {
-        string pinkHex = "[#000000]";
-        _label.Text = pinkHex + label;
+        _label.Text = "[#000000]" + label;
     }
 
     public SpriteText GetLabel()

@@ -1601,8 +1601,7 @@ public class GameController : UIScript
             Destroy(Dragon.gameObject);
          }
          
-         bool showRainbow = true;
-         showRainbow = PlatformUtils.OnHiResDevice();
+         bool showRainbow = PlatformUtils.OnHiResDevice();
          
          if (showRainbow)
          {
@@ -1915,7 +1914,7 @@ public class GameController : UIScript
             while (true)
             {
                yield return new WaitForSeconds(0.2f);
-               IAsyncRoutine<DragonSelectOutputData> dragonSelectDialog = ShowModalDialog<string, DragonSelectOutputData>(DragonSelectDialogPrefab,(string)Account.Instance.PrivateData.CurrentFaction);
+               IAsyncRoutine<DragonSelectOutputData> dragonSelectDialog = ShowModalDialog<string, DragonSelectOutputData>(DragonSelectDialogPrefab,Account.Instance.PrivateData.CurrentFaction);
                yield return StartAndWaitFor(dragonSelectDialog);
                DragonSelectOutputData dragonSelectDialogOutput = dragonSelectDialog.Value;
                

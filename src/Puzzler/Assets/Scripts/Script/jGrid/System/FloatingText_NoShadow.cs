@@ -148,7 +148,7 @@ public class FloatingText_NoShadow : MonoBehaviour
         Text.Text = "0";
         StartCoroutine(iTween.MoveBy(Text.gameObject, MoveBy, AnimTime));
         StartCoroutine(iTween.ScaleTo(Text.gameObject, ScaleBy, AnimTime));
-        CountUp(0, count, (float)AnimTime / 2, "UpdateMessage");
+        CountUp(0, count, AnimTime / 2, "UpdateMessage");
         Fade(Text.Color, ColorWithAlpha(Text.Color, 0f), AnimTime, "UpdateAlpha");
 
         yield return new WaitForSeconds(AnimTime);
