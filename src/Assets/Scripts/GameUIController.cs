@@ -143,7 +143,7 @@ public class GameUIController : UIScript
     {
         Game.GameEventManager.AddGameEventHandler(UpdateUI);
 
-        _usePuns = ClientSDK.Utils.LocalStorage.Instance.LoadInt("daPunsToggleSetting", 1) == 1;
+        _usePuns = ClientSDK.Utils.LocalStorage.Instance.LoadInt(SettingsDialog.PUN_SETTING_KEY, 1) == 1;
 
         _spotlitBooster = BoosterType.NONE;
         OnOrientationChanged(OrientationMonitor.Current);

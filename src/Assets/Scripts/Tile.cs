@@ -500,8 +500,8 @@ public abstract class Tile : BaseScript, Poolable
 
             float startTime = Time.time - leftover;
 
-            Vector3 currentWorldPos = Cell.Grid.GridPositionToWorldPosition(current, -4.0f);
-            Vector3 nextWorldPos = Cell.Grid.GridPositionToWorldPosition(next, -4.0f);
+            Vector3 currentWorldPos = Cell.Grid.GridPositionToWorldPosition(current, RenderOrder.TILE_MOVE);
+            Vector3 nextWorldPos = Cell.Grid.GridPositionToWorldPosition(next, RenderOrder.TILE_MOVE);
             if (step.Teleport)
             {
                 float runTime = 0.5f / Cell.Grid.TileMoveSpeed;
@@ -562,7 +562,7 @@ public abstract class Tile : BaseScript, Poolable
             leftover = Time.time - endTime;
             }
         }
-        transform.position = Cell.Grid.GridPositionToWorldPosition(next, -3.0f);
+        transform.position = Cell.Grid.GridPositionToWorldPosition(next, RenderOrder.TILE);
         StartCoroutine(Bounce());
     }
 }

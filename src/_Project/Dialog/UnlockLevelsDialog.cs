@@ -211,7 +211,7 @@ public class UnlockLevelsDialog : BaseDialog<UnlockLevelsInputData,UnlockLevelsD
 
     private void ShowECBanner()
     {
-        bool eggstraIsEnabled = LocalStorage.Instance.LoadInt("daPunsToggleSetting", 1) == 1;
+        bool eggstraIsEnabled = LocalStorage.Instance.LoadInt(SettingsDialog.PUN_SETTING_KEY, 1) == 1;
         ExtraCreditBanner.SetActive(!eggstraIsEnabled);
         EggstraCreditBanner.SetActive(eggstraIsEnabled);
         ECreditContainer.SetActive(true);

@@ -15,7 +15,7 @@ public class ErrorDialog : BaseDialog<ErrorInputData, bool>
         string message = data.Message;
         if (message == string.Empty)
         {
-            bool showPuns = ClientSDK.Utils.LocalStorage.Instance.LoadInt("daPunsToggleSetting", 1) == 1;
+            bool showPuns = ClientSDK.Utils.LocalStorage.Instance.LoadInt(SettingsDialog.PUN_SETTING_KEY, 1) == 1;
             message = "[#000000]" + (showPuns ? "Eggs-cuse" : "Excuse");
             message += " us, something went wrong.";
         }

@@ -95,7 +95,7 @@ public class MilestonePOI : POI
 		SetLocked(true);
         if (_facebookPics != null) {
             _facebookPics.GetComponent<POIFacebookPics>().PicFrameTrail.SetActive(false);
-            _facebookPics.transform.localPosition = new Vector3(0f, 0f, -5f);
+            _facebookPics.transform.localPosition = new Vector3(0f, JUST_FBPICS_Y, -5f);
         }
         POIMarker.gameObject.SetActive (false);
     }
