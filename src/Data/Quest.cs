@@ -90,7 +90,7 @@ public class Quest : DataObject {
     [JsonIgnore()]    
     public int DiplomaRequirement { 
         get {
-            //experiment, all quests unlocked for new users (WWW-1982 / EXP-764)
+            //experiment, all quests unlocked for new users
             if (Id.IndexOf("aqua") > -1 || Id.IndexOf("halloween") > -1) {
                 var campaignAccessExperimentGroup = ExperimentManager.GetExperimentGroup("campaign_access", DragonAcademyController.AppStore, Account.Instance);
                 if ((campaignAccessExperimentGroup != null && campaignAccessExperimentGroup.Id == "paid") ||

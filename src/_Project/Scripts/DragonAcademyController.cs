@@ -143,7 +143,7 @@ public class DragonAcademyController : BaseScript
         // will attempt to downlaod media
         ReachabilityManager.NetworkStatusUpdated += OnNetworkStatusUpdated;
 
-        // Note: must format string with the 'Z', even though it does impmement IStringFormatable, because unity is dumb.
+        // Note: must format string with the 'Z', even though it does impmement IFormattable, because unity is dumb.
         Debug.Log(string.Format("{0:s}Z", DateTime.Now));
 
         // Do not destroy this controller

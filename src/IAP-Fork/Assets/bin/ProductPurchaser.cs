@@ -131,7 +131,7 @@ public class ProductPurchaser : BaseScript {
 	
 	#endregion
 	
-	#region MonoBehavior
+	#region MonoBehaviour
 	
 	private static ProductPurchaser s_instance;
 	
