@@ -81,6 +81,7 @@ public class DialogManager : UIScript
 		cameraObject.transform.localPosition = new Vector3(0f, 0f, -1000f);
 		cameraObject.layer = layer;
 		_dialogCamera = cameraObject.AddComponent<Camera>();
+		_dialogCamera.orthographic = true;
 		_dialogCamera.clearFlags = CameraClearFlags.Depth;
 		_dialogCamera.cullingMask = 1 << layer;
 		_dialogCamera.depth = 10f;
@@ -150,7 +151,6 @@ public class DialogManager : UIScript
 		// The dialogs lie at the world's centre, at the scale of the level's camera, wherever that camera has moved.
 		if (Camera.main != null)
 		{
-			DialogCamera.orthographic = true;
 			DialogCamera.orthographicSize = Camera.main.orthographicSize;
 		}
 		if (dialog.LimitsInput)
