@@ -17,10 +17,7 @@ namespace Tests
         {
             using (TestGame game = TestGame.AtMap())
             {
-                DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowSettingsDialog());
-                game.Run(60);
-                game.LevelsAsked.Clear();
-                GameObject.Find("StoryButton").GetComponent<UIButton>().Tap();
+                PlayStory(game);
                 var shown = new List<string> { "" };
                 RunUntil(() =>
                 {
@@ -42,10 +39,7 @@ namespace Tests
             using (TestGame game = TestGame.AtMap())
             {
                 float volume = GlobalAudio.Instance.SoundFxVolume;
-                DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowSettingsDialog());
-                game.Run(60);
-                game.LevelsAsked.Clear();
-                GameObject.Find("StoryButton").GetComponent<UIButton>().Tap();
+                PlayStory(game);
                 RunUntil(() => GameObject.Find("SkipButton")?.activeInHierarchy == true);
                 GameObject.Find("SkipButton").GetComponent<UIButton>().Tap();
                 RunUntil(() => game.LevelsAsked.Contains("Quests"));
@@ -76,6 +70,15 @@ namespace Tests
                 RunUntil(() => false, 60);
                 Assert.Equal(new[] { "Well done! Matched runes feed your dragon.", "Reach the target score before your moves run out." }, Texts());
             }
+        }
+
+        // The settings dialog's Story button, pressed from the map; the levels asked for are counted from there.
+        static void PlayStory(TestGame game)
+        {
+            DialogManager.Instance.StartCoroutine(DialogManager.Instance.ShowSettingsDialog());
+            game.Run(60);
+            game.LevelsAsked.Clear();
+            GameObject.Find("StoryButton").GetComponent<UIButton>().Tap();
         }
 
         static string[] Texts() { return UnityEngine.Object.FindObjectsOfType<ObjectiveModule>().Select(m => m.DialogText.Text).ToArray(); }
