@@ -93,5 +93,14 @@ namespace Tests
                 Assert.False(LocalStorage.Instance.HasKey("pendingRegistrationKey"));
             }
         }
+
+        // No Game Center here: its profile call ends at once, as its login does, and without a name it has not succeeded.
+        [Fact]
+        public void AGameCenterProfileCallEndsWithoutSuccess()
+        {
+            ProfileCall call = ProviderFactory.CreateProvider(ProviderType.GC).GetProfile();
+            Assert.True(call.Done);
+            Assert.False(call.Success);
+        }
     }
 }

@@ -78,6 +78,13 @@ public class GameCenterProvider : AuthProviderBase
 
         protected override bool _isDone { get { return _photoDone && _friendsDone; } }
 
+        public override void Go()
+        {
+            base.Go();
+            Response = new ProfileResponse();
+            _photoDone = _friendsDone = true;
+        }
+
         // At least for now, consider a failed retrieval of photo and/or friends to still count as a successful profile call
         public override bool Success { get { return !string.IsNullOrEmpty(Response.DisplayName); } }
 
