@@ -805,6 +805,8 @@ namespace Player
             menu.MusicButton = Child(menu.ButtonHolder, "MusicButton").AddComponent<UIStateToggleBtn>();
             menu.SoundButton.SetSize(200f, 80f);
             menu.MusicButton.SetSize(200f, 80f);
+            menu.SoundButton.states = new[] { "SoundOn", "SoundOff" };
+            menu.MusicButton.states = new[] { "MusicOn", "MusicOff" };
             menu.BackButton = Button(menu.ButtonHolder, "BackButton", null, null, 0f, 0f);
             menu.AdminButton = Button(menu.ButtonHolder, "AdminButton", null, null, 0f, 0f);
             menu.Buttons = new AutoSpriteControlBase[] { menu.AchievementButton, menu.HelpButton, menu.SoundButton, menu.MusicButton, menu.BackButton, menu.AdminButton }.Select(b => b.gameObject).ToArray();

@@ -172,7 +172,7 @@ namespace Tests
             }
         }
 
-        // The map's menu: its Sound and Music buttons turn them off, and the choice outlives a restart.
+        // The map's menu: its Sound and Music buttons turn them off, their icons showing the choice, and it outlives a restart.
         [Fact]
         public void TheMenuTurnsSoundAndMusicOffForGood()
         {
@@ -184,7 +184,12 @@ namespace Tests
                 menu.GetComponent<UIButton>().Tap();
                 game.Run(30);
                 menu.SoundButton.Tap();
+                Assert.Equal("SoundOff", menu.SoundButton.StateName);
+                menu.SoundButton.Tap();
+                Assert.Equal("SoundOn", menu.SoundButton.StateName);
+                menu.SoundButton.Tap();
                 menu.MusicButton.Tap();
+                Assert.Equal("MusicOff", menu.MusicButton.StateName);
                 Player.Program.Start(game.DataPath, false, false, 0);
                 game.Run();
                 Assert.Equal(0f, GlobalAudio.Instance.SoundFxVolume);
